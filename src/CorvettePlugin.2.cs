@@ -109,6 +109,7 @@ namespace Corvette
             {
                 TintUltra(helmetPrefab, s.Tint);
             }
+            MarkPaint(helmetPrefab, s);
             Setup(helmet, mult, set, s.SetName);
             ItemManager.Instance.AddItem(helmet);
 
@@ -156,6 +157,7 @@ namespace Corvette
             {
                 TintUltra(chestPrefab, s.Tint);
             }
+            MarkPaint(chestPrefab, s);
             Setup(chest, mult, set, s.SetName);
             ItemManager.Instance.AddItem(chest);
 
@@ -195,6 +197,7 @@ namespace Corvette
             {
                 TintUltra(legsPrefab, s.Tint);
             }
+            MarkPaint(legsPrefab, s);
             Setup(legs, mult, set, s.SetName);
             ItemManager.Instance.AddItem(legs);
 

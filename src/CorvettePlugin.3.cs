@@ -11,9 +11,6 @@ using UnityEngine;
 
 namespace Corvette
 {
-    [BepInPlugin(ModGuid, ModName, ModVersion)]
-    [BepInDependency(Jotunn.Main.ModGuid)]
-    [NetworkCompatibility(CompatibilityLevel.EveryoneMustHaveMod, VersionStrictness.Minor)]
     public partial class CorvettePlugin : BaseUnityPlugin
     {
         private void Awake()

@@ -52,6 +52,7 @@ namespace Corvette
         public const float HookHeight = 32f;
         private float m_useDown = -1f;
         private bool m_useHandled;
+        private bool m_useHold;
         private Ship m_hookShip;
         private Ship m_hookCarrierShip;
         private IMechCarrier m_hookCarrier;
@@ -149,14 +150,29 @@ namespace Corvette
             {
                 m_useDown = -1f;
                 m_useHandled = false;
+                m_useHold = false;
                 return;
             }
-            bool down = ZInput.GetKey(CorvettePlugin.DreadHookKey.Value, true);
+            bool down = ZInput.GetKey(CorvettePlugin.DreadHookKey.Value, true) || (m_useHold && ZInput.GetButton("Use"));
             // Holding starts on the first frame the key is down; m_useHandled allows one toggle
             // per hold, and releasing resets it.
             if (down && m_useDown < 0f) { m_useDown = Time.time; m_useHandled = false; }
             if (down && !m_useHandled && Time.time - m_useDown >= 1f) { m_useHandled = true; ToggleHook(); }
-            if (!down) { m_useDown = -1f; m_useHandled = false; }
+            if (!down)
+            {
+                // A Use press let go before the hook toggled is a plain leave.
+                if (m_useHold && !m_useHandled) { AllowLeave = true; Player.m_localPlayer.StopDoodadControl(); AllowLeave = false; }
+                m_useHold = false; m_useDown = -1f; m_useHandled = false;
+            }
+        }
+
+        /// Use pressed in the seat: held 1 s it hooks or unhooks (UpdateHookInput), let go sooner
+        /// it leaves. True keeps the pilot seated meanwhile.
+        public bool BeginUseHold()
+        {
+            if (AllowLeave) return false;
+            m_useHold = true;
+            return true;
         }
 
         /// Есть носитель в радиусе или мех уже на хуке.

@@ -42,8 +42,8 @@ namespace Corvette
 
             var item = new CustomItem(ItemName, BaseStaff, new ItemConfig
             {
-                Name = "$item_vvlee_staffearth",
-                Description = "$item_vvlee_staffearth_desc",
+                Name = "$item_oblefen_staffearth",
+                Description = "$item_oblefen_staffearth_desc",
                 CraftingStation = Jotunn.Configs.CraftingStations.Workbench,
                 Requirements = new[]
                 {
@@ -136,7 +136,7 @@ namespace Corvette
         {
             ItemDrop.ItemData weapon = human != null ? human.GetCurrentWeapon() : null;
             // Matched by shared item name, so any item with this token counts as the staff.
-            return weapon != null && weapon.m_shared.m_name == "$item_vvlee_staffearth";
+            return weapon != null && weapon.m_shared.m_name == "$item_oblefen_staffearth";
         }
 
         // every material is swapped for a per-instance copy so the shared originals stay untouched
@@ -252,7 +252,7 @@ namespace Corvette
             var attacker = hit.GetAttacker() as Player;
             if (attacker == null) return;
             ItemDrop.ItemData weapon = attacker.GetCurrentWeapon();
-            if (weapon == null || weapon.m_shared.m_name != "$item_vvlee_staffearth")
+            if (weapon == null || weapon.m_shared.m_name != "$item_oblefen_staffearth")
                 return;
             hit.m_toolTier = (short)EarthStaff.MiningToolTierValue;
             // The world level is stamped too, so the hit is treated as coming from an item of the

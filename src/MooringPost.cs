@@ -187,7 +187,6 @@ public class MooringPost : MonoBehaviour, Hoverable, Interactable
     {
         // A value of -1 means no threshold is saved, so nothing is restored twice.
         if(this.m_impact != null && this.m_impactMin >= 0) this.m_impact.m_minVelocity = this.m_impactMin;
-        this.m_impact = null!;
         this.m_impactMin = -1;
     }
     private void OnDestroy() => this.RestoreImpact();

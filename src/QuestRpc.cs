@@ -14,7 +14,7 @@ namespace Corvette
     {
         private const string Rpc = "OBLEFEN_QuestKill";
         private const string BossRpc = "OBLEFEN_BossSlain";
-        private static bool s_bossRpcRegistered;
+        private static ZRoutedRpc s_bossRpcRegistered;
 
         public static void Credit(Player attacker, string prefab, string bossQuestId)
         {
@@ -45,10 +45,11 @@ namespace Corvette
 
         public static void EnsureBossRpc()
         {
-            // The flag stops a second Register call for the same RPC name.
-            if (s_bossRpcRegistered || ZRoutedRpc.instance == null) return;
+            // Remembering the instance stops a second Register call for the same RPC name, and a
+            // new game session's instance gets its own.
+            if (s_bossRpcRegistered == ZRoutedRpc.instance || ZRoutedRpc.instance == null) return;
             ZRoutedRpc.instance.Register<string>(BossRpc, (sender, questId) => BossQuests.OnBossDied(null, questId));
-            s_bossRpcRegistered = true;
+            s_bossRpcRegistered = ZRoutedRpc.instance;
         }
 
         private static void Handle(Player player, string prefab, string bossQuestId)

@@ -58,7 +58,7 @@ public static class ShipWorkshopPatches
             CraftingStation current = Current(player);
             // A destroyed Unity object is non-null as a C# reference but false under Unity's bool
             // test; only that case gets past this line.
-            if (current == null || current) return;
+            if (ReferenceEquals(current, null) || current) return;
             Current(player) = null;
             ShipWorkshop workshop = ShipWorkshop.Nearest(player.transform.position);
             // The Unity test also rejects a workshop whose station object was itself destroyed.

@@ -481,7 +481,7 @@ namespace Corvette
                     double left = string.IsNullOrEmpty(start) ? total
                         : Math.Max(0, total - (now - double.Parse(start, System.Globalization.CultureInfo.InvariantCulture)));
                     lines.Add(Pets.Get(item, "oblefen_egg_name") + ": " +
-                              TimeSpan.FromSeconds(left).ToString(@"hh\:mm\:ss"));
+                              ((int)(left / 3600)).ToString("00") + TimeSpan.FromSeconds(left).ToString(@"\:mm\:ss"));
                 }
                 else if (Pets.IsCore(item) && Pets.Get(item, "oblefen_core_dead") == "1")
                 {

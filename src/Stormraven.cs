@@ -322,8 +322,8 @@ namespace Corvette
                 {
                     fx.SetActive(m_engine);
                 }
-                // The flame stretches the y axis but the change test reads z, which stays at 1.
-                if (m_engine && Mathf.Abs(fx.transform.localScale.z - flame) > 0.02f)
+                // The flame stretches the y axis.
+                if (m_engine && Mathf.Abs(fx.transform.localScale.y - flame) > 0.02f)
                 {
                     fx.transform.localScale = new Vector3(1f, flame, 1f);
                 }

@@ -1,0 +1,3 @@
+namespace BepInEx.Bootstrap;
+
+public class Chainloader { }

@@ -1,0 +1,3 @@
+namespace BepInEx.Logging;
+
+public class ManualLogSource { }

@@ -1,0 +1,4 @@
+namespace Jotunn.Configs;
+
+public class ConfigurationManagerAttributes { }
+public class RequirementConfig { }

@@ -1,0 +1,2 @@
+namespace Jotunn.Extensions;
+public static class Extensions { }

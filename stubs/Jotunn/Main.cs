@@ -1,0 +1,3 @@
+namespace Jotunn;
+
+public class Main { public const string ModGuid = "com.jotunn.jotunn"; }

@@ -1,0 +1,3 @@
+namespace TMPro;
+
+public class TextMeshProUGUI { }
