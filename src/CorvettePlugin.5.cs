@@ -54,6 +54,7 @@ namespace Corvette
             Safe("thermite", () => ThermiteBomb.Create(Logger));
             Safe("ship shield", () => ShipShield.Create(Logger));
             Safe("astartes shield", () => AstartesShield.Create(Logger));
+            Safe("shockwave", () => ShockFx.Create(Logger));
             Safe("wh40k arms", () => Wh40kArms.Create(Logger));
             Safe("sea drake", () => SeaDrake.Create(Logger));
             Safe("sea commands", PiratesCommand.Register);
