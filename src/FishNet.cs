@@ -228,7 +228,7 @@ namespace Corvette
                 LetPass(fish);
                 Vector3 at = fish.transform.position;
                 // Steer to the mouth first; once at the mouth or close in behind it, straight to the center.
-                Vector3 aim = Vector3.Distance(at, mouth) < 1.0f || (Vector3.Dot(transform.InverseTransformPoint(at), Vector3.forward) < 2.2f && Vector3.Distance(at, center) < 3.2f) ? center : mouth;
+                Vector3 aim = Vector3.Distance(at, mouth) < 1.0f || (Vector3.Dot(transform.InverseTransformPoint(at), Vector3.forward) < 2.4f && Vector3.Distance(at, center) < 3.2f) ? center : mouth;
                 // Within 1.8 m of the center the fish is caught; if the box or bait can't take it,
                 // it moves to the trapped list.
                 if (Vector3.Distance(at, center) < 1.8f)

@@ -299,15 +299,54 @@ public class Attack
         if (m_attackProjectile != null)
         {
             m_projectileAttackStarted = true;
-            while (m_projectileBurstsFired < m_projectileBursts) FireProjectileBurst();
+            // The first burst goes at once; later ones follow in Update.
+            Update(0f);
+            return;
         }
+        if (m_spawnOnTrigger == null) DoMeleeAttack();
         m_attackDone = true;
+    }
+
+    // As the game's attack update: one burst each m_burstInterval (a patch may change the timer) until all are out or
+    // the attack stops; a burst counts after it is fired, also when a patch skips it. The holder's FixedUpdate calls this.
+    public void Update(float dt)
+    {
+        if (m_attackDone || !m_projectileAttackStarted) return;
+        m_projectileFireTimer -= dt;
+        if (m_projectileFireTimer <= 0f && m_projectileBurstsFired < m_projectileBursts)
+        {
+            m_projectileFireTimer = m_burstInterval;
+            FireProjectileBurst();
+            m_projectileBurstsFired++;
+        }
+        if (m_projectileBurstsFired >= m_projectileBursts) m_attackDone = true;
+    }
+
+    // A melee swing: one hit on each destructible whose collider lies within the attack's range in front of the character.
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    public void DoMeleeAttack()
+    {
+        Transform t = m_character.transform;
+        Vector3 origin = t.position + Vector3.up * m_attackHeight;
+        HashSet<GameObject> struck = new HashSet<GameObject>();
+        foreach (Collider c in Physics.OverlapSphere(origin, m_attackRange))
+        {
+            Vector3 point = c.ClosestPoint(origin);
+            GameObject go = Projectile.FindHitObject(c);
+            IDestructible target = go ? go.GetComponent<IDestructible>() : null;
+            if (target == null || c.transform.IsChildOf(t) || Vector3.Dot(point - origin, t.forward) < 0f || !struck.Add(go)) continue;
+            HitData hit = CreateHit();
+            hit.m_point = point;
+            hit.m_dir = t.forward;
+            hit.m_hitCollider = c;
+            target.Damage(hit);
+            m_hitEffect.Create(point, Quaternion.identity);
+        }
     }
 
     [MethodImpl(MethodImplOptions.NoInlining)]
     public void FireProjectileBurst()
     {
-        m_projectileBurstsFired++;
         if (m_attackProjectile == null) return;
         Transform t = m_character.transform;
         Vector3 origin = t.position + Vector3.up * m_attackHeight + t.forward * m_attackOffset;

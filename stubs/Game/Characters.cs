@@ -72,6 +72,7 @@ public class Character : MonoBehaviour, IDestructible, Hoverable
         m_lastHit = hit;
         AddStaggerDamage(hit.m_damage.GetTotalStaggerDamage() * hit.m_staggerMultiplier, hit.m_dir);
         SetHealth(GetHealth() - hit.GetTotalDamage());
+        if (hit.m_statusEffectHash != 0) m_seman.AddStatusEffect(hit.m_statusEffectHash, true);
         if (GetHealth() <= 0f) OnDeath();
     }
 
@@ -151,6 +152,13 @@ public class Humanoid : Character
         m_visEquipment = GetComponent<VisEquipment>();
     }
 
+    // The game's attack update: a started attack's later bursts.
+    public override void FixedUpdate()
+    {
+        base.FixedUpdate();
+        m_currentAttack?.Update(Time.fixedDeltaTime);
+    }
+
     public Inventory GetInventory() => m_inventory;
 
     public ItemDrop.ItemData GetCurrentWeapon()
@@ -204,6 +212,8 @@ public class Humanoid : Character
             default: return false;
         }
         item.m_equipped = true;
+        if (this is Player player && item.m_shared.m_buildPieces != null) player.SetPlaceMode(item.m_shared.m_buildPieces);
+        if (m_visEquipment) m_visEquipment.SetWorn(item, true);
         if (triggerEquipEffects && item.m_shared.m_equipStatusEffect != null) m_seman.AddStatusEffect(item.m_shared.m_equipStatusEffect, true);
         UpdateSetEffect(item.m_shared);
         return true;
@@ -222,6 +232,8 @@ public class Humanoid : Character
         if (m_trinketItem == item) m_trinketItem = null;
         if (m_ammoItem == item) m_ammoItem = null;
         item.m_equipped = false;
+        if (this is Player player && item.m_shared.m_buildPieces != null) player.SetPlaceMode(null);
+        if (m_visEquipment) m_visEquipment.SetWorn(item, false);
         if (item.m_shared.m_equipStatusEffect != null) m_seman.RemoveStatusEffect(item.m_shared.m_equipStatusEffect.NameHash(), true);
         UpdateSetEffect(item.m_shared);
     }
@@ -267,7 +279,6 @@ public class Player : Humanoid
     public CraftingStation m_currentStation;
     public readonly HashSet<string> m_knownRecipes = new HashSet<string>();
     public readonly HashSet<string> m_knownMaterial = new HashSet<string>();
-    public readonly HashSet<string> m_knownPieces = new HashSet<string>();
     public long m_playerID = 1L;
     public string m_playerName = "Player";
     public readonly Skills m_skills = new Skills();
@@ -277,6 +288,7 @@ public class Player : Humanoid
     public override void Awake()
     {
         m_faction = Faction.Players;
+        m_removeRayMask = LayerMask.GetMask("Default", "static_solid", "Default_small", "piece", "piece_nonsolid", "terrain", "vehicle");
         base.Awake();
         s_players.Add(this);
         if (m_localPlayer == null) m_localPlayer = this;
@@ -294,6 +306,22 @@ public class Player : Humanoid
     {
         UpdateStations(Time.deltaTime);
         UpdateKnownRecipesList();
+    }
+
+    public override void FixedUpdate()
+    {
+        base.FixedUpdate();
+        UpdateFood(Time.fixedDeltaTime, false);
+    }
+
+    // The game's food update, as far as the max stats go: they follow the food totals.
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    private void UpdateFood(float dt, bool forceUpdate)
+    {
+        GetTotalFoodValue(out float hp, out float stamina, out float eitr);
+        SetMaxHealth(hp, true);
+        SetMaxStamina(stamina, true);
+        SetMaxEitr(eitr, true);
     }
 
     public static List<Player> GetAllPlayers() => s_players;
@@ -336,6 +364,8 @@ public class Player : Humanoid
         m_blocking = blockHold;
         if (attack) StartAttack(null, false);
         else if (secondaryAttack) StartAttack(null, true);
+        // Letting go ends a held attack that is still firing.
+        else if (!attackHold && !secondaryAttackHold && m_currentAttack != null && !m_currentAttack.IsDone()) m_currentAttack.Stop();
     }
 
     [MethodImpl(MethodImplOptions.NoInlining)]
@@ -394,7 +424,7 @@ public class Player : Humanoid
     public bool InIntro() => false;
     public bool IsEncumbered() => false;
     public bool InPlaceMode() => m_placeMode;
-    public void SetPlaceMode(PieceTable buildPieces) { m_buildPieces = buildPieces; m_placeMode = buildPieces != null; }
+    public void SetPlaceMode(PieceTable buildPieces) { m_buildPieces = buildPieces; m_placeMode = buildPieces != null; UpdateAvailablePiecesList(); }
     public PieceTable GetBuildTool() => m_buildPieces;
     public Piece GetHoveringPiece() => m_hoveringPiece;
     public void SetHover(GameObject hover) { m_hovering = hover; m_hoveringPiece = hover ? hover.GetComponentInParent<Piece>() : null; }
@@ -421,8 +451,8 @@ public class Player : Humanoid
     }
 
     public void AddKnownRecipe(Recipe recipe) => m_knownRecipes.Add(recipe.m_item.m_itemData.m_shared.m_name);
-    public void AddKnownPiece(Piece piece) => m_knownPieces.Add(piece.m_name);
-    public void UpdateAvailablePiecesList() { }
+    public void AddKnownPiece(Piece piece) => m_knownRecipes.Add(piece.m_name);
+    public void UpdateAvailablePiecesList() { if (m_buildPieces) m_buildPieces.UpdateAvailable(m_knownRecipes, this, false, false); }
 
     [MethodImpl(MethodImplOptions.NoInlining)]
     public void UpdateKnownRecipesList()
@@ -547,6 +577,25 @@ public class CharacterDrop : MonoBehaviour
 public class VisEquipment : MonoBehaviour
 {
     public GameObject m_rightItemInstance;
+    public readonly Dictionary<ItemDrop.ItemData, List<GameObject>> m_worn = new Dictionary<ItemDrop.ItemData, List<GameObject>>();
+
+    // Shows a worn piece as the game does: a helmet's "attach" child on the head, each "attach_<bone>" child on that bone.
+    public void SetWorn(ItemDrop.ItemData item, bool worn)
+    {
+        if (m_worn.TryGetValue(item, out List<GameObject> shown)) foreach (GameObject go in shown) Destroy(go);
+        m_worn.Remove(item);
+        if (!worn || item.m_dropPrefab == null) return;
+        shown = m_worn[item] = new List<GameObject>();
+        foreach (Transform child in item.m_dropPrefab.transform)
+        {
+            string bone = child.name.StartsWith("attach_") ? child.name.Substring(7) : child.name == "attach" && item.m_shared.m_itemType == ItemDrop.ItemData.ItemType.Helmet ? "Head" : null;
+            Transform joint = bone != null ? Utils.FindChild(transform, bone) : null;
+            if (joint == null) continue;
+            GameObject go = Instantiate(child.gameObject, joint, false);
+            go.SetActive(true);
+            shown.Add(go);
+        }
+    }
 }
 
 public class ZSyncAnimation : MonoBehaviour

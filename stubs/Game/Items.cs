@@ -295,7 +295,7 @@ public class Inventory
     }
 
     [MethodImpl(MethodImplOptions.NoInlining)]
-    public void Changed() => m_onChanged?.Invoke();
+    public void Changed(bool dropped = false, bool equipped = false) => m_onChanged?.Invoke();
 
     // Items are saved by their prefab name; Load finds the prefab again in ObjectDB.
     public void Save(ZPackage pkg)

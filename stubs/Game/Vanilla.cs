@@ -11,7 +11,7 @@ public static class VanillaPrefabs
     // arg is a child to add, the material of a skin, or the item a rock drops.
     private static readonly string[] s_table =
     {
-        "mat: Wood Stone Resin Coal Iron BlackMetal Blackwood CeramicPlate Eitr FineWood FlametalNew Gold SurtlingCore IronNails BronzeNails LinenThread Tar Crystal LeatherScraps MechanicalSpring BlackMarble BlackMetalScrap CopperOre CopperScrap ElderBark FlametalOre FlametalOreNew IronOre IronScrap LoxPelt SilverOre SilverScrap TinOre TrollHide WolfPelt YggdrasilWood RoundLog TrophyFader ChickenEgg RawMeat NeckTail BugMeat Bronze Copper Silver Tin Guck Ooze SulfurStone Barley Bloodbag Blueberries Carrot Chitin Cloudberry Feathers Flax Flint Grausten Honey Mushroom Needle Obsidian Raspberry Sap Turnip Entrails",
+        "mat: Wood Stone Resin Coal Iron BlackMetal Blackwood CeramicPlate Eitr FineWood FlametalNew Gold SurtlingCore IronNails BronzeNails LinenThread Tar Crystal LeatherScraps MechanicalSpring BlackMarble BlackMetalScrap CopperOre CopperScrap ElderBark FlametalOre FlametalOreNew IronOre IronScrap LoxPelt SilverOre SilverScrap TinOre TrollHide WolfPelt YggdrasilWood RoundLog TrophyFader ChickenEgg RawMeat NeckTail BugMeat Bronze Copper Silver Tin Guck Ooze SulfurStone Barley Bloodbag Blueberries Carrot Chitin Cloudberry Feathers Flax Flint Grausten Honey Mushroom Needle Obsidian Raspberry Sap Turnip Entrails Amber Ruby Coins DeerHide Chain",
         "food: MeadTasty MeadFrostResist MeadHealthMedium MeadPoisonResist MeadStaminaMedium CookedMeat FishWraps LoxPie SerpentStew SerpentMeatCooked NeckTailGrilled Sausages Potion_health_medium Potion_stamina_medium",
         "ammo: FishingBait",
         "bolt: BoltBlackmetal BoltBone BoltCarapace BoltIron TurretBolt TurretBoltWood",
@@ -49,7 +49,8 @@ public static class VanillaPrefabs
         "ship: VikingShip VikingShip_Ashlands",
         "terrain: digg_v3 digg_v2 digg raise_v2 raise",
         "fx: sfx_arbalest_fire sfx_catapult_shoot sfx_firestaff_launch sfx_sledge_iron_hit vfx_sledge_iron_hit vfx_sledge_hit fx_sledge_hit",
-        "se: Burning Frost Lightning Poison Wet Rested Shelter"
+        "se: Burning Frost Lightning Poison Wet Rested Shelter GP_Eikthyr GP_TheElder GP_Bonemass GP_Moder GP_Yagluth GP_Queen GP_Fader",
+        "recipe: IronNails/Iron/10 BronzeNails/Bronze/20"
     };
 
     private static readonly Dictionary<string, ItemDrop.ItemData.ItemType> s_itemTypes = new Dictionary<string, ItemDrop.ItemData.ItemType>
@@ -64,12 +65,14 @@ public static class VanillaPrefabs
     private static GameObject s_root;
     private static readonly List<GameObject> s_prefabs = new List<GameObject>();
     private static readonly List<StatusEffect> s_effects = new List<StatusEffect>();
+    private static readonly List<Recipe> s_recipes = new List<Recipe>();
 
     public static List<GameObject> All()
     {
         if (s_root) return s_prefabs;
         s_prefabs.Clear();
         s_effects.Clear();
+        s_recipes.Clear();
         s_root = new GameObject("_VanillaPrefabs");
         s_root.SetActive(false);
         PieceTable hammerTable = Child(s_root, "_HammerPieceTable").AddComponent<PieceTable>();
@@ -80,6 +83,7 @@ public static class VanillaPrefabs
             foreach (string name in parts[1].Split(' ', StringSplitOptions.RemoveEmptyEntries))
             {
                 if (kind[0] == "se") { s_effects.Add(Effect<StatusEffect>(name)); continue; }
+                if (kind[0] == "recipe") { s_recipes.Add(Recipe(name.Split('/'))); continue; }
                 GameObject go = Build(kind[0], kind.Length > 1 ? kind[1] : null, name);
                 s_prefabs.Add(go);
                 if (go.GetComponent<Piece>() && kind[0] != "ship" && kind[0] != "cart") hammerTable.m_pieces.Add(go);
@@ -87,6 +91,23 @@ public static class VanillaPrefabs
             }
         }
         return s_prefabs;
+    }
+
+    // The vanilla recipes src reads, "item/resource/amount": amount items from one resource.
+    public static List<Recipe> Recipes()
+    {
+        All();
+        return s_recipes;
+    }
+
+    private static Recipe Recipe(string[] spec)
+    {
+        Recipe recipe = ScriptableObject.CreateInstance<Recipe>();
+        recipe.name = "Recipe_" + spec[0];
+        recipe.m_item = s_prefabs.Find(p => p.name == spec[0]).GetComponent<ItemDrop>();
+        recipe.m_amount = int.Parse(spec[2]);
+        recipe.m_resources = new[] { new Piece.Requirement { m_resItem = s_prefabs.Find(p => p.name == spec[1]).GetComponent<ItemDrop>(), m_amount = 1 } };
+        return recipe;
     }
 
     public static List<StatusEffect> StatusEffects()
@@ -140,9 +161,13 @@ public static class VanillaPrefabs
                 shared.m_attack.m_attackProjectile = projectile;
                 s_prefabs.Add(projectile);
             }
+            if (kind is "weapon" or "twohand") Weapon(shared, name);
+            // The model the hand shows, under the child the game names "attach".
+            if (kind is "weapon" or "twohand") Child(go, "attach");
+            if (kind == "bolt") shared.m_ammoType = name.StartsWith("Turret") ? "$ammo_turretbolt" : "$ammo_bolts";
             if (name == "StaffShield") shared.m_attackStatusEffect = Effect<SE_Shield>("Staff_shield");
             if (kind == "cape") shared.m_equipStatusEffect = Effect<SE_Stats>("SetEffect_FeatherCape");
-            if (kind == "fish") go.AddComponent<Fish>();
+            if (kind == "fish") { go.AddComponent<Fish>(); go.AddComponent<Rigidbody>(); }
             return go;
         }
         switch (kind)
@@ -150,6 +175,7 @@ public static class VanillaPrefabs
             case "creature":
             case "boss":
             case "player":
+                go.layer = LayerMask.NameToLayer("character");
                 go.AddComponent<ZNetView>();
                 go.AddComponent<Rigidbody>();
                 go.AddComponent<CapsuleCollider>();
@@ -161,7 +187,13 @@ public static class VanillaPrefabs
                     go.AddComponent<MonsterAI>();
                     go.AddComponent<CharacterDrop>();
                 }
-                else Skeleton(go);
+                else
+                {
+                    Skeleton(go);
+                    go.AddComponent<VisEquipment>();
+                    Bone(go, "EyePos", 0f, 1.6f);
+                    ((Player)character).m_eye = Child(go, "EyePos").transform;
+                }
                 break;
             case "ship":
                 Ship(go, lower);
@@ -174,6 +206,7 @@ public static class VanillaPrefabs
                 break;
             case "rock":
                 go.AddComponent<ZNetView>();
+                go.AddComponent<BoxCollider>();
                 go.AddComponent<MineRock5>().m_dropItems.m_drops.Add(new DropTable.DropData { m_item = s_prefabs.Find(p => p.name == arg), m_stackMin = 1, m_stackMax = 1, m_weight = 1f });
                 break;
             case "terrain":
@@ -195,7 +228,11 @@ public static class VanillaPrefabs
                 if (kind == "incinerator") go.AddComponent<Incinerator>();
                 if (kind == "turret")
                 {
-                    go.AddComponent<Turret>();
+                    // A ballista: a bolt magazine and the bolts it takes.
+                    Turret turret = go.AddComponent<Turret>();
+                    turret.m_maxAmmo = 40;
+                    foreach (string bolt in new[] { "TurretBolt", "TurretBoltWood" })
+                        turret.m_allowedAmmo.Add(new Turret.AmmoType { m_ammo = s_prefabs.Find(p => p.name == bolt).GetComponent<ItemDrop>() });
                     Child(go, "New");
                     Child(go, "PlayerBase").AddComponent<EffectArea>();
                 }
@@ -214,6 +251,19 @@ public static class VanillaPrefabs
                 break;
         }
         return go;
+    }
+
+    // A melee weapon's skill and damage by its family (the name's start); two-handers get an effect on their secondary swing.
+    private static void Weapon(ItemDrop.ItemData.SharedData shared, string name)
+    {
+        shared.m_skillType = name.StartsWith("Axe") ? Skills.SkillType.Axes : name.StartsWith("Mace") || name.StartsWith("Sledge") ? Skills.SkillType.Clubs
+            : name.StartsWith("Spear") ? Skills.SkillType.Spears : name.StartsWith("Atgeir") ? Skills.SkillType.Polearms : name.StartsWith("Fist") ? Skills.SkillType.Unarmed : Skills.SkillType.Swords;
+        if (shared.m_skillType == Skills.SkillType.Clubs) shared.m_damages.m_blunt = 50f;
+        else if (shared.m_skillType == Skills.SkillType.Spears) shared.m_damages.m_pierce = 50f;
+        else shared.m_damages.m_slash = 50f;
+        if (shared.m_skillType == Skills.SkillType.Axes) shared.m_damages.m_chop = 50f;
+        if (shared.m_itemType == ItemDrop.ItemData.ItemType.TwoHandedWeapon)
+            shared.m_secondaryAttack.m_triggerEffect.m_effectPrefabs = new[] { new EffectList.EffectData { m_prefab = Child(s_root, "fx_" + name + "_secondary") } };
     }
 
     private static void Piece(GameObject go, string lower)
@@ -362,6 +412,7 @@ public class ObjectDB : MonoBehaviour
         instance = this;
         foreach (GameObject prefab in VanillaPrefabs.All()) if (prefab.GetComponent<ItemDrop>() && !m_items.Contains(prefab)) m_items.Add(prefab);
         foreach (StatusEffect se in VanillaPrefabs.StatusEffects()) if (!m_StatusEffects.Contains(se)) m_StatusEffects.Add(se);
+        foreach (Recipe recipe in VanillaPrefabs.Recipes()) if (!m_recipes.Contains(recipe)) m_recipes.Add(recipe);
         UpdateRegisters();
     }
 

@@ -379,9 +379,10 @@ public class Smelter : MonoBehaviour
     [MethodImpl(MethodImplOptions.NoInlining)]
     private bool OnAddFuel(Switch sw, Humanoid user, ItemDrop.ItemData item)
     {
-        item ??= m_fuelItem ? user.GetInventory().GetItem(m_fuelItem.m_itemData.m_shared.m_name) : null;
-        if (item == null) return false;
-        user.GetInventory().RemoveItem(item, 1);
+        // As the game: the fuel is checked and taken by its name.
+        string fuel = m_fuelItem ? m_fuelItem.m_itemData.m_shared.m_name : "";
+        if ((item != null && item.m_shared.m_name != fuel) || !user.GetInventory().HaveItem(fuel)) return false;
+        user.GetInventory().RemoveItem(fuel, 1);
         if (m_nview && m_nview.IsValid()) m_nview.GetZDO().Set(ZDOVars.s_fuel, m_nview.GetZDO().GetFloat(ZDOVars.s_fuel) + 1f);
         return true;
     }

@@ -73,8 +73,9 @@ public class Ship : MonoBehaviour, IMonoUpdater
         else if (dir.z < -0.5f) Backward();
     }
 
-    public void Forward() => m_speed = m_speed == Speed.Back ? Speed.Stop : m_speed == Speed.Full ? Speed.Full : m_speed + 1;
-    public void Backward() => m_speed = m_speed == Speed.Stop ? Speed.Back : m_speed == Speed.Back ? Speed.Back : m_speed - 1;
+    // Speed runs Back, Stop, Slow, Half, Full; the enum lists Back after Stop.
+    public void Forward() => m_speed = m_speed == Speed.Back ? Speed.Stop : m_speed == Speed.Stop ? Speed.Slow : m_speed == Speed.Full ? Speed.Full : m_speed + 1;
+    public void Backward() => m_speed = m_speed == Speed.Stop || m_speed == Speed.Back ? Speed.Back : m_speed == Speed.Slow ? Speed.Stop : m_speed - 1;
     public Speed GetSpeedSetting() => m_speed;
 
     // Aboard: listed, at the helm, or within the float collider's footprint up to 10 m above it.

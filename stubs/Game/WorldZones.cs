@@ -167,5 +167,7 @@ public class LightLod : MonoBehaviour
 public class DLCMan
 {
     public static DLCMan instance = new DLCMan();
-    public bool IsDLCInstalled(string name) => true;
+    // A store stand-in answers unpaid: no DLC is owned unless a test's own call adds it here.
+    public readonly System.Collections.Generic.HashSet<string> m_owned = new();
+    public bool IsDLCInstalled(string name) => m_owned.Contains(name);
 }

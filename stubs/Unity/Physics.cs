@@ -173,12 +173,13 @@ public static class Physics
     public static int OverlapSphereNonAlloc(Vector3 position, float radius, Collider[] results, int layerMask = -1, QueryTriggerInteraction queryTriggerInteraction = Global) =>
         Fill(OverlapSphere(position, radius, layerMask, queryTriggerInteraction), results);
 
-    // The capsule is checked at nine points along its axis.
+    // The capsule is checked at points along its axis, at least nine and no further apart than its radius.
     public static Collider[] OverlapCapsule(Vector3 point0, Vector3 point1, float radius, int layerMask = -1, QueryTriggerInteraction queryTriggerInteraction = Global) =>
         Colliders(layerMask, queryTriggerInteraction).Where(c =>
         {
             var b = c.bounds;
-            return Enumerable.Range(0, 9).Any(i => b.SqrDistance(point0 + (point1 - point0) * (i / 8f)) <= radius * radius);
+            int n = Math.Max(8, (int)Math.Ceiling((point1 - point0).magnitude / Math.Max(radius, 0.01f)));
+            return Enumerable.Range(0, n + 1).Any(i => b.SqrDistance(point0 + (point1 - point0) * (i / (float)n)) <= radius * radius);
         }).ToArray();
 
     public static int OverlapCapsuleNonAlloc(Vector3 point0, Vector3 point1, float radius, Collider[] results, int layerMask = -1, QueryTriggerInteraction queryTriggerInteraction = Global) =>

@@ -1,0 +1,228 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using BepInEx.Configuration;
+using Corvette.Example;
+using UnityEngine;
+using Xunit;
+using Object = UnityEngine.Object;
+
+namespace Corvette.Tests;
+
+// Jobs 29-31: the bolter, Gungnir and the earth staff (and issue 12 item 1), in the world region x = 6000.
+public class RangedTests : IDisposable
+{
+    private static readonly Vector3 Region = new Vector3(6000f, 0f, 0f);
+    private readonly List<Action> m_undo = new List<Action>();
+
+    public void Dispose()
+    {
+        Player p = Host.Player;
+        p.m_currentAttack = null;
+        foreach (GameObject go in Object.FindObjectsOfType<GameObject>())
+            if (go && go.transform.parent == null && go != p.gameObject && Mathf.Abs(go.transform.position.x - Region.x) < 500f) Object.DestroyImmediate(go);
+        for (int i = m_undo.Count - 1; i >= 0; i--) m_undo[i]();
+    }
+
+    private void Set<T>(ConfigEntry<T> entry, T value)
+    {
+        T old = entry.Value;
+        m_undo.Add(() => entry.Value = old);
+        entry.Value = value;
+    }
+
+    // The player in this region facing +z, carrying and wearing nothing, with no throw cooldown running.
+    private static Player Ready()
+    {
+        Player p = Host.Boot();
+        p.m_currentAttack = null;
+        foreach (ItemDrop.ItemData i in new[] { p.m_rightItem, p.m_leftItem, p.m_chestItem, p.m_legItem, p.m_helmetItem, p.m_shoulderItem, p.m_utilityItem, p.m_trinketItem, p.m_ammoItem })
+            p.UnequipItem(i);
+        p.GetInventory().RemoveAll();
+        p.transform.position = Region;
+        p.transform.rotation = Quaternion.identity;
+        Object.DestroyImmediate(p.GetComponent<Gungnir.State>());
+        return p;
+    }
+
+    private static ItemDrop.ItemData Hold(Player p, string prefab)
+    {
+        ItemDrop.ItemData item = p.GetInventory().AddItem(ObjectDB.instance.GetItemPrefab(prefab), 1);
+        p.EquipItem(item);
+        return item;
+    }
+
+    private static void Controls(Player p, bool attack, bool hold, bool secondary = false, bool secondaryHold = false, bool block = false) =>
+        p.SetControls(Vector3.zero, attack, hold, secondary, secondaryHold, block, block, false, false, false, false);
+
+    private static GameObject Place(string prefab, Vector3 offset) =>
+        Object.Instantiate(ZNetScene.instance.GetPrefab(prefab), Region + offset, Quaternion.identity);
+
+    private static Humanoid Creature(Vector3 offset, bool tamed = false)
+    {
+        Humanoid c = Place("Greydwarf", offset).GetComponent<Humanoid>();
+        c.SetMaxHealth(100000f);
+        c.SetHealth(100000f);
+        c.SetTamed(tamed);
+        return c;
+    }
+
+    private static float Lost(Character c) => c.GetMaxHealth() - c.GetHealth();
+
+    private static GameObject Wall(Vector3 offset, Vector3 size)
+    {
+        GameObject go = new GameObject("t6_wall");
+        go.transform.position = Region + offset;
+        go.AddComponent<BoxCollider>().size = size;
+        return go;
+    }
+
+    private static int Shots(string prefab) => Object.FindObjectsOfType<Projectile>().Count(x => x.name.StartsWith(prefab));
+
+    // Job 29: held fire shoots shells from the inventory one by one, BurstPause after every third instead of the
+    // burst interval (0.2 s); letting go stops it.
+    [Theory]
+    [InlineData(0.6f, 3)]
+    [InlineData(0f, 6)]
+    public void BolterFiresInventoryShellsPausingAfterEveryThird(float pause, int shots)
+    {
+        Player p = Ready();
+        Set(CorvettePlugin.BolterBurstPause, pause);
+        p.GetInventory().AddItem(ObjectDB.instance.GetItemPrefab("OBLEFEN_Bolt_Iron"), 10);
+        Hold(p, Bolter.ItemName);
+        Controls(p, true, true);
+        for (int i = 0; i < 45; i++)
+        {
+            Frame.Step(0.02f);
+            Controls(p, false, true);
+        }
+        Assert.Equal(shots, Shots(Bolter.ProjectileName));
+        Controls(p, false, false);
+        Frame.Run(50, 0.02f);
+        Assert.Equal(shots, Shots(Bolter.ProjectileName));
+        Assert.Equal(10 - shots, p.GetInventory().CountItems("$item_oblefen_bolt_iron"));
+    }
+
+    // Without shells the bolter holds fire and says so.
+    [Fact]
+    public void BolterWithoutShellsHoldsFireAndSaysSo()
+    {
+        Player p = Ready();
+        new GameObject("MessageHud").AddComponent<MessageHud>().transform.position = Region;
+        Hold(p, Bolter.ItemName);
+        Controls(p, true, true);
+        Frame.Run(10, 0.02f);
+        Controls(p, false, false);
+        Assert.Equal(0, Shots(Bolter.ProjectileName));
+        Assert.Equal(Localization.instance.Localize("$oblefen_bolter_noammo"), MessageHud.instance.m_lastMessage);
+    }
+
+    private static void Throw(Player p, float hold)
+    {
+        Controls(p, false, false, true, true);
+        for (int i = 0; i < Mathf.RoundToInt(hold / 0.02f); i++)
+        {
+            Frame.Step(0.02f);
+            Controls(p, false, false, false, true);
+        }
+        Controls(p, false, false);
+    }
+
+    // Job 30: a charged throw hits and paralyses what stands along the line (not the tamed or what stands aside),
+    // the head lands where the line meets the wall and flies back; the cooldown then holds the next throw.
+    [Fact]
+    public void GungnirThrowHitsTheLineParalysesAndReturns()
+    {
+        Player p = Ready();
+        Hold(p, Gungnir.ItemName);
+        Wall(new Vector3(0f, 1.6f, 20f), new Vector3(8f, 8f, 1f));
+        Humanoid onLine = Creature(new Vector3(0f, 1f, 10f)), tamed = Creature(new Vector3(0.5f, 1f, 14f), true), aside = Creature(new Vector3(8f, 1f, 10f));
+        Throw(p, 2.5f);
+        Assert.True(Lost(onLine) > 1f);
+        Assert.True(onLine.GetSEMan().HaveStatusEffect(Gungnir.ParalyzeName.GetStableHashCode()));
+        Assert.Equal(0f, Lost(tamed));
+        Assert.Equal(0f, Lost(aside));
+        Gungnir.Flight head = Object.FindObjectOfType<Gungnir.Flight>();
+        Frame.Run(50, 0.02f);
+        Assert.Equal(Region.z + 19.5f, head.transform.position.z, 1);
+        Frame.Run(200, 0.02f);
+        Assert.True(head == null);
+        float lost = Lost(onLine);
+        Throw(p, 0.5f);
+        Assert.Equal(lost, Lost(onLine));
+        Assert.Null(Object.FindObjectOfType<Gungnir.Flight>());
+    }
+
+    // The throw's damage ramps from 1 to ChargeMultiplier over ChargeSeconds of holding, then stays.
+    [Fact]
+    public void GungnirChargeRampsTheDamage()
+    {
+        Player p = Ready();
+        Set(CorvettePlugin.GungnirCooldown, 0f);
+        Hold(p, Gungnir.ItemName);
+        Humanoid target = Creature(new Vector3(0f, 1f, 10f));
+        float[] dealt = new[] { 0f, 1f, 3f }.Select(hold =>
+        {
+            float before = Lost(target);
+            Throw(p, hold);
+            return Lost(target) - before - 1f; // less the shock's 1 lightning
+        }).ToArray();
+        Assert.Equal(1.5f, dealt[1] / dealt[0], 2);
+        Assert.Equal(CorvettePlugin.GungnirChargeMult.Value, dealt[2] / dealt[0], 2);
+    }
+
+    // Job 31 and issue 12 item 1: the staff shows its translated name and is a click-fire weapon; a click throws
+    // the yellow orb, which digs where it lands, and block throws the red one, which raises the ground.
+    [Fact]
+    public void EarthStaffClickDigsAndBlockRaises()
+    {
+        Player p = Ready();
+        ItemDrop.ItemData staff = Hold(p, EarthStaff.ItemName);
+        Assert.Equal("Earth Staff", Localization.instance.Localize(staff.m_shared.m_name));
+        Assert.Contains(staff.m_shared.m_name, CorvettePlugin.ClickFireWeapons);
+        Wall(new Vector3(0f, 0.6f, 4f), new Vector3(6f, 6f, 1f));
+        Controls(p, true, true);
+        Controls(p, false, false);
+        Frame.Run(30, 0.02f);
+        Controls(p, false, false, block: true);
+        Controls(p, false, false);
+        Frame.Run(30, 0.02f);
+        string[] ops = Object.FindObjectsOfType<TerrainOp>().Where(o => (o.transform.position - Region).magnitude < 5f).Select(o => o.name).OrderBy(n => n).ToArray();
+        Assert.Equal(new[] { "digg_v3(Clone)", "raise_v2(Clone)" }, ops);
+    }
+
+    // The yellow orb breaks ore rock with its pickaxe damage; the red one leaves it; neither hurts a creature.
+    [Theory]
+    [InlineData(false, "rock4_copper", true)]
+    [InlineData(true, "rock4_copper", false)]
+    [InlineData(false, "Greydwarf", false)]
+    public void EarthOrbsOnlyMineRock(bool block, string target, bool harmed)
+    {
+        Player p = Ready();
+        Hold(p, EarthStaff.ItemName);
+        GameObject go = Place(target, new Vector3(0f, 0.6f, 3f));
+        Controls(p, !block, !block, block: block);
+        Controls(p, false, false);
+        Frame.Run(30, 0.02f);
+        Character c = go ? go.GetComponent<Character>() : null;
+        Assert.Equal(harmed, c != null ? Lost(c) > 0f : go == null);
+    }
+
+    // A tierless ranged pickaxe hit mines at the staff's tier only while the earth staff is held.
+    [Theory]
+    [InlineData(EarthStaff.ItemName, true)]
+    [InlineData("StaffFireball", false)]
+    public void StaffLendsItsMiningTierToTierlessRangedHits(string weapon, bool broken)
+    {
+        Player p = Ready();
+        Hold(p, weapon);
+        MineRock5 rock = Place("rock4_copper", new Vector3(0f, 0f, 3f)).GetComponent<MineRock5>();
+        rock.m_minToolTier = 5;
+        HitData hit = new HitData { m_ranged = true };
+        hit.m_damage.m_pickaxe = 60f;
+        hit.SetAttacker(p);
+        rock.Damage(hit);
+        Frame.Step(0.02f);
+        Assert.Equal(broken, rock == null);
+    }
+}
