@@ -12,6 +12,8 @@ namespace Corvette.Tests;
 // pack. Everything happens around x = 5000.
 public class ArmourTests : IDisposable
 {
+    public ArmourTests() => Host.Boot();
+
     private static readonly Vector3 Spot = new Vector3(5000f, 0f, 0f);
     private static readonly string[] AstartesSet = { CorvettePlugin.AstartesHelmetName, CorvettePlugin.AstartesChestName, CorvettePlugin.AstartesLegsName };
     private static readonly string[] CustodesSet = { CorvettePlugin.CustodesHelmetName, CorvettePlugin.CustodesChestName, CorvettePlugin.CustodesLegsName };

@@ -11,6 +11,8 @@ namespace Corvette.Tests;
 // Pets and the chaos altar, and the sea threats (jobs 37-38).
 public class CreatureTests : IDisposable
 {
+    public CreatureTests() => Host.Boot();
+
     private static readonly Vector3 Spot = new Vector3(7000f, 0f, 1000f);
     private readonly List<GameObject> m_made = new List<GameObject>();
     private readonly List<Action> m_undo = new List<Action>();

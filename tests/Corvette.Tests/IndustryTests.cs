@@ -13,6 +13,8 @@ namespace Corvette.Tests;
 // Jobs 32-33: thermite charges, grenade and fragments; the industry stations, gelatin and shells. World region x = 6000.
 public class IndustryTests : IDisposable
 {
+    public IndustryTests() => Host.Boot();
+
     private static readonly Vector3 Region = new Vector3(6000f, 0f, 0f);
     private readonly List<Action> m_undo = new List<Action>();
 

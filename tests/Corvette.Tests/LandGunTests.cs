@@ -12,6 +12,8 @@ namespace Corvette.Tests;
 // Jobs 19-22: land cannons, swivel guns and eitr ammo, ballista reload, cannon shots felling trees.
 public class LandGunTests : System.IDisposable
 {
+    public LandGunTests() => Host.Boot();
+
     private static readonly Vector3 Origin = new Vector3(4000f, 0f, 0f);
     private const string RangeKey = "oblefen_cannon_range";
     private readonly List<GameObject> m_made = new List<GameObject>();

@@ -12,6 +12,8 @@ namespace Corvette.Tests;
 // storm shields). Everything happens around x = 5000, z = 40.
 public class MeleeTests : IDisposable
 {
+    public MeleeTests() => Host.Boot();
+
     private static readonly Vector3 Spot = new Vector3(5000f, 0f, 40f);
     private readonly List<GameObject> m_made = new List<GameObject>();
 

@@ -13,6 +13,8 @@ namespace Corvette.Tests;
 // The bounty board, quests, boss quests and boss powers, and the enchanting table (jobs 34-36).
 public class QuestTests : IDisposable
 {
+    public QuestTests() => Host.Boot();
+
     private static readonly Vector3 Spot = new Vector3(7000f, 0f, 0f);
     private readonly List<GameObject> m_made = new List<GameObject>();
     private readonly List<Action> m_undo = new List<Action>();

@@ -12,6 +12,8 @@ namespace Corvette.Tests;
 // Jobs 29-31: the bolter, Gungnir and the earth staff (and issue 12 item 1), in the world region x = 6000.
 public class RangedTests : IDisposable
 {
+    public RangedTests() => Host.Boot();
+
     private static readonly Vector3 Region = new Vector3(6000f, 0f, 0f);
     private readonly List<Action> m_undo = new List<Action>();
 

@@ -11,6 +11,8 @@ namespace Corvette.Tests;
 // Issue 4: the cannon shell (CorvetteShell) and friendly-fire protection (job 7); region x = 1000.
 public class ShellTests
 {
+    public ShellTests() => Host.Boot();
+
     private static readonly Vector3 Gun = new Vector3(1000f, 0.5f, 200f);
     private static readonly Vector3 Target = new Vector3(1000f, 0f, 210f);
 
@@ -126,6 +128,7 @@ public class ShellTests
         Player player = Host.Boot();
         foreach (ItemDrop.ItemData item in new[] { player.m_rightItem, player.m_leftItem, player.m_chestItem, player.m_legItem, player.m_helmetItem, player.m_shoulderItem, player.m_utilityItem })
             player.UnequipItem(item);
+        foreach (StatusEffect se in player.GetSEMan().m_statusEffects.ToList()) player.GetSEMan().RemoveStatusEffect(se.NameHash(), true);
         player.transform.position = new Vector3(1000f, 0f, 150f);
         player.SetHealth(player.GetMaxHealth());
         return player;

@@ -184,10 +184,10 @@ public class VehicleTests : IDisposable
         for (int f = 1; f < frames; f++) {
             foreach (var kv in seen) if (!kv.Key) log.AppendLine("frame " + f + " t " + Time.time + " gone " + kv.Value);
             foreach (var k in seen.Keys.Where(k => !k).ToList()) seen.Remove(k);
-            foreach (var sh in Object.FindObjectsOfType<CorvetteShell>().Where(x => x.Ship == go.transform)) seen[sh] = sh.transform.position + " ttl " + sh.GetComponent<Projectile>().m_ttl + " hit " + sh.GetComponent<Projectile>().m_didHit;
+            foreach (var sh in Object.FindObjectsOfType<CorvetteShell>().Where(x => x.Ship == go.transform)) { var pr = sh.GetComponent<Projectile>(); Physics.Raycast(sh.transform.position, pr.m_vel.normalized, out RaycastHit rh, pr.m_vel.magnitude * 0.02f); seen[sh] = sh.transform.position + " ttl " + pr.m_ttl + " ahead " + (rh.collider ? rh.collider.transform.root.name + "/" + rh.collider.name + " " + rh.collider.bounds : "-"); }
             Frame.Run(1);
         }
-        if (Shots(go) != shots) System.IO.File.WriteAllText("/tmp/t3s/dbg.txt", log.ToString());
+        if (Shots(go) != shots) System.IO.File.AppendAllText("/tmp/t3s/dbg.txt", log.ToString() + "----\n");
         Assert.Equal(shots, Shots(go));
         Assert.Equal(2, Count(Hold(go), ammo));
     }

@@ -14,6 +14,8 @@ namespace Corvette.Tests;
 // quick stash and extra cost slots) and the rules they rest on, worked at x = 8000.
 public class WorldRuleTests : IDisposable
 {
+    public WorldRuleTests() => Host.Boot();
+
     private readonly List<GameObject> m_made = new List<GameObject>();
     private readonly List<Action> m_undo = new List<Action>();
 
