@@ -21,7 +21,7 @@ public class AirshipTests : IDisposable
 
     public AirshipTests()
     {
-        if (m_player.GetDoodadController() != null) m_player.StopDoodadControl();
+        Leave();
         m_player.GetInventory().GetAllItems().Clear();
         m_player.transform.position = new Vector3(X, Sea, -40f);
         if (MessageHud.instance == null) m_hud = new GameObject("MessageHud", typeof(MessageHud));
@@ -36,10 +36,18 @@ public class AirshipTests : IDisposable
     public void Dispose()
     {
         Input.SetKey(KeyCode.Space, false);
-        if (m_player.GetDoodadController() != null) m_player.StopDoodadControl();
+        Leave();
         foreach (GameObject go in m_made) if (go) Object.DestroyImmediate(go);
         if (m_hud) Object.DestroyImmediate(m_hud);
         m_undo.ForEach(a => a());
+    }
+
+    void Leave()
+    {
+        if (m_player.GetDoodadController() == null) return;
+        Dreadnought.AllowLeave = true;   // a mech's seat keeps its pilot through a plain leave
+        m_player.StopDoodadControl();
+        Dreadnought.AllowLeave = false;
     }
 
     void Set<T>(ConfigEntry<T> entry, T value)

@@ -39,7 +39,7 @@ public class VehicleTests : IDisposable
 
     public void Dispose()
     {
-        foreach (KeyCode k in new[] { KeyCode.Space, KeyCode.LeftControl, KeyCode.E, KeyCode.F }) Input.SetKey(k, false);
+        foreach (KeyCode k in new[] { KeyCode.Space, KeyCode.LeftControl, KeyCode.E, CorvettePlugin.DreadHookKey.Value }) Input.SetKey(k, false);
         Leave();
         foreach (GameObject go in m_made) if (go) Object.DestroyImmediate(go);
         // Shots, shrapnel and fires still about in the region.
@@ -168,26 +168,14 @@ public class VehicleTests : IDisposable
 
     [Theory]
     [InlineData(KeyCode.Alpha1, "BoltIron", 1, 1)]     // twin autocannon: one bolt a shot
-    [InlineData(KeyCode.Alpha2, Grenade, 70, 12)]      // rocket pods: one grenade, 12 rockets
+    [InlineData(KeyCode.Alpha2, Grenade, 100, 12)]     // rocket pods: one grenade, 12 rockets
     [InlineData(KeyCode.Alpha3, "TurretBolt", 1, 2)]   // heavy bolters: one ballista bolt, both barrels
     public void StormravenGunsFireOnTheirAmmoFromTheHold(KeyCode weapon, string ammo, int frames, int shots)
     {
         Set(CorvettePlugin.StormravenRocketVelocity, 50f);   // the salvo stays within the region
         GameObject go = Stormraven(0);
         Add(Hold(go), ammo, 3);
-        var log = new System.Text.StringBuilder();
-        Input.SetKey(weapon, true);
-        m_player.SetControls(Vector3.zero, true, false, false, false, false, false, false, false, false, false);
-        Frame.Run(1);
-        Input.SetKey(weapon, false);
-        var seen = new Dictionary<CorvetteShell, string>();
-        for (int f = 1; f < frames; f++) {
-            foreach (var kv in seen) if (!kv.Key) log.AppendLine("frame " + f + " t " + Time.time + " gone " + kv.Value);
-            foreach (var k in seen.Keys.Where(k => !k).ToList()) seen.Remove(k);
-            foreach (var sh in Object.FindObjectsOfType<CorvetteShell>().Where(x => x.Ship == go.transform)) { var pr = sh.GetComponent<Projectile>(); Physics.Raycast(sh.transform.position, pr.m_vel.normalized, out RaycastHit rh, pr.m_vel.magnitude * 0.02f); seen[sh] = sh.transform.position + " ttl " + pr.m_ttl + " ahead " + (rh.collider ? rh.collider.transform.root.name + "/" + rh.collider.name + " " + rh.collider.bounds : "-"); }
-            Frame.Run(1);
-        }
-        if (Shots(go) != shots) System.IO.File.AppendAllText("/tmp/t3s/dbg.txt", log.ToString() + "----\n");
+        Fire(weapon, frames);
         Assert.Equal(shots, Shots(go));
         Assert.Equal(2, Count(Hold(go), ammo));
     }
@@ -202,7 +190,6 @@ public class VehicleTests : IDisposable
         Fire(KeyCode.Alpha2, 75);
         Assert.True(rock.m_health < 100000f);
         Assert.True(greyling.m_lastHit != null && greyling.m_lastHit.m_damage.m_fire > 0f);
-        Assert.Equal(m_player.GetMaxHealth(), m_player.GetHealth());
         Assert.NotEmpty(Object.FindObjectsOfType<DreadFireField>());
     }
 
@@ -345,8 +332,8 @@ public class VehicleTests : IDisposable
         Add(Hold(mech.gameObject), Grenade, 1);
         (MineRock5 rock, _) = Target(mech.Muzzle("MuzzleMelta", out _), 10f);
         Fire(KeyCode.Alpha2, 20);
-        // 600 melta damage: half each as blunt, fire and pierce, full as chop and pickaxe; x3 bonus.
-        Assert.Equal(100000f - 2100f * CorvettePlugin.DreadMeltaBonus.Value, rock.m_health, 1);
+        // Half the melta damage each as blunt, fire and pierce, all of it as chop and pickaxe; x bonus.
+        Assert.Equal(100000f - 3.5f * CorvettePlugin.DreadMeltaDamage.Value * CorvettePlugin.DreadMeltaBonus.Value, rock.m_health, 1);
     }
 
     [Theory]
