@@ -479,9 +479,15 @@ namespace Corvette
             if (guardSource != null)
             {
                 SE_Shield guard = UnityEngine.Object.Instantiate(guardSource);
-                guard.name = "OBLEFEN_SpearGuard"; guard.m_name = "$oblefen_spear_guard"; guard.m_tooltip = "$oblefen_spear_guard_desc";
-                guard.m_ttl = 0f; guard.m_ttlPerItemLevel = 0; guard.m_levelUpSkillOnBreak = Skills.SkillType.None;
-                guard.m_absorbDamage = SpearGuardAbsorb.Value; guard.m_absorbDamagePerSkillLevel = 0f; guard.m_absorbDamageWorldLevel = 0f;
+                guard.name = "OBLEFEN_SpearGuard";
+                guard.m_name = "$oblefen_spear_guard";
+                guard.m_tooltip = "$oblefen_spear_guard_desc";
+                guard.m_ttl = 0f;
+                guard.m_ttlPerItemLevel = 0;
+                guard.m_levelUpSkillOnBreak = Skills.SkillType.None;
+                guard.m_absorbDamage = SpearGuardAbsorb.Value;
+                guard.m_absorbDamagePerSkillLevel = 0f;
+                guard.m_absorbDamageWorldLevel = 0f;
                 ItemManager.Instance.AddStatusEffect(new CustomStatusEffect(guard, false));
                 SpearControlState.GuardHash = guard.NameHash();
             }
