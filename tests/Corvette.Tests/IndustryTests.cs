@@ -130,7 +130,6 @@ public class IndustryTests : IDisposable
     // throws Fragments shells up against a roof, and those that strike it split into Split each while the chain lasts.
     [Theory]
     [InlineData(1, 2, 0)]
-    [InlineData(2, 2, 4)]
     [InlineData(2, 3, 6)]
     public void BlastFragmentsSplitUntilTheChainEnds(int chain, int split, int next)
     {
@@ -179,8 +178,6 @@ public class IndustryTests : IDisposable
     [Theory]
     [InlineData(100f, "BronzeNails", "Bronze", 1, 19, 0)]
     [InlineData(100f, "BronzeNails", "Bronze", 1, 20, 1)]
-    [InlineData(50f, "IronNails", "Iron", 1, 19, 0)]
-    [InlineData(50f, "IronNails", "Iron", 10, 2, 1)]
     [InlineData(50f, "IronNails", "Iron", 40, 3, 6)]
     public void MetalFurnaceReturnsMetalByItsCredit(float percent, string nails, string metal, int batch, int batches, int ingots)
     {

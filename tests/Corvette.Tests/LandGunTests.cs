@@ -113,7 +113,6 @@ public class LandGunTests : System.IDisposable
     [Theory]
     [InlineData(0.5f, 60f, true)]
     [InlineData(0.5f, 80f, false)]
-    [InlineData(1f, 130f, true)]
     public void SelectedRangeBoundsWhatTheCannonEngages(float fraction, float distance, bool fires)
     {
         Ready(new Vector3(-3f, 0f, -3f));

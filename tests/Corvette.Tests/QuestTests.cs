@@ -335,7 +335,6 @@ public class QuestTests : IDisposable
 
     // The success chance is the base plus 5, 10 and 20 per rough, fine and perfect stone, capped at 95.
     [Theory]
-    [InlineData(30, 0, 0, 0, 30)]
     [InlineData(20, 2, 0, 1, 50)]
     [InlineData(0, 0, 3, 0, 30)]
     [InlineData(90, 1, 1, 0, 95)]

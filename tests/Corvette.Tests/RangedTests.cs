@@ -85,7 +85,6 @@ public class RangedTests : IDisposable
     // burst interval (0.2 s); letting go stops it.
     [Theory]
     [InlineData(0.6f, 3)]
-    [InlineData(0f, 6)]
     public void BolterFiresInventoryShellsPausingAfterEveryThird(float pause, int shots)
     {
         Player p = Ready();

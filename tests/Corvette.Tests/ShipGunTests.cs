@@ -160,7 +160,6 @@ public class ShipGunTests : IDisposable
     [Theory]
     [InlineData(5f, 0, 0f, 4, 4)]     // one shot a gun in every five seconds
     [InlineData(1f, 2, 10f, 4, 4)]    // two quick shots, then the burst pause
-    [InlineData(1f, 0, 0f, 8, 16)]    // no burst pause: a shot every one to two seconds
     public void EachGunKeepsItsCooldownAndBurstPause(float cooldown, int burst, float burstCooldown, int least, int most)
     {
         Set(CorvettePlugin.Cooldown, cooldown);

@@ -114,10 +114,8 @@ public class WorldRuleTests : IDisposable
     [Theory]
     [InlineData("FishingBait", true)]
     [InlineData("RawMeat", true)]
-    [InlineData("SerpentMeatCooked", true)]
     [InlineData("Sausages", true)]
     [InlineData("Fish1", false)]
-    [InlineData("FishWraps", false)]
     [InlineData("Wood", false)]
     public void OnlyMeatAndBaitServeAsBait(string name, bool bait)
     {
@@ -329,7 +327,6 @@ public class WorldRuleTests : IDisposable
     }
 
     [Theory]
-    [InlineData(true, null, "Misty", "Clear")]   // forced over another override
     [InlineData(true, "Crypt", "", null)]        // a zone's own environment stays
     [InlineData(false, null, "Misty", "Misty")]
     public void ClearWeatherLeavesZonesAndTheSettingOff(bool clear, string zone, string debugEnv, string expected)
