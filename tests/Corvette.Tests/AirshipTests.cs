@@ -1,11 +1,3 @@
-using System;
-using System.Collections.Generic;
-using BepInEx.Configuration;
-using Corvette.Example;
-using UnityEngine;
-using Xunit;
-using Object = UnityEngine.Object;
-
 namespace Corvette.Tests;
 
 // Airships, the mooring post and vehicle paint, played in the region x = 3000. The stand-in
@@ -27,48 +19,25 @@ public class AirshipTests : IDisposable
         if (MessageHud.instance == null) m_hud = new GameObject("MessageHud", typeof(MessageHud));
         MessageHud.instance.m_lastMessage = "";
         Set(CorvettePlugin.SeaThreatsEnabled, false);   // no pirates coming for a player afloat
-        // No window open that takes the keys away from the game.
-        if (InventoryGui.IsVisible()) InventoryGui.instance.Hide();
-        if (global::Console.IsVisible()) global::Console.instance.m_visible = false;
-        if (Chat.instance) Chat.instance.m_focus = false;
+        CloseWindows();
     }
 
     public void Dispose()
     {
         Input.SetKey(KeyCode.Space, false);
         Leave();
-        foreach (GameObject go in m_made) if (go) Object.DestroyImmediate(go);
+        DestroyAll(m_made);
         if (m_hud) Object.DestroyImmediate(m_hud);
         m_undo.ForEach(a => a());
     }
 
-    void Leave()
-    {
-        if (m_player.GetDoodadController() == null) return;
-        Dreadnought.AllowLeave = true;   // a mech's seat keeps its pilot through a plain leave
-        m_player.StopDoodadControl();
-        Dreadnought.AllowLeave = false;
-    }
+    void Leave() => Shared.Leave(m_player);
 
-    void Set<T>(ConfigEntry<T> entry, T value)
-    {
-        T old = entry.Value;
-        m_undo.Add(() => entry.Value = old);
-        entry.Value = value;
-    }
+    void Set<T>(ConfigEntry<T> entry, T value) => Shared.Set(m_undo, entry, value);
 
-    GameObject Place(string prefab, float y, float z = 0f)
-    {
-        GameObject go = Object.Instantiate(ZNetScene.instance.GetPrefab(prefab), new Vector3(X, y, z), Quaternion.identity);
-        m_made.Add(go);
-        return go;
-    }
+    GameObject Place(string prefab, float y, float z = 0f) => Shared.Place(m_made, prefab, new Vector3(X, y, z));
 
-    static string L(string text) => Localization.instance.Localize(text);
-    static string Shown => MessageHud.instance.m_lastMessage;
-    void AddItem(string name, int amount) => m_player.GetInventory().AddItem(ObjectDB.instance.GetItemPrefab(name), amount);
-    static void SetHealth(GameObject go, float percent) =>
-        go.GetComponent<ZNetView>().GetZDO().Set(ZDOVars.s_health, go.GetComponent<WearNTear>().m_health * percent / 100f);
+    void AddItem(string name, int amount) => Give(m_player, name, amount);
 
     void TakeHelm(GameObject go)
     {
@@ -213,8 +182,7 @@ public class AirshipTests : IDisposable
         GameObject rock = Place("rock4_copper", Sea + altitude, 12f);
         Collider collider = rock.AddComponent<BoxCollider>();
         // The physics engine's call on contact, which the stand-in does not simulate.
-        typeof(AirshipRam).GetMethod("OnCollisionEnter", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
-            .Invoke(go.GetComponent<AirshipRam>(), new object[] { new Collision { collider = collider } });
+        Collide(go.GetComponent<AirshipRam>(), collider);
         Assert.Equal(rams, rock.GetComponent<MineRock5>().m_health < 0f);
         Assert.Equal(rams ? 97f : 100f, go.GetComponent<WearNTear>().GetHealthPercentage() * 100f, 3);
     }

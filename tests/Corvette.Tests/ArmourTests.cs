@@ -1,11 +1,3 @@
-using System;
-using System.Collections.Generic;
-using System.Linq;
-using Corvette.Example;
-using UnityEngine;
-using Xunit;
-using Object = UnityEngine.Object;
-
 namespace Corvette.Tests;
 
 // Jobs 23-26: the Astartes set, the Custodes set and spear, the chapter paint cans and the jump
@@ -21,27 +13,11 @@ public class ArmourTests : IDisposable
 
     public void Dispose()
     {
-        foreach (GameObject go in m_made) Object.DestroyImmediate(go);
+        DestroyAll(m_made);
         Input.SetKey(KeyCode.Space, false);
         if (InventoryGui.instance) InventoryGui.instance.Hide();
         Strip(Host.Player).m_customData.Remove(ArmorPaint.DataKey);
         Host.Player.m_liquidLevel = -10000f;
-    }
-
-    // Takes off and drops everything, leaves any seat and build mode, and ends a charge.
-    private static Player Strip(Player p)
-    {
-        foreach (ItemDrop.ItemData i in p.GetInventory().GetAllItems().Concat(new[] { p.m_rightItem, p.m_leftItem, p.m_chestItem, p.m_legItem, p.m_helmetItem, p.m_shoulderItem, p.m_utilityItem, p.m_trinketItem, p.m_ammoItem }).ToArray())
-            if (i != null && i.m_equipped) p.UnequipItem(i);
-        if (p.IsAttached()) p.StopDoodadControl();
-        p.AttachStop();
-        p.SetPlaceMode(null);
-        p.GetInventory().RemoveAll();
-        p.GetSEMan().m_statusEffects.Clear();
-        p.SetControls(Vector3.zero, false, false, false, false, false, false, false, false, false, false);
-        Custodes.ChargeMult = 1f;
-        Custodes.ChargeUntil = 0f;
-        return p;
     }
 
     // The local player at the spot, bare, unhurt and with nothing pending.
@@ -55,7 +31,7 @@ public class ArmourTests : IDisposable
         p.transform.rotation = Quaternion.identity;
         p.GetComponent<Rigidbody>().linearVelocity = Vector3.zero;
         p.m_staggerDamage = 0f;
-        if (!MessageHud.instance) new GameObject("MessageHud").AddComponent<MessageHud>();
+        EnsureHud();
         Frame.Run(30); // the set's components see it off
         return Ready(p);
     }
@@ -77,15 +53,7 @@ public class ArmourTests : IDisposable
         return Ready(p);
     }
 
-    private Character Spawn(string prefab, Vector3 offset)
-    {
-        GameObject go = Object.Instantiate(ZNetScene.instance.GetPrefab(prefab), Spot + offset, Quaternion.identity);
-        m_made.Add(go);
-        Character c = go.GetComponent<Character>();
-        c.SetMaxHealth(10000f);
-        c.SetHealth(10000f);
-        return c;
-    }
+    private Character Spawn(string prefab, Vector3 offset) => SpawnSturdy(m_made, prefab, Spot + offset);
 
     private static HitData Hit(Character attacker, float slash = 0f, float fire = 0f, float blunt = 0f, Skills.SkillType skill = Skills.SkillType.None)
     {
@@ -97,23 +65,14 @@ public class ArmourTests : IDisposable
         return hit;
     }
 
-    private static float Lost(Character c, Action act)
-    {
-        float before = c.GetHealth();
-        act();
-        return before - c.GetHealth();
-    }
-
-    private static string Said() => MessageHud.instance.m_lastMessage;
-
     // Holds the attack button as the game's input does every frame, then lets go.
     private static void HoldAttack(Player p, float seconds)
     {
         float t0 = Time.time;
         bool first = true;
-        do { p.SetControls(Vector3.zero, first, true, false, false, false, false, false, false, false, false); first = false; Frame.Step(); }
+        do { Controls(p, first, true); first = false; Frame.Step(); }
         while (Time.time - t0 < seconds - 0.001f);
-        p.SetControls(Vector3.zero, false, false, false, false, false, false, false, false, false, false);
+        NoControls(p);
     }
 
     [Fact]
@@ -254,7 +213,7 @@ public class ArmourTests : IDisposable
         p.SetHealth(max * 0.2f);
         Frame.Run(30);
         Assert.Equal(max * 0.4f, p.GetHealth(), 1);
-        Assert.Equal(Localization.instance.Localize("$oblefen_custodes_ward"), Said());
+        Assert.Equal(L("$oblefen_custodes_ward"), Shown);
 
         p.SetHealth(max * 0.2f);
         Frame.Run(30);
@@ -287,14 +246,14 @@ public class ArmourTests : IDisposable
     {
         Player p = Wear(Fresh(), CorvettePlugin.CustodesSpearName);
         Character grey = Spawn("Greydwarf", new Vector3(0f, 0f, 4f));
-        p.SetControls(Vector3.zero, false, false, true, true, false, false, false, false, false, false);
-        p.SetControls(Vector3.zero, false, false, false, false, false, false, false, false, false, false);
+        Controls(p, false, false, true, true);
+        NoControls(p);
         Frame.Run(10);
 
         Assert.True(p.GetSEMan().HaveStatusEffect(SpearControlState.GuardHash));
         Assert.Equal(0f, Lost(p, () => p.Damage(Hit(grey, slash: 50f))));
         Assert.True(grey.IsStaggering());
-        Assert.Equal(Localization.instance.Localize("$oblefen_spear_parry"), Said());
+        Assert.Equal(L("$oblefen_spear_parry"), Shown);
     }
 
     [Fact]

@@ -1,14 +1,5 @@
-using System;
-using System.Collections.Generic;
 using System.IO;
-using System.Linq;
 using BepInEx;
-using BepInEx.Configuration;
-using Corvette.Example;
-using HarmonyLib;
-using UnityEngine;
-using Xunit;
-using Object = UnityEngine.Object;
 
 namespace Corvette.Tests;
 
@@ -31,36 +22,13 @@ public class CorvetteTests : IDisposable
     {
         Free(m_player);
         Frame.Run(15);   // the helm camera sees the player off the helm before the camera is put back
-        for (int i = m_undo.Count - 1; i >= 0; i--) m_undo[i]();
+        Undo(m_undo);
         foreach (KeyCode key in new[] { KeyCode.Q, KeyCode.E, KeyCode.F }) Input.SetKey(key, false);
         Frame.Step();
     }
 
-    // Empty hands, no tool, nothing hovered, no station, no seat and no open inventory.
-    private static void Free(Player player)
-    {
-        foreach (ItemDrop.ItemData item in new[] { player.m_rightItem, player.m_leftItem, player.m_chestItem, player.m_legItem, player.m_helmetItem,
-            player.m_shoulderItem, player.m_utilityItem, player.m_trinketItem, player.m_ammoItem }) player.UnequipItem(item);
-        player.SetPlaceMode(null);
-        player.SetHover(null);
-        player.m_doodadController = null;
-        player.AttachStop();
-        player.m_currentStation = null;
-        if (InventoryGui.instance) InventoryGui.instance.Hide();
-    }
-
-    private void Set<T>(ConfigEntry<T> entry, T value)
-    {
-        T old = entry.Value;
-        m_undo.Add(() => entry.Value = old);
-        entry.Value = value;
-    }
-
-    private GameObject Track(GameObject go)
-    {
-        m_undo.Add(() => Object.DestroyImmediate(go));
-        return go;
-    }
+    private void Set<T>(ConfigEntry<T> entry, T value) => Shared.Set(m_undo, entry, value);
+    private GameObject Track(GameObject go) => Shared.Track(m_undo, go);
 
     // The game's instance of T, or one made for this test.
     private T Ensure<T>(T instance) where T : MonoBehaviour => instance ? instance : Track(new GameObject(typeof(T).Name)).AddComponent<T>();
@@ -75,25 +43,12 @@ public class CorvetteTests : IDisposable
     }
 
     private Ship PlaceShip() =>
-        Track(Object.Instantiate(ZNetScene.instance.GetPrefab(CorvettePlugin.ShipPrefabName), Sea, Quaternion.identity)).GetComponent<Ship>();
+        Track(Place(CorvettePlugin.ShipPrefabName, Sea)).GetComponent<Ship>();
 
     // Walks up to the helm, takes it and waits out the moment after taking it.
-    private void TakeHelm(Ship ship)
-    {
-        m_player.transform.position = ship.m_shipControlls.m_attachPoint.position;
-        ship.m_shipControlls.Interact(m_player, false, false);
-        Frame.Run(20);
-    }
+    private void TakeHelm(Ship ship) => Shared.TakeHelm(m_player, ship);
 
     private void Stand(Ship ship, Vector3 local) => m_player.transform.position = ship.transform.TransformPoint(local);
-
-    private static void Press(KeyCode key)
-    {
-        Input.SetKey(key, true);
-        Frame.Step();
-        Input.SetKey(key, false);
-        Frame.Step();
-    }
 
     // The game's input code hands the helmsman's move keys to the ship every frame.
     private void Steer(Vector3 move, int frames = 1)
@@ -104,8 +59,6 @@ public class CorvetteTests : IDisposable
             Frame.Step();
         }
     }
-
-    private static string Text(string token) => Localization.instance.Localize(token);
 
     private static void Near(Vector3 expected, Vector3 actual) => Assert.True(Vector3.Distance(expected, actual) < 0.01f, expected + " != " + actual);
 
@@ -230,9 +183,9 @@ public class CorvetteTests : IDisposable
         TakeHelm(ship);
         Assert.Equal(CorvettePlugin.HelmCameraDistance.Value, cam.m_distance);
         for (int i = 0; i < 5; i++) Press(KeyCode.E);
-        Assert.Equal(Text("$oblefen_rudder_starboard") + " 4 (" + Text("$oblefen_rudder_full") + ")", hud.m_lastMessage);
+        Assert.Equal(L("$oblefen_rudder_starboard") + " 4 (" + L("$oblefen_rudder_full") + ")", hud.m_lastMessage);
         Steer(Vector3.zero, 60);
-        Assert.Equal(1f, Traverse.Create(ship).Field<float>("m_rudderValue").Value, 3);
+        Assert.Equal(1f, (float)Get(ship, "m_rudderValue"), 3);
         Input.SetKey(KeyCode.F, true);
         Frame.Run(40);
         Input.SetKey(KeyCode.F, false);
@@ -261,7 +214,7 @@ public class CorvetteTests : IDisposable
         Steer(Vector3.right);
         Steer(Vector3.zero, 30);
         // The hand steering's starboard rudder eases back to centre, not on to the port detent.
-        float rudder = Traverse.Create(ship).Field<float>("m_rudderValue").Value;
+        float rudder = (float)Get(ship, "m_rudderValue");
         Assert.InRange(rudder, 0f, 0.01f);
     }
 
@@ -333,7 +286,7 @@ public class CorvetteTests : IDisposable
     {
         Ship ship = PlaceShip();
         Stand(ship, new Vector3(1.5f, 1.9f, -5f));
-        GameObject bench = Object.Instantiate(ZNetScene.instance.GetPrefab("piece_workbench"), m_player.transform.position, Quaternion.identity);
+        GameObject bench = Place("piece_workbench", m_player.transform.position);
         m_player.SetCraftingStation(bench.GetComponent<CraftingStation>());
         Object.DestroyImmediate(bench);
         Frame.Step();
@@ -384,14 +337,14 @@ public class CorvetteTests : IDisposable
     public void UseOnTheMastMakesTheShipTheRespawnPointSavedToTheSpawnsFile()
     {
         Ship ship = SetShipSpawn();
-        Assert.Equal(Text("$oblefen_spawn_done"), MessageHud.instance.m_lastMessage);
+        Assert.Equal(L("$oblefen_spawn_done"), Shown);
         ZDOID id = ship.GetComponent<ZNetView>().GetZDO().m_uid;
         string file = File.ReadAllText(Path.Combine(Paths.ConfigPath, "com.oblefen.corvette.spawns.txt"));
         Assert.Contains("|" + id.UserID + "|" + id.ID + "|", file);
         ship.transform.position += new Vector3(0f, 0f, 50f);   // the point sails with the ship
         Assert.True(OnDeck(ship, Respawn()));
         Assert.True(ship.GetComponentInChildren<ShipSpawnPoint>().Interact(m_player, false, false));
-        Assert.Equal(Text("$oblefen_spawn_cleared"), MessageHud.instance.m_lastMessage);
+        Assert.Equal(L("$oblefen_spawn_cleared"), Shown);
         Assert.False(OnDeck(ship, Respawn()));
     }
 

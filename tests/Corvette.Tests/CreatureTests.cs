@@ -1,11 +1,3 @@
-using System;
-using System.Collections.Generic;
-using System.Linq;
-using BepInEx.Configuration;
-using Corvette.Example;
-using UnityEngine;
-using Xunit;
-
 namespace Corvette.Tests;
 
 // Pets and the chaos altar, and the sea threats (jobs 37-38).
@@ -22,13 +14,13 @@ public class CreatureTests : IDisposable
         Player p = Host.Player;
         if (p.GetDoodadController() != null) p.StopDoodadControl();
         p.AttachStop();
-        foreach (GameObject go in m_made) if (go) UnityEngine.Object.DestroyImmediate(go);
+        DestroyAll(m_made);
         foreach (Action undo in m_undo) undo();
         foreach (Character c in Character.GetAllCharacters().ToArray())
-            if (c && !c.IsPlayer() && Near(c)) UnityEngine.Object.DestroyImmediate(c.gameObject);
-        foreach (Component c in UnityEngine.Object.FindObjectsOfType<ItemDrop>().Cast<Component>().Concat(UnityEngine.Object.FindObjectsOfType<Ship>()))
-            if (c && !c.transform.parent && Near(c)) UnityEngine.Object.DestroyImmediate(c.gameObject);
-        p.SetControls(Vector3.zero, false, false, false, false, false, false, false, false, false, false);
+            if (c && !c.IsPlayer() && Near(c)) Object.DestroyImmediate(c.gameObject);
+        foreach (Component c in Object.FindObjectsOfType<ItemDrop>().Cast<Component>().Concat(Object.FindObjectsOfType<Ship>()))
+            if (c && !c.transform.parent && Near(c)) Object.DestroyImmediate(c.gameObject);
+        NoControls(p);
     }
 
     private static bool Near(Component c) => Vector3.Distance(new Vector3(c.transform.position.x, 0f, c.transform.position.z), Spot) < 600f;
@@ -37,24 +29,17 @@ public class CreatureTests : IDisposable
     private static Player Fresh()
     {
         Player p = Host.Boot();
-        foreach (ItemDrop.ItemData i in p.GetInventory().GetAllItems().ToArray()) if (i.m_equipped) p.UnequipItem(i);
-        p.GetInventory().RemoveAll();
-        p.GetSEMan().m_statusEffects.Clear();
+        Bare(p);
         p.transform.position = Spot;
         p.transform.rotation = Quaternion.identity;
-        if (!MessageHud.instance) new GameObject("MessageHud").AddComponent<MessageHud>();
+        EnsureHud();
         MessageHud.instance.m_lastMessage = "";
         p.UseItem(p.GetInventory(), p.GetInventory().AddItem("SwordIron", 1, 1, 0, 0L, ""), true);
         p.SetHealth(p.GetMaxHealth());
         return p;
     }
 
-    private void Set<T>(ConfigEntry<T> entry, T value)
-    {
-        T old = entry.Value;
-        m_undo.Add(() => entry.Value = old);
-        entry.Value = value;
-    }
+    private void Set<T>(ConfigEntry<T> entry, T value) => Shared.Set(m_undo, entry, value);
 
     private void Height(float h)
     {
@@ -63,19 +48,7 @@ public class CreatureTests : IDisposable
         WorldGenerator.instance.m_height = h;
     }
 
-    private GameObject Place(string prefab, Vector3 pos)
-    {
-        GameObject go = UnityEngine.Object.Instantiate(ZNetScene.instance.GetPrefab(prefab), pos, Quaternion.identity);
-        m_made.Add(go);
-        return go;
-    }
-
-    private static void Swing(Player p)
-    {
-        p.SetControls(Vector3.zero, true, true, false, false, false, false, false, false, false, false);
-        Frame.Step();
-        p.SetControls(Vector3.zero, false, false, false, false, false, false, false, false, false, false);
-    }
+    private GameObject Place(string prefab, Vector3 pos) => Shared.Place(m_made, prefab, pos);
 
     // Holds Use on the pet for the given seconds, as the game calls a held interaction every frame.
     private static bool HoldUse(Player p, Character pet, float seconds)
@@ -91,12 +64,10 @@ public class CreatureTests : IDisposable
     }
 
     private static T[] Around<T>(Vector3 at, float range) where T : Component =>
-        UnityEngine.Object.FindObjectsOfType<T>().Where(c => Vector3.Distance(c.transform.position, at) < range).ToArray();
+        Object.FindObjectsOfType<T>().Where(c => Vector3.Distance(c.transform.position, at) < range).ToArray();
 
     private static ItemDrop.ItemData Pick(Func<ItemDrop.ItemData, bool> what) =>
-        UnityEngine.Object.FindObjectsOfType<ItemDrop>().Select(d => d.m_itemData).First(what);
-
-    private static bool Said(string token) => MessageHud.instance.m_lastMessage.Contains(Localization.instance.Localize(token));
+        Object.FindObjectsOfType<ItemDrop>().Select(d => d.m_itemData).First(what);
 
     // Job 37: a slain world boss leaves a chaos egg; on the altar it hatches into the player's tamed pet, and holding Use
     // on the pet takes it back into a soul core.
@@ -248,7 +219,7 @@ public class CreatureTests : IDisposable
             Assert.True(ship.CrewReady);
             Assert.Equal(5, ship.Crew.Count(c => c && !c.IsDead()));
         }
-        Assert.True(ships == 0 ? MessageHud.instance.m_lastMessage == "No deep water nearby"
+        Assert.True(ships == 0 ? Shown == "No deep water nearby"
             : Said(command == "corvette_invasion" ? "$oblefen_sea_invasion" : "$oblefen_sea_pirates"));
     }
 

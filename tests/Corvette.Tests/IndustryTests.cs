@@ -1,13 +1,3 @@
-using System;
-using System.Collections.Generic;
-using System.Linq;
-using System.Reflection;
-using BepInEx.Configuration;
-using Corvette.Example;
-using UnityEngine;
-using Xunit;
-using Object = UnityEngine.Object;
-
 namespace Corvette.Tests;
 
 // Jobs 32-33: thermite charges, grenade and fragments; the industry stations, gelatin and shells. World region x = 6000.
@@ -22,35 +12,16 @@ public class IndustryTests : IDisposable
     {
         Player p = Host.Player;
         p.m_currentAttack = null;
-        foreach (GameObject go in Object.FindObjectsOfType<GameObject>())
-            if (go && go.transform.parent == null && go != p.gameObject && Mathf.Abs(go.transform.position.x - Region.x) < 500f) Object.DestroyImmediate(go);
-        for (int i = m_undo.Count - 1; i >= 0; i--) m_undo[i]();
+        ClearRegion(Region.x, p);
+        Undo(m_undo);
     }
 
-    private void Set<T>(ConfigEntry<T> entry, T value)
-    {
-        T old = entry.Value;
-        m_undo.Add(() => entry.Value = old);
-        entry.Value = value;
-    }
+    private void Set<T>(ConfigEntry<T> entry, T value) => Shared.Set(m_undo, entry, value);
 
     // The player at the offset in this region facing +z, carrying and wearing nothing.
-    private static Player Ready(Vector3 offset)
-    {
-        Player p = Host.Boot();
-        p.m_currentAttack = null;
-        foreach (ItemDrop.ItemData i in new[] { p.m_rightItem, p.m_leftItem, p.m_chestItem, p.m_legItem, p.m_helmetItem, p.m_shoulderItem, p.m_utilityItem, p.m_trinketItem, p.m_ammoItem })
-            p.UnequipItem(i);
-        p.GetInventory().RemoveAll();
-        p.transform.position = Region + offset;
-        p.transform.rotation = Quaternion.identity;
-        return p;
-    }
+    private static Player Ready(Vector3 offset) => Unarmed(Region + offset);
 
-    private static GameObject Place(string prefab, Vector3 offset) =>
-        Object.Instantiate(ZNetScene.instance.GetPrefab(prefab), Region + offset, Quaternion.identity);
-
-    private static ItemDrop.ItemData Give(Player p, string prefab, int amount) => p.GetInventory().AddItem(ObjectDB.instance.GetItemPrefab(prefab), amount);
+    private static GameObject Place(string prefab, Vector3 offset) => Shared.Place(prefab, Region + offset);
 
     // What the inventory holds of the token, without the resin/gelatin pairing.
     private static int Count(Player p, string token) => p.GetInventory().GetAllItems().Where(i => i.m_shared.m_name == token).Sum(i => i.m_stack);
@@ -64,15 +35,8 @@ public class IndustryTests : IDisposable
         return c;
     }
 
-    private static void Controls(Player p, bool attack, bool hold) =>
-        p.SetControls(Vector3.zero, attack, hold, false, false, false, false, false, false, false, false);
-
     // The smelter's own steps, as its hatches and its cycle call them.
-    private static object Call(Smelter s, string method, params object[] args) =>
-        typeof(Smelter).GetMethod(method, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public, null, args.Select(a => a.GetType()).ToArray(), null).Invoke(s, args);
-
-    private static bool Hatch(Smelter s, string method, Player p) =>
-        (bool)typeof(Smelter).GetMethod(method, BindingFlags.Instance | BindingFlags.NonPublic).Invoke(s, new object[] { null, p, null });
+    private static bool Hatch(Smelter s, string method, Player p) => (bool)Call(s, method, null, p, null);
 
     private static int Made(string prefab) =>
         Object.FindObjectsOfType<ItemDrop>().Where(d => d.name.StartsWith(prefab + "(") && (d.transform.position - Region).magnitude < 20f).Sum(d => d.m_itemData.m_stack);
@@ -162,7 +126,7 @@ public class IndustryTests : IDisposable
         Give(p, input, 2);
         Give(p, fuel, 2);
         Smelter s = Place(piece, new Vector3(0f, 0f, 2f)).GetComponent<Smelter>();
-        Assert.Equal(name, Localization.instance.Localize(s.m_name));
+        Assert.Equal(name, L(s.m_name));
         Assert.Equal(((ConfigEntry<float>)typeof(CorvettePlugin).GetField(seconds).GetValue(null)).Value, s.m_secPerProduct);
         Assert.Equal(1, s.m_fuelPerProduct);
         Assert.True(Hatch(s, "OnAddOre", p));

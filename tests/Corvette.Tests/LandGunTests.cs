@@ -1,38 +1,27 @@
-using System.Collections.Generic;
-using System.Linq;
-using BepInEx.Configuration;
-using Corvette.Example;
 using TMPro;
-using UnityEngine;
 using UnityEngine.UI;
-using Xunit;
 
 namespace Corvette.Tests;
 
 // Jobs 19-22: land cannons, swivel guns and eitr ammo, ballista reload, cannon shots felling trees.
-public class LandGunTests : System.IDisposable
+public class LandGunTests : IDisposable
 {
     public LandGunTests() => Host.Boot();
 
     private static readonly Vector3 Origin = new Vector3(4000f, 0f, 0f);
     private const string RangeKey = "oblefen_cannon_range";
     private readonly List<GameObject> m_made = new List<GameObject>();
-    private readonly List<System.Action> m_undo = new List<System.Action>();
+    private readonly List<Action> m_undo = new List<Action>();
 
     public void Dispose()
     {
         foreach (Component c in Object.FindObjectsOfType<Projectile>().Cast<Component>().Concat(Object.FindObjectsOfType<Aoe>()))
             if ((c.transform.position - Origin).magnitude < 1000f) Object.DestroyImmediate(c.gameObject);
-        foreach (GameObject go in m_made) if (go) Object.DestroyImmediate(go);
-        for (int i = m_undo.Count - 1; i >= 0; i--) m_undo[i]();
+        DestroyAll(m_made);
+        Undo(m_undo);
     }
 
-    private void Set<T>(ConfigEntry<T> entry, T value)
-    {
-        T old = entry.Value;
-        m_undo.Add(() => entry.Value = old);
-        entry.Value = value;
-    }
+    private void Set<T>(ConfigEntry<T> entry, T value) => Shared.Set(m_undo, entry, value);
 
     // The player at the given offset from this file's region, carrying nothing.
     private static Player Ready(Vector3 offset)
@@ -45,7 +34,7 @@ public class LandGunTests : System.IDisposable
     }
 
     private GameObject Place(string prefab, Vector3 offset, float yaw = 0f) =>
-        Keep(Object.Instantiate(ZNetScene.instance.GetPrefab(prefab), Origin + offset, Quaternion.Euler(0f, yaw, 0f)));
+        Keep(Shared.Place(prefab, Origin + offset, Quaternion.Euler(0f, yaw, 0f)));
 
     private GameObject Keep(GameObject go)
     {
@@ -225,7 +214,7 @@ public class LandGunTests : System.IDisposable
         Frame.Run(15, 0.02f);
         Assert.Equal(eitrLeft, p.GetInventory().CountItems("$item_eitr"));
         Assert.Contains(hud, AmmoLine());
-        if (!fires) Assert.Equal(Localization.instance.Localize("$msg_donthaveany $item_eitr"), MessageHud.instance.m_lastMessage);
+        if (!fires) Assert.Equal(L("$msg_donthaveany $item_eitr"), Shown);
     }
 
     // A mounted swivel gun needs no eitr and fires canister pellets even beyond the canister range.

@@ -1,11 +1,3 @@
-using System;
-using System.Collections.Generic;
-using System.Linq;
-using Corvette.Example;
-using UnityEngine;
-using Xunit;
-using Object = UnityEngine.Object;
-
 namespace Corvette.Tests;
 
 // Jobs 27-28: hold-to-charge melee and the black forge arms (chainsword, chain axe, power fist,
@@ -19,26 +11,10 @@ public class MeleeTests : IDisposable
 
     public void Dispose()
     {
-        foreach (GameObject go in m_made) Object.DestroyImmediate(go);
+        DestroyAll(m_made);
         foreach (Transform t in Object.FindObjectsOfType<Transform>())
             if (t && t.parent == null && t.name.EndsWith("(Clone)") && t.name.StartsWith("fx_")) Object.DestroyImmediate(t.gameObject);
         Strip(Host.Player);
-    }
-
-    // Takes off and drops everything, leaves any seat and build mode, and ends a charge.
-    private static Player Strip(Player p)
-    {
-        foreach (ItemDrop.ItemData i in p.GetInventory().GetAllItems().Concat(new[] { p.m_rightItem, p.m_leftItem, p.m_chestItem, p.m_legItem, p.m_helmetItem, p.m_shoulderItem, p.m_utilityItem, p.m_trinketItem, p.m_ammoItem }).ToArray())
-            if (i != null && i.m_equipped) p.UnequipItem(i);
-        if (p.IsAttached()) p.StopDoodadControl();
-        p.AttachStop();
-        p.SetPlaceMode(null);
-        p.GetInventory().RemoveAll();
-        p.GetSEMan().m_statusEffects.Clear();
-        p.SetControls(Vector3.zero, false, false, false, false, false, false, false, false, false, false);
-        Custodes.ChargeMult = 1f;
-        Custodes.ChargeUntil = 0f;
-        return p;
     }
 
     // The local player at the spot, bare, rested, holding the given item.
@@ -49,7 +25,7 @@ public class MeleeTests : IDisposable
         p.transform.rotation = Quaternion.identity;
         p.m_staggerDamage = 0f;
         PowerFist.Hits = 0;
-        if (!MessageHud.instance) new GameObject("MessageHud").AddComponent<MessageHud>();
+        EnsureHud();
         Frame.Run(30);
         p.UseItem(p.GetInventory(), p.GetInventory().AddItem(item, 1, 1, 0, 0L, ""), true);
         p.SetHealth(p.GetMaxHealth());
@@ -57,41 +33,21 @@ public class MeleeTests : IDisposable
         return p;
     }
 
-    private Character Spawn(string prefab, Vector3 offset)
-    {
-        GameObject go = Object.Instantiate(ZNetScene.instance.GetPrefab(prefab), Spot + offset, Quaternion.identity);
-        m_made.Add(go);
-        Character c = go.GetComponent<Character>();
-        c.SetMaxHealth(10000f);
-        c.SetHealth(10000f);
-        return c;
-    }
-
-    private static float Lost(Character c, Action act)
-    {
-        float before = c.GetHealth();
-        act();
-        return before - c.GetHealth();
-    }
+    private Character Spawn(string prefab, Vector3 offset) => SpawnSturdy(m_made, prefab, Spot + offset);
 
     // Presses an attack button, holds it as the game's input does every frame, then lets go.
     private static void Swing(Player p, bool secondary, float hold = 0f)
     {
         float t0 = Time.time;
         bool first = true;
-        do { Controls(p, secondary, first, true); first = false; Frame.Step(); }
+        do { Controls(p, !secondary && first, !secondary, secondary && first, secondary); first = false; Frame.Step(); }
         while (Time.time - t0 < hold - 0.001f);
-        Controls(p, secondary, false, false);
+        NoControls(p);
     }
 
-    private static void Controls(Player p, bool secondary, bool press, bool hold) =>
-        p.SetControls(Vector3.zero, !secondary && press, !secondary && hold, secondary && press, secondary && hold, false, false, false, false, false, false);
-
-    private static void Raise(Player p, bool up) => p.SetControls(Vector3.zero, false, false, false, false, up, up, false, false, false, false);
+    private static void Raise(Player p, bool up) => Controls(p, false, false, block: up);
 
     private static int Shown(string fx) => Object.FindObjectsOfType<Transform>().Count(t => t.name == fx + "(Clone)");
-
-    private static bool Said(string token) => MessageHud.instance.m_lastMessage.Contains(Localization.instance.Localize(token));
 
     [Theory]
     [InlineData("OBLEFEN_ChainSword", "$item_oblefen_chainsword", "FlametalNew")]
@@ -106,7 +62,7 @@ public class MeleeTests : IDisposable
         Recipe recipe = ObjectDB.instance.GetRecipe(item.m_itemData);
 
         Assert.Equal(token, item.m_itemData.m_shared.m_name);
-        Assert.NotEqual(token, Localization.instance.Localize(token));
+        Assert.NotEqual(token, L(token));
         Assert.Equal("$piece_blackforge", recipe.m_craftingStation.m_name);
         Assert.Equal(firstIngredient, recipe.m_resources[0].m_resItem.name);
     }
@@ -149,7 +105,7 @@ public class MeleeTests : IDisposable
 
         Object.DestroyImmediate(troll.gameObject);
         Object.DestroyImmediate(near.gameObject);
-        GameObject wall = Object.Instantiate(ZNetScene.instance.GetPrefab("stone_wall_2x1"), Spot + new Vector3(0f, 0f, 1.2f), Quaternion.identity);
+        GameObject wall = Place("stone_wall_2x1", Spot + new Vector3(0f, 0f, 1.2f));
         m_made.Add(wall);
         WearNTear wear = wall.GetComponent<WearNTear>();
         wear.m_health = 100000f;

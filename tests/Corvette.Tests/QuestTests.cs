@@ -1,12 +1,5 @@
-using System;
-using System.Collections.Generic;
-using System.Linq;
-using BepInEx.Configuration;
-using Corvette.Example;
 using Jotunn.Managers;
-using UnityEngine;
 using UnityEngine.UI;
-using Xunit;
 
 namespace Corvette.Tests;
 
@@ -23,46 +16,34 @@ public class QuestTests : IDisposable
     {
         QuestGui.Close();
         EnchantGui.Close();
-        foreach (GameObject go in m_made) if (go) UnityEngine.Object.DestroyImmediate(go);
+        DestroyAll(m_made);
         foreach (Action undo in m_undo) undo();
         foreach (Character c in Character.GetAllCharacters().ToArray())
-            if (c && !c.IsPlayer() && Vector3.Distance(c.transform.position, Spot) < 600f) UnityEngine.Object.DestroyImmediate(c.gameObject);
-        foreach (ItemDrop d in UnityEngine.Object.FindObjectsOfType<ItemDrop>())
-            if (!d.transform.parent && Vector3.Distance(d.transform.position, Spot) < 600f) UnityEngine.Object.DestroyImmediate(d.gameObject);
-        Host.Player.SetControls(Vector3.zero, false, false, false, false, false, false, false, false, false, false);
+            if (c && !c.IsPlayer() && Vector3.Distance(c.transform.position, Spot) < 600f) Object.DestroyImmediate(c.gameObject);
+        foreach (ItemDrop d in Object.FindObjectsOfType<ItemDrop>())
+            if (!d.transform.parent && Vector3.Distance(d.transform.position, Spot) < 600f) Object.DestroyImmediate(d.gameObject);
+        NoControls(Host.Player);
     }
 
     // The local player at the spot, bare, with no quests, holding an iron sword.
     private static Player Fresh(params Quest[] quests)
     {
         Player p = Host.Boot();
-        foreach (ItemDrop.ItemData i in p.GetInventory().GetAllItems().ToArray()) if (i.m_equipped) p.UnequipItem(i);
-        p.GetInventory().RemoveAll();
-        p.GetSEMan().m_statusEffects.Clear();
+        Bare(p);
         p.m_customData.Remove(Quests.DataKey);
         p.m_customData.Remove("oblefen_quests_done");
         p.transform.position = Spot;
         p.transform.rotation = Quaternion.identity;
-        if (!MessageHud.instance) new GameObject("MessageHud").AddComponent<MessageHud>();
+        EnsureHud();
         p.UseItem(p.GetInventory(), p.GetInventory().AddItem("SwordIron", 1, 1, 0, 0L, ""), true);
         p.SetHealth(p.GetMaxHealth());
         Quests.Save(p, quests.ToList());
         return p;
     }
 
-    private void Set<T>(ConfigEntry<T> entry, T value)
-    {
-        T old = entry.Value;
-        m_undo.Add(() => entry.Value = old);
-        entry.Value = value;
-    }
+    private void Set<T>(ConfigEntry<T> entry, T value) => Shared.Set(m_undo, entry, value);
 
-    private GameObject Place(string prefab, Vector3 pos)
-    {
-        GameObject go = UnityEngine.Object.Instantiate(ZNetScene.instance.GetPrefab(prefab), pos, Quaternion.identity);
-        m_made.Add(go);
-        return go;
-    }
+    private GameObject Place(string prefab, Vector3 pos) => Shared.Place(m_made, prefab, pos);
 
     private Character Spawn(string prefab, Vector3 pos, float health = 0f)
     {
@@ -71,26 +52,17 @@ public class QuestTests : IDisposable
         return c;
     }
 
-    private static void Swing(Player p)
-    {
-        p.SetControls(Vector3.zero, true, true, false, false, false, false, false, false, false, false);
-        Frame.Step();
-        p.SetControls(Vector3.zero, false, false, false, false, false, false, false, false, false, false);
-    }
-
     // After a frame, presses the first shown button with this label on an open panel.
     private static void Click(string token)
     {
         Frame.Step();
-        string label = Localization.instance.Localize(token);
+        string label = L(token);
         Button b = GUIManager.CustomGUIFront.GetComponentsInChildren<Button>().First(x => x.GetComponentInChildren<Text>().text == label);
         b.onClick.Invoke();
     }
 
     private static int Count(Player p, string prefab) => p.GetInventory().CountItems(Quests.ItemToken(prefab));
     private static Quest Mine(Player p, string id) => Quests.Load(p).First(q => q.Id == id);
-    private static string Shown => MessageHud.instance.m_lastMessage;
-    private static bool Said(string token) => Shown.Contains(Localization.instance.Localize(token));
 
     private static Quest Q(string id, QuestKind kind, string target, int amount, bool accepted = true, int progress = 0) =>
         new Quest { Id = id, Kind = kind, Stars = 1, Target = target, Amount = amount, Accepted = accepted, Progress = progress, Reward = "Coins:40;Resin:5" };

@@ -1,12 +1,3 @@
-using System;
-using System.Collections.Generic;
-using System.Linq;
-using BepInEx.Configuration;
-using Corvette.Example;
-using UnityEngine;
-using Xunit;
-using Object = UnityEngine.Object;
-
 namespace Corvette.Tests;
 
 // Jobs 29-31: the bolter, Gungnir and the earth staff (and issue 12 item 1), in the world region x = 6000.
@@ -21,44 +12,28 @@ public class RangedTests : IDisposable
     {
         Player p = Host.Player;
         p.m_currentAttack = null;
-        foreach (GameObject go in Object.FindObjectsOfType<GameObject>())
-            if (go && go.transform.parent == null && go != p.gameObject && Mathf.Abs(go.transform.position.x - Region.x) < 500f) Object.DestroyImmediate(go);
-        for (int i = m_undo.Count - 1; i >= 0; i--) m_undo[i]();
+        ClearRegion(Region.x, p);
+        Undo(m_undo);
     }
 
-    private void Set<T>(ConfigEntry<T> entry, T value)
-    {
-        T old = entry.Value;
-        m_undo.Add(() => entry.Value = old);
-        entry.Value = value;
-    }
+    private void Set<T>(ConfigEntry<T> entry, T value) => Shared.Set(m_undo, entry, value);
 
     // The player in this region facing +z, carrying and wearing nothing, with no throw cooldown running.
     private static Player Ready()
     {
-        Player p = Host.Boot();
-        p.m_currentAttack = null;
-        foreach (ItemDrop.ItemData i in new[] { p.m_rightItem, p.m_leftItem, p.m_chestItem, p.m_legItem, p.m_helmetItem, p.m_shoulderItem, p.m_utilityItem, p.m_trinketItem, p.m_ammoItem })
-            p.UnequipItem(i);
-        p.GetInventory().RemoveAll();
-        p.transform.position = Region;
-        p.transform.rotation = Quaternion.identity;
+        Player p = Unarmed(Region);
         Object.DestroyImmediate(p.GetComponent<Gungnir.State>());
         return p;
     }
 
     private static ItemDrop.ItemData Hold(Player p, string prefab)
     {
-        ItemDrop.ItemData item = p.GetInventory().AddItem(ObjectDB.instance.GetItemPrefab(prefab), 1);
+        ItemDrop.ItemData item = Give(p, prefab, 1);
         p.EquipItem(item);
         return item;
     }
 
-    private static void Controls(Player p, bool attack, bool hold, bool secondary = false, bool secondaryHold = false, bool block = false) =>
-        p.SetControls(Vector3.zero, attack, hold, secondary, secondaryHold, block, block, false, false, false, false);
-
-    private static GameObject Place(string prefab, Vector3 offset) =>
-        Object.Instantiate(ZNetScene.instance.GetPrefab(prefab), Region + offset, Quaternion.identity);
+    private static GameObject Place(string prefab, Vector3 offset) => Shared.Place(prefab, Region + offset);
 
     private static Humanoid Creature(Vector3 offset, bool tamed = false)
     {
@@ -115,7 +90,7 @@ public class RangedTests : IDisposable
         Frame.Run(10, 0.02f);
         Controls(p, false, false);
         Assert.Equal(0, Shots(Bolter.ProjectileName));
-        Assert.Equal(Localization.instance.Localize("$oblefen_bolter_noammo"), MessageHud.instance.m_lastMessage);
+        Assert.Equal(L("$oblefen_bolter_noammo"), Shown);
     }
 
     private static void Throw(Player p, float hold)
@@ -179,7 +154,7 @@ public class RangedTests : IDisposable
     {
         Player p = Ready();
         ItemDrop.ItemData staff = Hold(p, EarthStaff.ItemName);
-        Assert.Equal("Earth Staff", Localization.instance.Localize(staff.m_shared.m_name));
+        Assert.Equal("Earth Staff", L(staff.m_shared.m_name));
         Assert.Contains(staff.m_shared.m_name, CorvettePlugin.ClickFireWeapons);
         Wall(new Vector3(0f, 0.6f, 4f), new Vector3(6f, 6f, 1f));
         Controls(p, true, true);

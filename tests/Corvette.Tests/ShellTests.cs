@@ -1,11 +1,3 @@
-using System;
-using System.Linq;
-using BepInEx.Configuration;
-using Corvette.Example;
-using UnityEngine;
-using Xunit;
-using Object = UnityEngine.Object;
-
 namespace Corvette.Tests;
 
 // Issue 4: the cannon shell (CorvetteShell) and friendly-fire protection (job 7); region x = 1000.
@@ -133,9 +125,6 @@ public class ShellTests
         player.SetHealth(player.GetMaxHealth());
         return player;
     }
-
-    private static GameObject Place(string prefab, Vector3 position) =>
-        Object.Instantiate(ZNetScene.instance.GetPrefab(prefab), position, Quaternion.identity);
 
     // Fires one shell or pellet from Gun at Target as CorvetteGuns does, and lets it fly.
     private static void Fire(Transform hull, Player gunner, float damage, float baseDamage, bool canister)

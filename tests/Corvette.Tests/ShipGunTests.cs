@@ -1,11 +1,3 @@
-using System;
-using System.Collections.Generic;
-using BepInEx.Configuration;
-using Corvette.Example;
-using UnityEngine;
-using Xunit;
-using Object = UnityEngine.Object;
-
 namespace Corvette.Tests;
 
 // The Corvette's guns and their shells, in the world region x = 2000. The Staff of Fracturing the
@@ -35,48 +27,20 @@ public class ShipGunTests : IDisposable
     {
         Free(m_player);
         Frame.Run(15);   // the helm camera sees the player off the helm
-        for (int i = m_undo.Count - 1; i >= 0; i--) m_undo[i]();
+        Undo(m_undo);
         foreach (CorvetteShell shell in Object.FindObjectsOfType<CorvetteShell>()) Object.DestroyImmediate(shell.gameObject);
         Input.SetKey(KeyCode.G, false);
         Frame.Step();
     }
 
-    // Empty hands, no tool, nothing hovered, no station, no seat and no open inventory.
-    private static void Free(Player player)
-    {
-        foreach (ItemDrop.ItemData item in new[] { player.m_rightItem, player.m_leftItem, player.m_chestItem, player.m_legItem, player.m_helmetItem,
-            player.m_shoulderItem, player.m_utilityItem, player.m_trinketItem, player.m_ammoItem }) player.UnequipItem(item);
-        player.SetPlaceMode(null);
-        player.SetHover(null);
-        player.m_doodadController = null;
-        player.AttachStop();
-        player.m_currentStation = null;
-        if (InventoryGui.instance) InventoryGui.instance.Hide();
-    }
+    private void Set<T>(ConfigEntry<T> entry, T value) => Shared.Set(m_undo, entry, value);
+    private GameObject Track(GameObject go) => Shared.Track(m_undo, go);
 
-    private void Set<T>(ConfigEntry<T> entry, T value)
-    {
-        T old = entry.Value;
-        m_undo.Add(() => entry.Value = old);
-        entry.Value = value;
-    }
-
-    private GameObject Track(GameObject go)
-    {
-        m_undo.Add(() => Object.DestroyImmediate(go));
-        return go;
-    }
-
-    private GameObject Spawn(string prefab, Vector3 at) => Track(Object.Instantiate(ZNetScene.instance.GetPrefab(prefab), at, Quaternion.identity));
+    private GameObject Spawn(string prefab, Vector3 at) => Track(Place(prefab, at));
 
     private Ship PlaceShip() => Spawn(CorvettePlugin.ShipPrefabName, Sea).GetComponent<Ship>();
 
-    private void TakeHelm(Ship ship)
-    {
-        m_player.transform.position = ship.m_shipControlls.m_attachPoint.position;
-        ship.m_shipControlls.Interact(m_player, false, false);
-        Frame.Run(20);
-    }
+    private void TakeHelm(Ship ship) => Shared.TakeHelm(m_player, ship);
 
     // Sits the player in the captain's chair; the ship counts those seated aboard.
     private void SitCaptain(Ship ship)
@@ -102,14 +66,6 @@ public class ShipGunTests : IDisposable
     private static void RunUntil(Func<bool> done, int frames)
     {
         for (int i = 0; i < frames && !done(); i++) Frame.Step();
-    }
-
-    private static void Press(KeyCode key)
-    {
-        Input.SetKey(key, true);
-        Frame.Step();
-        Input.SetKey(key, false);
-        Frame.Step();
     }
 
     [Fact]
@@ -199,11 +155,11 @@ public class ShipGunTests : IDisposable
         Ship ship = PlaceShip();
         TakeHelm(ship);
         Press(KeyCode.G);
-        Assert.Equal(Localization.instance.Localize("$oblefen_guns_off"), hud.m_lastMessage);
+        Assert.Equal(L("$oblefen_guns_off"), hud.m_lastMessage);
         Foe(ship, 0f, 50f);
         Assert.False(Fires());
         Press(KeyCode.G);
-        Assert.Equal(Localization.instance.Localize("$oblefen_guns_on"), hud.m_lastMessage);
+        Assert.Equal(L("$oblefen_guns_on"), hud.m_lastMessage);
         Assert.True(Fires());
     }
 }

@@ -1,17 +1,11 @@
-using System;
 using System.IO;
-using System.Linq;
 using System.Text;
 using System.Threading;
 using BepInEx;
 using BepInEx.Logging;
-using Corvette.Example;
 using HarmonyLib;
 using Jotunn.Entities;
 using Jotunn.Managers;
-using UnityEngine;
-using Xunit;
-using Object = UnityEngine.Object;
 
 namespace Corvette.Tests;
 
@@ -68,7 +62,7 @@ public class StartTests
     {
         Host.Boot();
         const string report = "last crumb: fishnet; inside: Corvette.FishNet.Update";
-        GameObject net = Object.Instantiate(ZNetScene.instance.GetPrefab(CorvettePlugin.FishNetPrefabName), new Vector3(1000f, 0f, 160f), Quaternion.identity);
+        GameObject net = Place(CorvettePlugin.FishNetPrefabName, new Vector3(1000f, 0f, 160f));
         TextWriter console = System.Console.Out;
         bool debugLog = CorvettePlugin.FishNetDebugLog.Value;
         try
@@ -148,7 +142,7 @@ public class StartTests
     {
         Host.Boot();
         Piece corvette = ZNetScene.instance.GetPrefab(CorvettePlugin.ShipPrefabName).GetComponent<Piece>();
-        Assert.Equal(CorvettePlugin.ModName, Localization.instance.Localize(corvette.m_name));
+        Assert.Equal(CorvettePlugin.ModName, L(corvette.m_name));
         CustomLocalization localization = LocalizationManager.Instance.GetLocalization();
         var english = localization.GetTranslations("English");
         foreach (string language in new[] { "Chinese_Trad", "Chinese" })

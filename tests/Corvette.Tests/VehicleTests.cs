@@ -1,12 +1,3 @@
-using System;
-using System.Collections.Generic;
-using System.Linq;
-using BepInEx.Configuration;
-using Corvette.Example;
-using UnityEngine;
-using Xunit;
-using Object = UnityEngine.Object;
-
 namespace Corvette.Tests;
 
 // The Stormraven gunship and the Dreadnought mech, on dry land (ground 40 m, above the 30 m sea)
@@ -31,17 +22,14 @@ public class VehicleTests : IDisposable
         if (MessageHud.instance == null) m_hud = new GameObject("MessageHud", typeof(MessageHud));
         MessageHud.instance.m_lastMessage = "";
         Set(CorvettePlugin.SeaThreatsEnabled, false);   // no pirates coming for a player afloat
-        // No window open that takes the keys away from the game.
-        if (InventoryGui.IsVisible()) InventoryGui.instance.Hide();
-        if (global::Console.IsVisible()) global::Console.instance.m_visible = false;
-        if (Chat.instance) Chat.instance.m_focus = false;
+        CloseWindows();
     }
 
     public void Dispose()
     {
         foreach (KeyCode k in new[] { KeyCode.Space, KeyCode.LeftControl, KeyCode.E, CorvettePlugin.DreadHookKey.Value }) Input.SetKey(k, false);
         Leave();
-        foreach (GameObject go in m_made) if (go) Object.DestroyImmediate(go);
+        DestroyAll(m_made);
         // Shots, shrapnel and fires still about in the region.
         foreach (Component c in Object.FindObjectsOfType<Projectile>().Concat<Component>(Object.FindObjectsOfType<DreadFireField>()))
             if (Mathf.Abs(c.transform.position.x - X) < 500f) Object.DestroyImmediate(c.gameObject);
@@ -50,27 +38,11 @@ public class VehicleTests : IDisposable
         m_undo.ForEach(a => a());
     }
 
-    void Leave()
-    {
-        if (m_player.GetDoodadController() == null) return;
-        Dreadnought.AllowLeave = true;
-        m_player.StopDoodadControl();
-        Dreadnought.AllowLeave = false;
-    }
+    void Leave() => Shared.Leave(m_player);
 
-    void Set<T>(ConfigEntry<T> entry, T value)
-    {
-        T old = entry.Value;
-        m_undo.Add(() => entry.Value = old);
-        entry.Value = value;
-    }
+    void Set<T>(ConfigEntry<T> entry, T value) => Shared.Set(m_undo, entry, value);
 
-    GameObject Place(string prefab, float y, float z = 0f, float x = X)
-    {
-        GameObject go = Object.Instantiate(ZNetScene.instance.GetPrefab(prefab), new Vector3(x, y, z), Quaternion.identity);
-        m_made.Add(go);
-        return go;
-    }
+    GameObject Place(string prefab, float y, float z = 0f, float x = X) => Shared.Place(m_made, prefab, new Vector3(x, y, z));
 
     // A wall of rock across the line of fire, ahead of the point, and a creature just behind it.
     (MineRock5, Character) Target(Vector3 muzzle, float ahead)
@@ -81,29 +53,20 @@ public class VehicleTests : IDisposable
         return (rock.GetComponent<MineRock5>(), Place("Greyling", muzzle.y, muzzle.z + ahead + 1f, muzzle.x).GetComponent<Character>());
     }
 
-    static string L(string text) => Localization.instance.Localize(text);
-    static string Shown => MessageHud.instance.m_lastMessage;
     static void Add(Inventory inventory, string item, int amount) { if (amount > 0) inventory.AddItem(ObjectDB.instance.GetItemPrefab(item), amount); }
     static int Count(Inventory inventory, string item) => inventory.CountItems(ObjectDB.instance.GetItemPrefab(item).GetComponent<ItemDrop>().m_itemData.m_shared.m_name);
     static Inventory Hold(GameObject go) => go.GetComponentInChildren<Container>(true).GetInventory();
     static int Shots(GameObject from) => Object.FindObjectsOfType<CorvetteShell>().Count(s => s.Ship == from.transform);
-    static void SetHealth(GameObject go, float percent) =>
-        go.GetComponent<ZNetView>().GetZDO().Set(ZDOVars.s_health, go.GetComponent<WearNTear>().m_health * percent / 100f);
 
     // Picks the weapon with its key and clicks attack once, as the pilot's input does.
     void Fire(KeyCode weapon, int frames)
     {
         Input.SetKey(weapon, true);
-        m_player.SetControls(Vector3.zero, true, false, false, false, false, false, false, false, false, false);
+        Controls(m_player, true, false);
         Frame.Run(1);
         Input.SetKey(weapon, false);
         Frame.Run(frames - 1);
     }
-
-    // The physics engine's contact call, which the stand-in does not simulate.
-    static void Collide(Component body, Collider other) =>
-        body.GetType().GetMethod("OnCollisionEnter", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
-            .Invoke(body, new object[] { new Collision { collider = other } });
 
     // ---------------- Stormraven ----------------
 

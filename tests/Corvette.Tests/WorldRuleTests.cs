@@ -1,12 +1,5 @@
-using System;
-using System.Collections.Generic;
-using System.Linq;
 using System.Reflection;
-using BepInEx.Configuration;
-using Corvette.Example;
-using UnityEngine;
 using UnityEngine.UI;
-using Xunit;
 
 namespace Corvette.Tests;
 
@@ -21,19 +14,13 @@ public class WorldRuleTests : IDisposable
 
     public void Dispose()
     {
-        m_undo.Reverse();
-        m_undo.ForEach(a => a());
-        foreach (GameObject go in m_made) if (go) UnityEngine.Object.DestroyImmediate(go);
+        Undo(m_undo);
+        DestroyAll(m_made);
     }
 
     private static Vector3 At(float x, float y, float z) => new Vector3(8000f + x, y, z);
 
-    private void Set<T>(ConfigEntry<T> entry, T value)
-    {
-        T old = entry.Value;
-        m_undo.Add(() => entry.Value = old);
-        entry.Value = value;
-    }
+    private void Set<T>(ConfigEntry<T> entry, T value) => Shared.Set(m_undo, entry, value);
 
     private void Ground(float height, Heightmap.Biome biome = Heightmap.Biome.Meadows)
     {
@@ -42,12 +29,7 @@ public class WorldRuleTests : IDisposable
         (WorldGenerator.instance.m_height, WorldGenerator.instance.m_biome) = (height, biome);
     }
 
-    private GameObject Place(string prefab, Vector3 pos)
-    {
-        GameObject go = UnityEngine.Object.Instantiate(ZNetScene.instance.GetPrefab(prefab), pos, Quaternion.identity);
-        m_made.Add(go);
-        return go;
-    }
+    private GameObject Place(string prefab, Vector3 pos) => Shared.Place(m_made, prefab, pos);
 
     // A game object the world loads with these components, set up before they wake.
     private T Make<T>(Action<T> setup = null, params Type[] before) where T : Component
@@ -70,8 +52,7 @@ public class WorldRuleTests : IDisposable
     private static Player Ready(Vector3 pos)
     {
         Player p = Host.Boot();
-        var worn = new[] { p.m_rightItem, p.m_leftItem, p.m_chestItem, p.m_legItem, p.m_helmetItem, p.m_shoulderItem, p.m_utilityItem, p.m_trinketItem, p.m_ammoItem };
-        foreach (ItemDrop.ItemData item in worn.Concat(p.GetInventory().GetAllItems()).ToList()) p.UnequipItem(item);
+        foreach (ItemDrop.ItemData item in Worn(p).Concat(p.GetInventory().GetAllItems()).ToList()) p.UnequipItem(item);
         foreach (StatusEffect se in p.GetSEMan().m_statusEffects.ToList()) p.GetSEMan().RemoveStatusEffect(se.NameHash(), true);
         p.GetInventory().RemoveAll();
         p.SetPlaceMode(null);
@@ -167,7 +148,7 @@ public class WorldRuleTests : IDisposable
 
     private static void ForgetUnlocks(Player p)
     {
-        typeof(FlametalUnlock).GetField("s_doneFor", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+        SetStatic(typeof(FlametalUnlock), "s_doneFor", null);
         p.m_knownMaterial.Clear();
         p.m_knownRecipes.ExceptWith(Unlockable());
     }
@@ -306,10 +287,7 @@ public class WorldRuleTests : IDisposable
 
     // ---- 43 World rules ----
 
-    private static readonly FieldInfo RandomEventField = typeof(RandEventSystem).GetField("m_randomEvent", BindingFlags.NonPublic | BindingFlags.Instance);
-
-    private static string Weather(EnvMan env) =>
-        (string)typeof(EnvMan).GetMethod("GetEnvironmentOverride", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(env, null);
+    private static string Weather(EnvMan env) => (string)Call(env, "GetEnvironmentOverride");
 
     [Fact]
     public void WorldRulesHoldForTrapsWeatherFiresAndEvents()
@@ -348,7 +326,7 @@ public class WorldRuleTests : IDisposable
         RandEventSystem events = Make<RandEventSystem>();
         RandomEvent ev = new RandomEvent { m_name = name };
         events.SetRandomEvent(ev, At(0, 0, 0));
-        Assert.Equal(kept ? ev : null, RandomEventField.GetValue(events));
+        Assert.Equal(kept ? ev : null, Get(events, "m_randomEvent"));
     }
 
     private SpawnSystem.SpawnData Spawner(string prefab, int maxLevel, out SpawnSystemList list)
@@ -398,7 +376,7 @@ public class WorldRuleTests : IDisposable
             zdos.Add(zdo);
         }
         object[] args = { zdos, 10, 0 };
-        typeof(ZNetScene).GetMethod("CreateObjectsSorted", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(ZNetScene.instance, args);
+        Call(ZNetScene.instance, "CreateObjectsSorted", args);
         List<Character> trolls = zdos.Where(z => z.m_view).Select(z => z.m_view.GetComponent<Character>()).ToList();
         m_made.AddRange(trolls.Select(t => t.gameObject));
         Assert.Equal(created, (int)args[2]);
