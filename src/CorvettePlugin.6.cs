@@ -471,26 +471,9 @@ namespace Corvette
                 attack.m_attackOffset = 0f;
             }
             ItemManager.Instance.AddItem(item);
-            // Blade guard: a copy of the Staff of Protection's shield with a fixed SpearGuardAbsorb
-            // pool and no timeout; SpearControlState raises it during secondary attacks.
-            GameObject staffShield = PrefabManager.Instance.GetPrefab("StaffShield");
-            ItemDrop staffDrop = staffShield ? staffShield.GetComponent<ItemDrop>() : null;
-            SE_Shield guardSource = staffDrop ? staffDrop.m_itemData.m_shared.m_attackStatusEffect as SE_Shield : null;
-            if (guardSource != null)
-            {
-                SE_Shield guard = UnityEngine.Object.Instantiate(guardSource);
-                guard.name = "OBLEFEN_SpearGuard";
-                guard.m_name = "$oblefen_spear_guard";
-                guard.m_tooltip = "$oblefen_spear_guard_desc";
-                guard.m_ttl = 0f;
-                guard.m_ttlPerItemLevel = 0;
-                guard.m_levelUpSkillOnBreak = Skills.SkillType.None;
-                guard.m_absorbDamage = SpearGuardAbsorb.Value;
-                guard.m_absorbDamagePerSkillLevel = 0f;
-                guard.m_absorbDamageWorldLevel = 0f;
-                ItemManager.Instance.AddStatusEffect(new CustomStatusEffect(guard, false));
-                SpearControlState.GuardHash = guard.NameHash();
-            }
+            // Blade guard: the storm shields' kind of energy layer holding SpearGuardAbsorb;
+            // SpearControlState raises it during secondary attacks.
+            SpearControlState.GuardHash = Wh40kArms.Layer("OBLEFEN_SpearGuard", "$oblefen_spear_guard", SpearGuardAbsorb.Value);
             Logger.LogInfo("Custodes spear registered.");
         }
 

@@ -207,7 +207,7 @@ namespace Corvette
         }
 
         /// <summary>A copy of the Staff of Protection's shield holding the given pool until it breaks; 0 when missing.</summary>
-        private static int Layer(string name, string token, float absorb)
+        internal static int Layer(string name, string token, float absorb)
         {
             GameObject staff = PrefabManager.Instance.GetPrefab("StaffShield");
             ItemDrop drop = staff ? staff.GetComponent<ItemDrop>() : null;
