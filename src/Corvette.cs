@@ -395,9 +395,10 @@ public static class SpearBurstPatch
     private static readonly AccessTools.FieldRef<Attack, int> Fired =
         AccessTools.FieldRefAccess<Attack, int>("m_projectileBurstsFired");
 
-    private static void Prefix(Attack __instance)
+    private static void Prefix(Attack __instance, bool __runOriginal)
     {
-        if (!SpearFx.IsSpear(Weapon(__instance))) return;
+        // A burst that an earlier prefix refused (a dry gun without eitr) keeps the throw's charge.
+        if (!__runOriginal || !SpearFx.IsSpear(Weapon(__instance))) return;
         float dmg = 1f;
         if (Time.time < SpearFx.CounterUntil)
         {

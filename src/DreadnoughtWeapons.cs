@@ -49,12 +49,14 @@ namespace Corvette {
     private const int MaxAimHits = 24;
     private static readonly RaycastHit[] s_aimHits = new RaycastHit[MaxAimHits]; // allocation-free
     // The mech's own colliders and the pilot are skipped.
-    private Vector3 AimPoint(float range) {
+    private Vector3 AimPoint(Vector3 muzzle, float range) {
       // The layer mask is built once, on first use.
       if (s_aimMask == 0) s_aimMask = LayerMask.GetMask("Default", "static_solid", "Default_small", "piece", "piece_nonsolid",
         "terrain", "character", "character_net", "vehicle", "item");
       Transform cam = GameCamera.instance ? GameCamera.instance.transform : transform;
       Vector3 from = cam.position, fwd = cam.forward;
+      // The range counts from the muzzle: the camera's distance to it is added to the cast.
+      range += Vector3.Distance(from, muzzle);
       int hits = Physics.RaycastNonAlloc(from, fwd, s_aimHits, range, s_aimMask, QueryTriggerInteraction.Ignore);
       float best = float.MaxValue;
       for (int i = 0; i < hits; i++) {
@@ -69,7 +71,7 @@ namespace Corvette {
     }
     /// Muzzle-bound bolt: straight at the pilot's aim point.
     private Vector3 AimFrom(Vector3 muzzle, float range) {
-      Vector3 delta = AimPoint(range) - muzzle;
+      Vector3 delta = AimPoint(muzzle, range) - muzzle;
       // When the aim point is within 0.1 m of the muzzle, the direction is meaningless, so the
       // mech's aim direction is used instead.
       return delta.sqrMagnitude > 0.01f ? delta.normalized : m_mech.AimDirection();

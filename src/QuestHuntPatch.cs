@@ -22,7 +22,9 @@ namespace Corvette
             var p = last != null ? last.GetAttacker() as Player : null;
             if (p == null) return;
 
-            QuestRpc.Credit(p, Utils.GetPrefabName(__instance.gameObject), "");
+            // A quest boss hands on its quest id, so its kill goes to the boss quest alone.
+            var mark = __instance.GetComponent<BossMark>();
+            QuestRpc.Credit(p, Utils.GetPrefabName(__instance.gameObject), mark != null ? mark.QuestId : "");
         }
     }
 }

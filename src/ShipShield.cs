@@ -35,8 +35,10 @@ namespace Corvette
         /// </summary>
         private static readonly int s_hash = "OBLEFEN_ShipShield".GetStableHashCode();
 
-        private static void Postfix(SE_Shield __instance, HitData hit)
+        private static void Postfix(SE_Shield __instance, HitData hit, bool __runOriginal)
         {
+            // An environmental hit that skipped the shield is left alone.
+            if (!__runOriginal) return;
             int h = __instance.NameHash();
             if (h != s_hash && h != AstartesShield.Hash) return;
             // Zeroes the hit after the shield has absorbed it, for this shield and AstartesShield

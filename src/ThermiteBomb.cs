@@ -236,8 +236,8 @@ namespace Corvette
                 }, null));
                 return;
             }
-            // Leveling: everything but player-built pieces (ships and carts are pieces too) goes,
-            // then the ground is leveled to the charge's height.
+            // Leveling: the natural objects go and every piece stands, built or not (ships and carts
+            // are pieces too), then the ground is leveled to the charge's height.
             TerrainJobs.Run(Passes(center, half, 99999f, (go, d) => go.GetComponent<Piece>() == null, () => Terrain(center, half, 0f)));
         }
 

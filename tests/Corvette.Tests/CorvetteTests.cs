@@ -234,6 +234,12 @@ public class CorvetteTests : IDisposable
         SE_Shield shield = m_player.GetSEMan().GetStatusEffect(hash) as SE_Shield;
         Assert.Equal(shielded, shield != null);
         if (shielded) Assert.Equal(CorvettePlugin.ShieldAbsorb.Value, shield.m_absorbDamage);
+
+        // A fall skips the shield: it takes its full damage, shield or not.
+        m_player.SetHealth(m_player.GetMaxHealth());
+        HitData fall = new HitData { m_hitType = HitData.HitType.Fall };
+        fall.m_damage.m_damage = 8f;
+        Assert.Equal(8f, Lost(m_player, () => m_player.Damage(fall)), 2);
     }
 
     // A recipe of ten elder bark made at the given station, with mine bark on the player and chest in the

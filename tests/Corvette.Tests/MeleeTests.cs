@@ -176,6 +176,18 @@ public class MeleeTests : IDisposable
         Assert.Equal(slams ? stamina - CorvettePlugin.PowerFistSlamStamina.Value : stamina, p.m_stamina, 2);
     }
 
+    // Issue 18 item 3: a charged spear throw that the swivel ammo refuses for want of eitr keeps its charge.
+    [Fact]
+    public void ChargedSpearThrowRefusedForWantOfEitrKeepsItsCharge()
+    {
+        Player p = Fresh(CorvettePlugin.CustodesSpearName);
+        Swing(p, false, CorvettePlugin.SpearChargeSeconds.Value + 0.1f);
+        Frame.Run(10);
+        Assert.True(Said("$msg_donthaveany $item_eitr"));
+        Assert.True(SpearFx.ChargedPending);
+        SpearFx.ChargedPending = false;
+    }
+
     [Fact]
     public void ChargedChainAxeSecondarySpinsWithTheAtgeirSpin()
     {

@@ -124,6 +124,19 @@ public class QuestTests : IDisposable
         Assert.Contains(p.GetInventory().GetAllItems(), i => Pets.Get(i, "oblefen_boss") == "Skarnvald" && i.m_shared.m_name.StartsWith("$oblefen_boss_gear"));
     }
 
+    // Issue 18 item 1: a quest boss's kill makes its boss quest ready and does not count for a hunt of its kind.
+    [Fact]
+    public void QuestBossKillCountsForItsBossQuestAlone()
+    {
+        Player p = Fresh(Q("t7fenring", QuestKind.Hunt, "Fenring", 3),
+            new Quest { Id = "t7fboss", Kind = QuestKind.Boss, Stars = 1, Target = "Fenring", Amount = 1, BossName = "Ulfr", Accepted = true });
+        Character boss = Spawn("Fenring", Spot + Vector3.forward, 10f);
+        BossMark.Apply(boss.gameObject, "Ulfr", "t7fboss");
+        Swing(p);
+        Assert.True(boss.IsDead());
+        Assert.Equal((0, 1), (Mine(p, "t7fenring").Progress, Mine(p, "t7fboss").Progress));
+    }
+
     // Kills, builds, reaching a spot and holding it advance only the accepted quests they match.
     [Fact]
     public void AcceptedQuestsAdvanceByKillsBuildsExploringAndHolding()

@@ -277,15 +277,19 @@ public class VehicleTests : IDisposable
         Assert.Equal(m_player.GetMaxHealth(), m_player.GetHealth());
     }
 
+    // With the pilot's camera pulled back to DreadCameraDistance, the flamer's range still counts from its muzzle.
     [Fact]
     public void FlamerSetsTheGroundItHitsOnFire()
     {
+        m_made.Add(new GameObject("GameCamera", typeof(GameCamera)));
         Dreadnought mech = Mech();
         Add(Hold(mech.gameObject), "Tar", 1);
         (_, Character greyling) = Target(mech.transform.position, 8f);   // where the pilot aims
         Fire(KeyCode.Alpha4, 40);
+        Assert.True(GameCamera.instance.m_distance > CorvettePlugin.DreadCameraDistance.Value - 1f);
         Assert.NotEmpty(Object.FindObjectsOfType<DreadFireField>());
         Assert.True(greyling.m_lastHit != null && greyling.m_lastHit.m_damage.m_fire > 0f);
+        Assert.Equal(mech.Wear.m_health, mech.Wear.GetHealth());
     }
 
     [Fact]
