@@ -673,10 +673,30 @@ public class Turret : MonoBehaviour
     public List<AmmoType> m_allowedAmmo = new List<AmmoType>();
     public EffectList m_shootEffect = new EffectList();
     public EffectList m_addAmmoEffect = new EffectList();
+    public float m_viewDistance = 30f;
     public ZNetView m_nview;
+    public Character m_target;
 
     public void Awake() => m_nview = GetComponent<ZNetView>();
-    public void Update() => UpdateAttack(Time.deltaTime);
+
+    public void Update()
+    {
+        UpdateTarget(Time.deltaTime);
+        UpdateAttack(Time.deltaTime);
+    }
+
+    // The nearest living character within the view distance is the target.
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    public void UpdateTarget(float dt)
+    {
+        m_target = null;
+        float best = m_viewDistance;
+        foreach (Character c in Character.GetAllCharacters())
+        {
+            float d = Vector3.Distance(c.transform.position, transform.position);
+            if (d < best && !c.IsDead()) { m_target = c; best = d; }
+        }
+    }
 
     [MethodImpl(MethodImplOptions.NoInlining)]
     public void UpdateAttack(float dt) { }

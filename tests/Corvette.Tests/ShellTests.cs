@@ -115,6 +115,101 @@ public class ShellTests
         }
     }
 
+    // Job 7: a ballista passes over a player and a tamed wolf nearer than a wild boar with
+    // FriendlyFireProtection on, and takes the nearest with it off.
+    [Theory]
+    [InlineData(true)]
+    [InlineData(false)]
+    public void BallistaPassesOverPlayersAndTamedCreaturesOnlyWithProtectionOn(bool protection)
+    {
+        Player player = Ready();
+        Vector3 at = new Vector3(1000f, 0f, 300f);
+        player.transform.position = at + Vector3.forward * 5f;
+        Character wolf = Place("Wolf", at + Vector3.forward * 3f).GetComponent<Character>();
+        wolf.SetTamed(true);
+        Character boar = Place("Boar", at + Vector3.forward * 8f).GetComponent<Character>();
+        Turret ballista = Place("piece_turret", at).GetComponent<Turret>();
+        try
+        {
+            Restoring(() =>
+            {
+                CorvettePlugin.FriendlyFireProtection.Value = protection;
+                Frame.Step();
+            }, CorvettePlugin.FriendlyFireProtection);
+            Assert.Equal(protection ? boar : wolf, ballista.m_target);
+        }
+        finally
+        {
+            foreach (Component c in new Component[] { wolf, boar, ballista }) Object.DestroyImmediate(c.gameObject);
+            Ready();
+        }
+    }
+
+    // Job 7: a player's arrow and blast spare a tamed wolf, a cart and a player-built wall with
+    // FriendlyFireProtection on, and hurt each with it off; a monster's arrow hurts the player either way.
+    [Theory]
+    [InlineData(true)]
+    [InlineData(false)]
+    public void PlayersArrowSparesTamedCreaturesCartsAndBuiltPiecesOnlyWithProtectionOn(bool protection)
+    {
+        Player player = Ready();
+        Vector3 at = new Vector3(1000f, 0f, 320f);
+        Character wolf = Place("Wolf", at).GetComponent<Character>();
+        wolf.SetTamed(true);
+        GameObject wall = Place("stone_wall_2x1", at + Vector3.right * 4f);
+        wall.GetComponent<Piece>().SetCreator(1L);
+        GameObject[] spared = { wolf.gameObject, Place("Cart", at - Vector3.right * 4f), wall };
+        Character skeleton = Place("Skeleton", at + Vector3.right * 20f).GetComponent<Character>();
+        try
+        {
+            Restoring(() =>
+            {
+                CorvettePlugin.FriendlyFireProtection.Value = protection;
+                foreach (GameObject go in spared) Arrow(player, go);
+                Blast(player, at);
+                player.transform.position = at + Vector3.right * 8f;
+                Arrow(skeleton, player.gameObject);
+            }, CorvettePlugin.FriendlyFireProtection);
+            Assert.Equal(!protection, wolf.GetHealth() < wolf.GetMaxHealth());
+            Assert.All(spared.Skip(1), go => Assert.Equal(!protection, go.GetComponent<WearNTear>().GetHealth() < 100f));
+            Assert.True(player.GetHealth() < player.GetMaxHealth());
+        }
+        finally
+        {
+            foreach (GameObject go in spared.Append(skeleton.gameObject)) Object.DestroyImmediate(go);
+            Ready();
+        }
+    }
+
+    // Shoots an arrow of 10 pierce at the target from 5 m south of it, as the shooter's bow does, and lets it fly.
+    private static void Arrow(Character shooter, GameObject target)
+    {
+        Vector3 aim = target.GetComponent<Collider>().bounds.center;
+        Projectile arrow = new GameObject("t1_arrow").AddComponent<Projectile>();
+        arrow.transform.position = aim - Vector3.forward * 5f;
+        arrow.Setup(shooter, Vector3.forward * 50f, 10f, Pierce(), null, null);
+        Frame.Run(10);
+        if (arrow) Object.DestroyImmediate(arrow.gameObject);
+    }
+
+    // A blast of 10 pierce within 5 m of the point, set off by the shooter's shot.
+    private static void Blast(Character shooter, Vector3 at)
+    {
+        Aoe blast = new GameObject("t1_blast").AddComponent<Aoe>();
+        blast.transform.position = at;
+        blast.m_radius = 5f;
+        blast.Setup(shooter, Vector3.zero, 0f, Pierce(), null, null);
+        Frame.Step();
+        Object.DestroyImmediate(blast.gameObject);
+    }
+
+    private static HitData Pierce()
+    {
+        HitData hit = new HitData();
+        hit.m_damage.m_pierce = 10f;
+        return hit;
+    }
+
     private static Player Ready()
     {
         Player player = Host.Boot();
