@@ -475,6 +475,9 @@ public class Player : Humanoid
         return true;
     }
 
+    public bool HaveRequirements(Recipe recipe, bool discover, int qualityLevel, int amount = 1) =>
+        RequiredCraftingStation(recipe, qualityLevel, true) && HaveRequirementItems(recipe, discover, qualityLevel, amount);
+
     [MethodImpl(MethodImplOptions.NoInlining)]
     public bool HaveRequirements(Piece piece, RequirementMode mode)
     {

@@ -14,6 +14,7 @@ public class InventoryGui : MonoBehaviour
     public Button m_stackAllButton;
     public Animator m_animator;
     public Container m_currentContainer;
+    public Recipe m_selectedRecipe;
     public bool m_visible;
 
     [MethodImpl(MethodImplOptions.NoInlining)]
@@ -48,8 +49,14 @@ public class InventoryGui : MonoBehaviour
     [MethodImpl(MethodImplOptions.NoInlining)]
     public void UpdateContainer(Player player, float dt) { }
 
+    // The craft button: the selected recipe is made when the player has what it needs at the current station.
     [MethodImpl(MethodImplOptions.NoInlining)]
-    public void DoCrafting(Player player) { }
+    public void DoCrafting(Player player)
+    {
+        if (m_selectedRecipe == null || !player.HaveRequirements(m_selectedRecipe, false, 1)) return;
+        player.ConsumeResources(m_selectedRecipe.m_resources, 1);
+        player.GetInventory().AddItem(m_selectedRecipe.m_item.gameObject, m_selectedRecipe.m_amount);
+    }
 
     [MethodImpl(MethodImplOptions.NoInlining)]
     public bool CanRepair(ItemDrop.ItemData item) => item.m_shared.m_canBeReparied && item.m_durability < item.GetMaxDurability();

@@ -160,6 +160,17 @@ public static class VanillaPrefabs
                 projectile.AddComponent<Projectile>();
                 shared.m_attack.m_attackProjectile = projectile;
                 s_prefabs.Add(projectile);
+                if (name == "StaffClusterbomb")
+                {
+                    // The Staff of Fracturing: blunt damage, and a blast where its projectile strikes.
+                    shared.m_damages.m_blunt = 100f;
+                    GameObject blast = Child(s_root, name + "_aoe");
+                    Aoe aoe = blast.AddComponent<Aoe>();
+                    aoe.m_hitInterval = 0f;
+                    aoe.m_ttl = 0.5f;
+                    projectile.GetComponent<Projectile>().m_spawnOnHit = blast;
+                    s_prefabs.Add(blast);
+                }
             }
             if (kind is "weapon" or "twohand") Weapon(shared, name);
             // The model the hand shows, under the child the game names "attach".

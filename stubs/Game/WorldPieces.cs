@@ -251,8 +251,9 @@ public class TreeBase : MonoBehaviour, IDestructible
     [MethodImpl(MethodImplOptions.NoInlining)]
     public void Damage(HitData hit)
     {
+        // As the game's trees and logs: only chop counts.
         if (hit.m_toolTier < m_minToolTier) return;
-        m_health -= hit.GetTotalDamage();
+        m_health -= hit.m_damage.m_chop;
         if (m_health > 0f) return;
         if (m_logPrefab) Instantiate(m_logPrefab, transform.position, transform.rotation);
         Destroy(gameObject);
@@ -270,8 +271,9 @@ public class TreeLog : MonoBehaviour, IDestructible
     [MethodImpl(MethodImplOptions.NoInlining)]
     public void Damage(HitData hit)
     {
+        // As the game's trees and logs: only chop counts.
         if (hit.m_toolTier < m_minToolTier) return;
-        m_health -= hit.GetTotalDamage();
+        m_health -= hit.m_damage.m_chop;
         if (m_health <= 0f) Destroy(gameObject);
     }
 
@@ -339,8 +341,22 @@ public class Smelter : MonoBehaviour
     public EffectList m_fuelAddedEffects = new EffectList();
     public EffectList m_produceEffects = new EffectList();
     private ZNetView m_nview;
+    private readonly List<string> m_queue = new List<string>();
+    private float m_timer;
 
     private void Awake() => m_nview = GetComponent<ZNetView>();
+
+    // The cycle: with ore queued and fuel left, every m_secPerProduct seconds one ore and m_fuelPerProduct fuel make a product.
+    private void Update()
+    {
+        float fuel = m_nview && m_nview.IsValid() ? m_nview.GetZDO().GetFloat(ZDOVars.s_fuel) : 0f;
+        if (m_queue.Count == 0 || fuel < m_fuelPerProduct || (m_timer += Time.deltaTime) < m_secPerProduct) return;
+        m_timer -= m_secPerProduct;
+        m_nview.GetZDO().Set(ZDOVars.s_fuel, fuel - m_fuelPerProduct);
+        string ore = m_queue[0];
+        m_queue.RemoveAt(0);
+        Spawn(ore, 1);
+    }
 
     [MethodImpl(MethodImplOptions.NoInlining)]
     private bool IsItemAllowed(ItemDrop.ItemData item) => IsItemAllowed(item.m_dropPrefab ? item.m_dropPrefab.name : "");
@@ -372,7 +388,7 @@ public class Smelter : MonoBehaviour
         item ??= FindCookableItem(user.GetInventory());
         if (item == null || !IsItemAllowed(item.m_dropPrefab ? item.m_dropPrefab.name : "")) return false;
         user.GetInventory().RemoveItem(item, 1);
-        if (m_nview && m_nview.IsValid()) m_nview.GetZDO().Set("queued", m_nview.GetZDO().GetInt("queued") + 1);
+        m_queue.Add(item.m_dropPrefab ? item.m_dropPrefab.name : "");
         return true;
     }
 

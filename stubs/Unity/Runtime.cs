@@ -7,7 +7,10 @@ namespace UnityEngine;
 
 public static class Time
 {
-    public static float time, deltaTime = 0.02f, fixedDeltaTime = 0.02f;
+    // The clock runs in double, as the engine's does; time is its float reading.
+    public static double timeAsDouble;
+    public static float time => (float)timeAsDouble;
+    public static float deltaTime = 0.02f, fixedDeltaTime = 0.02f;
     public static int frameCount;
 }
 
@@ -89,7 +92,7 @@ public static class Frame
         }
         s_coroutines.RemoveAll(c => c.done);
         s_inStep = false;
-        Time.time += deltaTime;
+        Time.timeAsDouble += deltaTime;
         Time.frameCount++;
         Object.uFlush();
         Input.EndFrame();
@@ -102,7 +105,7 @@ public static class Frame
         s_behaviours.Clear();
         s_coroutines.Clear();
         Object.s_pending.Clear();
-        (Time.time, Time.frameCount, Time.deltaTime, Time.fixedDeltaTime) = (0f, 0, 0.02f, 0.02f);
+        (Time.timeAsDouble, Time.frameCount, Time.deltaTime, Time.fixedDeltaTime) = (0d, 0, 0.02f, 0.02f);
         Input.Reset();
     }
 

@@ -243,13 +243,16 @@ public class CorvetteTests : IDisposable
     }
 
     // A recipe of ten elder bark made at the given station, with mine bark on the player and chest in the
-    // ship's chest; the player then uses the workshop.
-    private Recipe Bark(Ship ship, string station, int mine, int chest)
+    // ship's chest; the player then uses the workshop, picks the recipe and presses craft.
+    private void CraftBark(Ship ship, string station, int mine, int chest)
     {
         GameObject bark = ObjectDB.instance.GetItemPrefab("ElderBark");
         Inventory inventory = m_player.GetInventory();
-        inventory.RemoveItem("$item_elderbark", inventory.CountItems("$item_elderbark"));
-        m_undo.Add(() => inventory.RemoveItem("$item_elderbark", inventory.CountItems("$item_elderbark")));
+        foreach (string token in new[] { "$item_elderbark", "$item_swordiron" })
+        {
+            inventory.RemoveItem(token, inventory.CountItems(token));
+            m_undo.Add(() => inventory.RemoveItem(token, inventory.CountItems(token)));
+        }
         if (mine > 0) inventory.AddItem(bark, mine);
         if (chest > 0) ship.transform.Find("piece_chest").GetComponent<Container>().GetInventory().AddItem(bark, chest);
         Recipe recipe = ScriptableObject.CreateInstance<Recipe>();
@@ -259,7 +262,8 @@ public class CorvetteTests : IDisposable
         recipe.m_resources = new[] { new Piece.Requirement { m_resItem = bark.GetComponent<ItemDrop>(), m_amount = 10 } };
         Stand(ship, new Vector3(1.5f, 1.9f, -5f));
         ship.transform.Find("corvette/Workshop").GetComponent<ShipWorkshopInteract>().Interact(m_player, false, false);
-        return recipe;
+        InventoryGui.instance.m_selectedRecipe = recipe;
+        InventoryGui.instance.DoCrafting(m_player);
     }
 
     [Fact]
@@ -267,11 +271,9 @@ public class CorvetteTests : IDisposable
     {
         Ensure(InventoryGui.instance);
         Ship ship = PlaceShip();
-        Recipe recipe = Bark(ship, "$piece_forge", 4, 10);
+        CraftBark(ship, "$piece_forge", 4, 10);
         Assert.Same(ship.GetComponent<CraftingStation>(), m_player.GetCurrentCraftingStation());
-        Assert.True(m_player.RequiredCraftingStation(recipe, 1, true));
-        Assert.True(m_player.HaveRequirementItems(recipe, false, 1));
-        m_player.ConsumeResources(recipe.m_resources, 1);
+        Assert.Equal(1, m_player.GetInventory().CountItems("$item_swordiron"));
         Assert.Equal(0, m_player.GetInventory().CountItems("$item_elderbark"));
         Assert.Equal(4, ship.transform.Find("piece_chest").GetComponent<Container>().GetInventory().CountItems("$item_elderbark"));
     }
@@ -283,8 +285,9 @@ public class CorvetteTests : IDisposable
     {
         Ensure(InventoryGui.instance);
         Ship ship = PlaceShip();
-        Recipe recipe = Bark(ship, station, mine, chest);
-        Assert.False(m_player.RequiredCraftingStation(recipe, 1, true) && m_player.HaveRequirementItems(recipe, false, 1));
+        CraftBark(ship, station, mine, chest);
+        Assert.Equal(0, m_player.GetInventory().CountItems("$item_swordiron"));
+        Assert.Equal(mine, m_player.GetInventory().CountItems("$item_elderbark"));
     }
 
     [Fact]

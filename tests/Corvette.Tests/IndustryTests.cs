@@ -35,8 +35,15 @@ public class IndustryTests : IDisposable
         return c;
     }
 
-    // The smelter's own steps, as its hatches and its cycle call them.
+    // The smelter's hatch, as its switch calls it.
     private static bool Hatch(Smelter s, string method, Player p) => (bool)Call(s, method, null, p, null);
+
+    // The player puts count of the input and of the fuel in through the hatches, and the station's cycle runs them through.
+    private static void Smelt(Smelter s, Player p, int count)
+    {
+        for (int i = 0; i < count; i++) Assert.True(Hatch(s, "OnAddOre", p) && Hatch(s, "OnAddFuel", p));
+        Frame.Run(count + 1, s.m_secPerProduct);
+    }
 
     private static int Made(string prefab) =>
         Object.FindObjectsOfType<ItemDrop>().Where(d => d.name.StartsWith(prefab + "(") && (d.transform.position - Region).magnitude < 20f).Sum(d => d.m_itemData.m_stack);
@@ -114,42 +121,41 @@ public class IndustryTests : IDisposable
     }
 
     // Job 33: each station, placed from its piece, takes its input at the top hatch and its fuel at the bottom one,
-    // one fuel and its setting's seconds per product, and turns the input into its product.
+    // one fuel and its setting's seconds per product, and turns the input into its product; the metallurgy furnace
+    // returns half (its default) of a nail's share, and iron nails come ten to an ingot.
     [Theory]
-    [InlineData("OBLEFEN_TarRefinery", "Tar refinery", "Wood", "Resin", "Tar", "TarRefinerySeconds")]
-    [InlineData("OBLEFEN_SulfurKiln", "Sulfur kiln", "Ooze", "Tar", "SulfurStone", "SulfurKilnSeconds")]
-    [InlineData("OBLEFEN_GelatinFurnace", "Gelatin furnace", "RawMeat", "Coal", Industry.GelatinName, "GelatinFurnaceSeconds")]
-    [InlineData("OBLEFEN_MetalFurnace", "Metallurgy furnace", "IronNails", "Tar", "Iron", "MetalFurnaceSeconds")]
-    public void StationTakesItsInputAndFuelAndMakesItsProduct(string piece, string name, string input, string fuel, string product, string seconds)
+    [InlineData("OBLEFEN_TarRefinery", "Tar refinery", "Wood", "Resin", "Tar", "TarRefinerySeconds", 1)]
+    [InlineData("OBLEFEN_SulfurKiln", "Sulfur kiln", "Ooze", "Tar", "SulfurStone", "SulfurKilnSeconds", 1)]
+    [InlineData("OBLEFEN_GelatinFurnace", "Gelatin furnace", "RawMeat", "Coal", Industry.GelatinName, "GelatinFurnaceSeconds", 1)]
+    [InlineData("OBLEFEN_MetalFurnace", "Metallurgy furnace", "IronNails", "Tar", "Iron", "MetalFurnaceSeconds", 20)]
+    public void StationTakesItsInputAndFuelAndMakesItsProduct(string piece, string name, string input, string fuel, string product, string seconds, int batch)
     {
         Player p = Ready(Vector3.zero);
-        Give(p, input, 2);
-        Give(p, fuel, 2);
+        Give(p, input, batch + 1);
+        Give(p, fuel, batch + 1);
         Smelter s = Place(piece, new Vector3(0f, 0f, 2f)).GetComponent<Smelter>();
         Assert.Equal(name, L(s.m_name));
         Assert.Equal(((ConfigEntry<float>)typeof(CorvettePlugin).GetField(seconds).GetValue(null)).Value, s.m_secPerProduct);
         Assert.Equal(1, s.m_fuelPerProduct);
-        Assert.True(Hatch(s, "OnAddOre", p));
-        Assert.True(Hatch(s, "OnAddFuel", p));
+        Smelt(s, p, batch);
         Assert.Equal(1, p.GetInventory().CountItems(ObjectDB.instance.GetItemPrefab(input).GetComponent<ItemDrop>().m_itemData.m_shared.m_name));
         Assert.Equal(1, p.GetInventory().CountItems(s.m_fuelItem.m_itemData.m_shared.m_name));
-        Call(s, "Spawn", input, 40);
-        Assert.True(Made(product) > 0);
+        Assert.Equal(1, Made(product));
     }
 
     // The metallurgy furnace credits MetalFurnaceReturnPercent of a nail's recipe share per nail and carries the rest
-    // over: bronze nails come twenty to an ingot, so at 100 % twenty make one; iron nails ten, so at 50 % twenty.
+    // over: bronze nails come twenty to an ingot, so at 100 % twenty make one and nineteen none.
     [Theory]
-    [InlineData(100f, "BronzeNails", "Bronze", 1, 19, 0)]
-    [InlineData(100f, "BronzeNails", "Bronze", 1, 20, 1)]
-    [InlineData(50f, "IronNails", "Iron", 40, 3, 6)]
-    public void MetalFurnaceReturnsMetalByItsCredit(float percent, string nails, string metal, int batch, int batches, int ingots)
+    [InlineData(19, 0)]
+    [InlineData(20, 1)]
+    public void MetalFurnaceReturnsMetalByItsCredit(int nails, int ingots)
     {
-        Set(CorvettePlugin.MetalFurnaceReturnPercent, percent);
-        Ready(Vector3.zero);
-        Smelter s = Place("OBLEFEN_MetalFurnace", new Vector3(0f, 0f, 2f)).GetComponent<Smelter>();
-        for (int i = 0; i < batches; i++) Call(s, "Spawn", nails, batch);
-        Assert.Equal(ingots, Made(metal));
+        Set(CorvettePlugin.MetalFurnaceReturnPercent, 100f);
+        Player p = Ready(Vector3.zero);
+        Give(p, "BronzeNails", nails);
+        Give(p, "Tar", nails);
+        Smelt(Place("OBLEFEN_MetalFurnace", new Vector3(0f, 0f, 2f)).GetComponent<Smelter>(), p, nails);
+        Assert.Equal(ingots, Made("Bronze"));
     }
 
     // Gelatin counts for resin once resin runs out: in a piece's cost and as the tar refinery's fuel; with neither, no fuel goes in.
@@ -177,13 +183,12 @@ public class IndustryTests : IDisposable
     {
         Player p = Ready(Vector3.zero);
         p.SetCraftingStation(Place("forge", new Vector3(0f, 0f, -2f)).GetComponent<CraftingStation>());
+        InventoryGui gui = InventoryGui.instance ? InventoryGui.instance : new GameObject("InventoryGui").AddComponent<InventoryGui>();
         foreach (string shell in new[] { "OBLEFEN_Bolt_Iron", "OBLEFEN_HeavyBolt_Iron" })
         {
             foreach (string metal in new[] { "Iron", "Tar", "SulfurStone" }) Give(p, metal, 1);
-            Recipe r = ObjectDB.instance.m_recipes.First(x => x.m_item.name == shell);
-            Assert.True(p.RequiredCraftingStation(r, 1, false) && p.HaveRequirementItems(r, false, 1));
-            p.ConsumeResources(r.m_resources, 1);
-            p.GetInventory().AddItem(r.m_item.gameObject, r.m_amount);
+            gui.m_selectedRecipe = ObjectDB.instance.m_recipes.First(x => x.m_item.name == shell);
+            gui.DoCrafting(p);
         }
         Assert.Equal((CorvettePlugin.BoltAmmoPerMetal.Value, CorvettePlugin.HeavyBoltAmmoPerMetal.Value, 0),
             (Count(p, "$item_oblefen_bolt_iron"), Count(p, "$item_oblefen_heavybolt_iron"), Count(p, "$item_iron")));

@@ -42,15 +42,13 @@ public class LandGunTests : IDisposable
         return go;
     }
 
-    // The cannons' shell damage and spread come from the Staff of Fracturing, blank in the stand-in.
-    private void Staff(float blunt)
+    // The cannons' shell spread comes from the Staff of Fracturing: a true aim, so every shell strikes.
+    private void TrueAim()
     {
-        ItemDrop.ItemData.SharedData shared = ObjectDB.instance.GetItemPrefab("StaffClusterbomb").GetComponent<ItemDrop>().m_itemData.m_shared;
-        HitData.DamageTypes damages = shared.m_damages;
-        float accuracy = shared.m_attack.m_projectileAccuracy;
-        m_undo.Add(() => { shared.m_damages = damages; shared.m_attack.m_projectileAccuracy = accuracy; });
-        shared.m_damages.m_blunt = blunt;
-        shared.m_attack.m_projectileAccuracy = 0f;
+        Attack attack = ObjectDB.instance.GetItemPrefab("StaffClusterbomb").GetComponent<ItemDrop>().m_itemData.m_shared.m_attack;
+        float accuracy = attack.m_projectileAccuracy;
+        m_undo.Add(() => attack.m_projectileAccuracy = accuracy);
+        attack.m_projectileAccuracy = 0f;
     }
 
     private static CorvetteShell[] Shells(GameObject gun) => Object.FindObjectsOfType<CorvetteShell>().Where(s => s.Ship == gun.transform).ToArray();
@@ -74,7 +72,7 @@ public class LandGunTests : IDisposable
     public void FieldCannonShootsAHostileAndCountsTheShot()
     {
         Ready(new Vector3(-3f, 0f, -3f));
-        Staff(50f);
+        TrueAim();
         GameObject cannon = Place(CorvettePlugin.CannonPrefabName, Vector3.zero);
         Character foe = Place("Greydwarf", new Vector3(0f, 0f, 40f)).GetComponent<Character>();
         Frame.Run(100, 0.02f);
@@ -284,7 +282,7 @@ public class LandGunTests : IDisposable
     public void CannonShellFellsATreeInItsPath()
     {
         Ready(new Vector3(-3f, 0f, -3f));
-        Staff(50f);
+        TrueAim();
         GameObject cannon = Place(CorvettePlugin.CannonPrefabName, Vector3.zero);
         Place("Greydwarf", new Vector3(0f, 0f, 40f));
         for (int i = 0; i < 100 && Shells(cannon).Length == 0; i++) Frame.Step(0.02f);
@@ -294,16 +292,17 @@ public class LandGunTests : IDisposable
     }
 
     // Chop goes only on hits from cannon shells and their blasts, on trees, logs and tree-type destructibles,
-    // as the configured share of the damage, never on top of chop the hit already has.
+    // as the configured share of the damage, never on top of chop the hit already has; trees and logs take
+    // chop alone.
     [Theory]
-    [InlineData("shell", "tree", 100f, 0f, 80f)]
-    [InlineData("plain", "tree", 100f, 0f, 40f)]
-    [InlineData("shell", "tree", 0f, 0f, 40f)]
-    [InlineData("shell", "tree", 100f, 10f, 50f)]
-    [InlineData("shell", "log", 50f, 0f, 60f)]
+    [InlineData("shell", "tree", 100f, 0f, 40f)]
+    [InlineData("plain", "tree", 100f, 0f, 0f)]
+    [InlineData("shell", "tree", 0f, 0f, 0f)]
+    [InlineData("shell", "tree", 100f, 10f, 10f)]
+    [InlineData("shell", "log", 50f, 0f, 20f)]
     [InlineData("shell", "bush", 100f, 0f, 80f)]
     [InlineData("shell", "rock", 100f, 0f, 40f)]
-    [InlineData("blast", "tree", 100f, 0f, 80f)]
+    [InlineData("blast", "tree", 100f, 0f, 40f)]
     public void CannonHitsAddChopToTrees(string source, string target, float percent, float chop, float loss)
     {
         Ready(new Vector3(-3f, 0f, -3f));
@@ -321,9 +320,10 @@ public class LandGunTests : IDisposable
             d.m_destructibleType = target == "bush" ? DestructibleType.Tree : DestructibleType.Default;
             health = () => d.m_health;
         }
-        GameObject shot = Keep(new GameObject("Shot"));
+        // The guns' shell, whose blast goes off where it strikes, or a bare projectile with none.
+        GameObject shot = Keep(source == "blast" ? Object.Instantiate(ZNetScene.instance.GetPrefab(CorvettePlugin.ShellPrefabName)) : new GameObject("Shot"));
         shot.transform.position = Origin + new Vector3(0f, 1f, 5f);
-        Projectile projectile = shot.AddComponent<Projectile>();
+        Projectile projectile = source == "blast" ? shot.GetComponent<Projectile>() : shot.AddComponent<Projectile>();
         if (source != "plain") shot.AddComponent<CorvetteShell>();
         if (source == "blast")
         {
@@ -331,14 +331,6 @@ public class LandGunTests : IDisposable
             GameObject wall = Keep(new GameObject("Wall"));
             wall.transform.position = Origin + new Vector3(0f, 1f, 10f);
             wall.AddComponent<BoxCollider>().size = new Vector3(1f, 4f, 1f);
-            GameObject prefabs = Keep(new GameObject("Prefabs"));
-            prefabs.SetActive(false);
-            GameObject blast = new GameObject("Blast");
-            blast.transform.SetParent(prefabs.transform);
-            Aoe aoe = blast.AddComponent<Aoe>();
-            aoe.m_radius = 3f;
-            aoe.m_hitInterval = 0f;
-            projectile.m_spawnOnHit = blast;
         }
         HitData hit = new HitData();
         hit.m_damage.m_blunt = 40f;

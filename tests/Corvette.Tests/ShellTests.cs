@@ -221,12 +221,14 @@ public class ShellTests
         return player;
     }
 
-    // Fires one shell or pellet from Gun at Target as CorvetteGuns does, and lets it fly.
+    // Fires one shell or pellet from Gun at Target as CorvetteGuns does, and lets it fly; the shell's blast is
+    // taken off, so only its own strike is seen.
     private static void Fire(Transform hull, Player gunner, float damage, float baseDamage, bool canister)
     {
         Vector3 dir = (Target + Vector3.up * 0.5f - Gun).normalized;
         GameObject prefab = ZNetScene.instance.GetPrefab(canister ? CorvettePlugin.CanisterPrefabName : CorvettePlugin.ShellPrefabName);
         GameObject go = Object.Instantiate(prefab, Gun, Quaternion.LookRotation(dir));
+        go.GetComponent<Projectile>().m_spawnOnHit = null;
         CorvetteShell shell = go.AddComponent<CorvetteShell>();
         shell.Ship = hull;
         shell.Gunner = gunner;

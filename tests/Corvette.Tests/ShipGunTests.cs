@@ -1,7 +1,7 @@
 namespace Corvette.Tests;
 
 // The Corvette's guns and their shells, in the world region x = 2000. The Staff of Fracturing the
-// shells copy is given 100 blunt damage and a true aim, so every shell that strikes is seen.
+// shells copy (100 blunt) is given a true aim, so every shell that strikes is seen.
 public class ShipGunTests : IDisposable
 {
     private static readonly Vector3 Sea = new Vector3(2000f, 30f, 0f);
@@ -17,9 +17,8 @@ public class ShipGunTests : IDisposable
         Free(m_player);
         m_player.transform.position = Sea + new Vector3(-40f, 0f, 0f);
         ItemDrop.ItemData.SharedData staff = ZNetScene.instance.GetPrefab("StaffClusterbomb").GetComponent<ItemDrop>().m_itemData.m_shared;
-        (HitData.DamageTypes damage, float accuracy) = (staff.m_damages, staff.m_attack.m_projectileAccuracy);
-        m_undo.Add(() => (staff.m_damages, staff.m_attack.m_projectileAccuracy) = (damage, accuracy));
-        staff.m_damages = new HitData.DamageTypes { m_blunt = 100f };
+        float accuracy = staff.m_attack.m_projectileAccuracy;
+        m_undo.Add(() => staff.m_attack.m_projectileAccuracy = accuracy);
         staff.m_attack.m_projectileAccuracy = 0f;
     }
 
