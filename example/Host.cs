@@ -36,8 +36,9 @@ public static class Host
         Chainloader.Load<CorvettePlugin>(manager);
 
         // The game: its network, scene and item database (the vanilla-prefabs event), the zones
-        // (the vanilla-locations event), then a local player in the world.
+        // (the vanilla-locations event), the messages the player reads, then a local player in the world.
         GameObject game = new GameObject("_GameMain");
+        game.AddComponent<MessageHud>();
         game.AddComponent<ZNet>();
         game.AddComponent<ZNetScene>();
         game.AddComponent<ObjectDB>();

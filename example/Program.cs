@@ -10,3 +10,5 @@ while ((line = System.Console.In.ReadLine()) != null)
     global::Console.instance.TryRunCommand(line);
     Frame.Run(50);
 }
+// Ten seconds more, for what the last line started to end (an invasion's ships come 0.6 s apart).
+Frame.Run(500);

@@ -496,6 +496,8 @@ public class Projectile : MonoBehaviour, IProjectile
     [MethodImpl(MethodImplOptions.NoInlining)]
     public void SpawnOnHit(GameObject go, Collider collider, Vector3 normal)
     {
+        // Nothing where the flags forbid it: off the ground (a heightmap), or on a character.
+        if ((m_groundHitOnly && (go == null || !go.GetComponent<Heightmap>())) || (!m_spawnOnCharacters && go && go.GetComponent<Character>())) return;
         GameObject prefab = m_spawnOnHit;
         if (prefab == null && m_randomSpawnOnHit != null && m_randomSpawnOnHit.Count > 0) prefab = m_randomSpawnOnHit[Random.Range(0, m_randomSpawnOnHit.Count)];
         if (prefab == null || Random.value > m_spawnOnHitChance) return;

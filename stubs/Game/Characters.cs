@@ -304,6 +304,8 @@ public class Player : Humanoid
     [MethodImpl(MethodImplOptions.NoInlining)]
     public void Update()
     {
+        // A Use press in a seat or at a helm leaves it.
+        if (this == m_localPlayer && m_doodadController != null && ZInput.GetButtonDown("Use")) StopDoodadControl();
         UpdateStations(Time.deltaTime);
         UpdateKnownRecipesList();
     }

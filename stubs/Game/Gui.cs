@@ -252,10 +252,20 @@ public class Localization
     public readonly Dictionary<string, string> m_translations = new Dictionary<string, string>();
     public static readonly Regex s_token = new Regex(@"\$([A-Za-z0-9_]+)");
 
+    private string m_language = "English";
+
     public static Localization instance => s_instance ??= new Localization();
 
-    public string GetSelectedLanguage() => "English";
+    public string GetSelectedLanguage() => m_language;
     public void AddWord(string key, string value) => m_translations[key] = value;
+
+    // The game's settings choose the language: its words are loaded anew, and mods add theirs after.
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    public void SetLanguage(string language)
+    {
+        m_language = language;
+        m_translations.Clear();
+    }
 
     // Replaces the $tokens it knows; unknown tokens stay as written.
     public string Localize(string text)

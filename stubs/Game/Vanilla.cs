@@ -29,7 +29,8 @@ public static class VanillaPrefabs
         "creature: Serpent Hatchling Blob Greyling Leech Surtling Troll Lox Bat Deer Boar Wolf Ulv Neck Greydwarf Greydwarf_Elite Greydwarf_Shaman Draugr Draugr_Elite Skeleton Skeleton_Poison Wraith Fenring Fenring_Cultist StoneGolem Goblin GoblinBrute GoblinShaman GoblinArcher Deathsquito BlobElite Seeker SeekerBrute Gjall Tick Dverger DvergerMage DvergerMageIce DvergerMageSupport Charred_Melee Charred_Mage Charred_Archer Charred_Twitcher Morgen Volture Asksvin FallenValkyrie BonemawSerpent Abomination",
         "boss: Eikthyr gd_king Bonemass Dragon GoblinKing SeekerQueen Fader",
         "player: Player",
-        "piece: bed piece_bed02 piece_sharpstakes piece_dvergr_sharpstakes piece_stakewall_blackwood piece_banner01 wood_door stone_wall_2x1 stone_floor_2x2 stone_pillar sign piece_table blackmarble_floor Piece_grausten_wall_2x2 wood_pole2",
+        "stakes: piece_sharpstakes piece_dvergr_sharpstakes piece_stakewall_blackwood",
+        "piece: bed piece_bed02 piece_banner01 wood_door stone_wall_2x1 stone_floor_2x2 stone_pillar sign piece_table blackmarble_floor Piece_grausten_wall_2x2 wood_pole2",
         "skin/woodwall: wood_floor",
         "skin/metalwall: iron_grate",
         "rock/CopperOre: rock4_copper",
@@ -237,6 +238,15 @@ public static class VanillaPrefabs
                     Child(go, "AreaMarker").AddComponent<CircleProjector>();
                 }
                 if (kind == "incinerator") go.AddComponent<Incinerator>();
+                if (kind == "stakes")
+                {
+                    // The spikes: an area that pierces the characters within it every second.
+                    Aoe spikes = Child(go, "spikes").AddComponent<Aoe>();
+                    spikes.m_radius = 2f;
+                    spikes.m_ttl = 0f;
+                    spikes.m_hitProps = false;
+                    spikes.m_damage.m_pierce = 10f;
+                }
                 if (kind == "turret")
                 {
                     // A ballista: a bolt magazine and the bolts it takes.

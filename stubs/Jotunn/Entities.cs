@@ -85,7 +85,7 @@ public class CustomStatusEffect
     public StatusEffect StatusEffect { get; }
 }
 
-// Token tables per language; the game's selected language goes to its Localization at once.
+// Token tables per language; the game's Localization gets them at once and whenever it loads a language.
 public class CustomLocalization
 {
     private readonly Dictionary<string, Dictionary<string, string>> m_tables = new();
@@ -93,12 +93,15 @@ public class CustomLocalization
     public void AddTranslation(string language, Dictionary<string, string> tokens)
     {
         if (!m_tables.TryGetValue(language, out Dictionary<string, string> table)) m_tables[language] = table = new();
-        bool selected = language == Localization.instance.GetSelectedLanguage();
-        foreach (KeyValuePair<string, string> token in tokens)
-        {
-            table[token.Key] = token.Value;
-            if (selected) Localization.instance.AddWord(token.Key, token.Value);
-        }
+        foreach (KeyValuePair<string, string> token in tokens) table[token.Key] = token.Value;
+        Apply(Localization.instance);
+    }
+
+    // The English table first, then the selected language's over it, so a missing word shows in English.
+    public void Apply(Localization localization)
+    {
+        foreach (string language in new[] { "English", localization.GetSelectedLanguage() })
+            foreach (KeyValuePair<string, string> token in GetTranslations(language)) localization.AddWord(token.Key, token.Value);
     }
 
     public IReadOnlyDictionary<string, string> GetTranslations(string language) =>

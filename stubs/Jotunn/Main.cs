@@ -52,4 +52,7 @@ public static class GameStartPatches
 
     [HarmonyPostfix, HarmonyPatch(typeof(ZoneSystem), "Awake")]
     public static void ZoneSystemAwake() => ZoneManager.Raise();
+
+    [HarmonyPostfix, HarmonyPatch(typeof(Localization), nameof(Localization.SetLanguage))]
+    public static void LanguageSet(Localization __instance) => LocalizationManager.Instance.GetLocalization().Apply(__instance);
 }

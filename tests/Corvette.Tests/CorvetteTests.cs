@@ -199,8 +199,7 @@ public class CorvetteTests : IDisposable
     {
         Ship ship = PlaceShip();
         TakeHelm(ship);
-        Input.SetKey(KeyCode.E, true);
-        m_player.StopDoodadControl();   // the game's own leave on a Use press
+        Press(KeyCode.E);
         Assert.Same(ship, m_player.GetControlledShip());
     }
 

@@ -148,7 +148,7 @@ public class RangedTests : IDisposable
     }
 
     // Job 31 and issue 12 item 1: the staff shows its translated name and is a click-fire weapon; a click throws
-    // the yellow orb, which digs where it lands, and block throws the red one, which raises the ground.
+    // the yellow orb, which digs where it lands on the ground, and block throws the red one, which raises it.
     [Fact]
     public void EarthStaffClickDigsAndBlockRaises()
     {
@@ -156,18 +156,20 @@ public class RangedTests : IDisposable
         ItemDrop.ItemData staff = Hold(p, EarthStaff.ItemName);
         Assert.Equal("Earth Staff", L(staff.m_shared.m_name));
         Assert.Contains(staff.m_shared.m_name, CorvettePlugin.ClickFireWeapons);
-        Wall(new Vector3(0f, 0.6f, 4f), new Vector3(6f, 6f, 1f));
+        Wall(new Vector3(0f, 0.6f, 4f), new Vector3(6f, 6f, 1f)).AddComponent<Heightmap>();   // a bank of earth
         Controls(p, true, true);
         Controls(p, false, false);
         Frame.Run(30, 0.02f);
         Controls(p, false, false, block: true);
         Controls(p, false, false);
         Frame.Run(30, 0.02f);
-        string[] ops = Object.FindObjectsOfType<TerrainOp>().Where(o => (o.transform.position - Region).magnitude < 5f).Select(o => o.name).OrderBy(n => n).ToArray();
-        Assert.Equal(new[] { "digg_v3(Clone)", "raise_v2(Clone)" }, ops);
+        Assert.Equal(new[] { "digg_v3(Clone)", "raise_v2(Clone)" }, Ops().Select(o => o.name).OrderBy(n => n));
     }
 
-    // The yellow orb breaks ore rock with its pickaxe damage; the red one leaves it; neither hurts a creature.
+    private static IEnumerable<TerrainOp> Ops() => Object.FindObjectsOfType<TerrainOp>().Where(o => (o.transform.position - Region).magnitude < 5f);
+
+    // The yellow orb breaks ore rock with its pickaxe damage; the red one leaves it; neither hurts a creature, and
+    // neither changes the ground off the ground.
     [Theory]
     [InlineData(false, "rock4_copper", true)]
     [InlineData(true, "rock4_copper", false)]
@@ -182,6 +184,7 @@ public class RangedTests : IDisposable
         Frame.Run(30, 0.02f);
         Character c = go ? go.GetComponent<Character>() : null;
         Assert.Equal(harmed, c != null ? Lost(c) > 0f : go == null);
+        Assert.Empty(Ops());
     }
 
     // A tierless ranged pickaxe hit mines at the staff's tier only while the earth staff is held.

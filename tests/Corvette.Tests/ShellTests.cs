@@ -165,10 +165,11 @@ public class ShellTests
             Restoring(() =>
             {
                 CorvettePlugin.FriendlyFireProtection.Value = protection;
-                foreach (GameObject go in spared) Arrow(player, go);
-                Blast(player, at);
+                foreach (GameObject go in spared) Shoot(player, go);
+                // The Staff of Fracturing's shell bursts on the wolf, and its blast reaches all three.
+                Shoot(player, wolf.gameObject, ObjectDB.instance.GetItemPrefab("StaffClusterbomb").GetComponent<ItemDrop>().m_itemData.m_shared.m_attack.m_attackProjectile);
                 player.transform.position = at + Vector3.right * 8f;
-                Arrow(skeleton, player.gameObject);
+                Shoot(skeleton, player.gameObject);
             }, CorvettePlugin.FriendlyFireProtection);
             Assert.Equal(!protection, wolf.GetHealth() < wolf.GetMaxHealth());
             Assert.All(spared.Skip(1), go => Assert.Equal(!protection, go.GetComponent<WearNTear>().GetHealth() < 100f));
@@ -181,33 +182,18 @@ public class ShellTests
         }
     }
 
-    // Shoots an arrow of 10 pierce at the target from 5 m south of it, as the shooter's bow does, and lets it fly.
-    private static void Arrow(Character shooter, GameObject target)
+    // Shoots an arrow (or a shot of the given projectile) of 10 pierce at the target from 5 m south of it, as
+    // the shooter's weapon does, and lets it fly.
+    private static void Shoot(Character shooter, GameObject target, GameObject projectile = null)
     {
         Vector3 aim = target.GetComponent<Collider>().bounds.center;
-        Projectile arrow = new GameObject("t1_arrow").AddComponent<Projectile>();
-        arrow.transform.position = aim - Vector3.forward * 5f;
-        arrow.Setup(shooter, Vector3.forward * 50f, 10f, Pierce(), null, null);
-        Frame.Run(10);
-        if (arrow) Object.DestroyImmediate(arrow.gameObject);
-    }
-
-    // A blast of 10 pierce within 5 m of the point, set off by the shooter's shot.
-    private static void Blast(Character shooter, Vector3 at)
-    {
-        Aoe blast = new GameObject("t1_blast").AddComponent<Aoe>();
-        blast.transform.position = at;
-        blast.m_radius = 5f;
-        blast.Setup(shooter, Vector3.zero, 0f, Pierce(), null, null);
-        Frame.Step();
-        Object.DestroyImmediate(blast.gameObject);
-    }
-
-    private static HitData Pierce()
-    {
+        Projectile shot = projectile ? Object.Instantiate(projectile).GetComponent<Projectile>() : new GameObject("t1_arrow").AddComponent<Projectile>();
+        shot.transform.position = aim - Vector3.forward * 5f;
         HitData hit = new HitData();
         hit.m_damage.m_pierce = 10f;
-        return hit;
+        shot.Setup(shooter, Vector3.forward * 50f, 10f, hit, null, null);
+        Frame.Run(10);
+        if (shot) Object.DestroyImmediate(shot.gameObject);
     }
 
     private static Player Ready()

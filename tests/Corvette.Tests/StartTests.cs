@@ -135,14 +135,23 @@ public class StartTests
         }
     }
 
-    // Job 5: the player reads the mod's names in English; the two Chinese tables carry every
-    // English key, and keep the "$1" a template's caller fills in.
+    // Job 5: the player reads the mod's names in English, or in Chinese once the settings choose it;
+    // the two Chinese tables carry every English key, and keep the "$1" a template's caller fills in.
     [Fact]
-    public void ModTextsShowInEnglishAndEveryTableHasEveryKey()
+    public void ModTextsShowInTheChosenLanguageAndEveryTableHasEveryKey()
     {
         Host.Boot();
         Piece corvette = ZNetScene.instance.GetPrefab(CorvettePlugin.ShipPrefabName).GetComponent<Piece>();
         Assert.Equal(CorvettePlugin.ModName, L(corvette.m_name));
+        try
+        {
+            Localization.instance.SetLanguage("Chinese");
+            Assert.Equal("轻型护卫舰", L(corvette.m_name));
+        }
+        finally
+        {
+            Localization.instance.SetLanguage("English");
+        }
         CustomLocalization localization = LocalizationManager.Instance.GetLocalization();
         var english = localization.GetTranslations("English");
         foreach (string language in new[] { "Chinese_Trad", "Chinese" })

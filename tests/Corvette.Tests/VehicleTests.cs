@@ -212,7 +212,6 @@ public class VehicleTests : IDisposable
         Dreadnought mech = Mech();
         GameObject carrier = Place(CorvettePlugin.ZeppelinPrefabName, mech.transform.position.y + 10f);
         Input.SetKey(KeyCode.E, true);
-        m_player.StopDoodadControl();   // the game's answer to Use pressed in a seat
         Frame.Run(Mathf.RoundToInt(seconds / 0.02f));
         Input.SetKey(KeyCode.E, false);
         Frame.Run(2);

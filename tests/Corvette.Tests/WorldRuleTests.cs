@@ -244,18 +244,6 @@ public class WorldRuleTests : IDisposable
 
     // ---- 42 Stakes ----
 
-    private Aoe Spikes(GameObject stake)
-    {
-        GameObject go = new GameObject("Aoe");
-        go.transform.SetParent(stake.transform, false);
-        Aoe aoe = go.AddComponent<Aoe>();
-        aoe.m_radius = 2f;
-        aoe.m_ttl = 0f;
-        aoe.m_hitProps = false;
-        aoe.m_damage.m_pierce = 3f;
-        return aoe;
-    }
-
     [Fact]
     public void DvergrStakesAreToughAndHurtCreaturesButNotPlayers()
     {
@@ -264,7 +252,6 @@ public class WorldRuleTests : IDisposable
         Assert.Equal(500f, stake.GetComponent<WearNTear>().GetHealth());
         Character boar = Place("Boar", At(1, 0, 0)).GetComponent<Character>();
         float health = p.GetHealth(), boarHealth = boar.GetHealth();
-        Spikes(stake);
         Frame.Run(2);
         Assert.Equal(health, p.GetHealth());
         Assert.True(boar.GetHealth() < boarHealth);
@@ -280,7 +267,6 @@ public class WorldRuleTests : IDisposable
         GameObject stake = Place(piece, At(0, 0, 0));
         Assert.Equal(stakeHealth, stake.GetComponent<WearNTear>().GetHealth());
         float health = p.GetHealth();
-        Spikes(stake);
         Frame.Run(2);
         Assert.True(p.GetHealth() < health);
     }
