@@ -349,8 +349,9 @@ public class Smelter : MonoBehaviour
     // The cycle: with ore queued and fuel left, every m_secPerProduct seconds one ore and m_fuelPerProduct fuel make a product.
     private void Update()
     {
-        float fuel = m_nview && m_nview.IsValid() ? m_nview.GetZDO().GetFloat(ZDOVars.s_fuel) : 0f;
-        if (m_queue.Count == 0 || fuel < m_fuelPerProduct || (m_timer += Time.deltaTime) < m_secPerProduct) return;
+        if (m_queue.Count == 0 || !m_nview || !m_nview.IsValid()) return;
+        float fuel = m_nview.GetZDO().GetFloat(ZDOVars.s_fuel);
+        if (fuel < m_fuelPerProduct || (m_timer += Time.deltaTime) < m_secPerProduct) return;
         m_timer -= m_secPerProduct;
         m_nview.GetZDO().Set(ZDOVars.s_fuel, fuel - m_fuelPerProduct);
         string ore = m_queue[0];
@@ -386,9 +387,10 @@ public class Smelter : MonoBehaviour
     private bool OnAddOre(Switch sw, Humanoid user, ItemDrop.ItemData item)
     {
         item ??= FindCookableItem(user.GetInventory());
-        if (item == null || !IsItemAllowed(item.m_dropPrefab ? item.m_dropPrefab.name : "")) return false;
+        string ore = item != null && item.m_dropPrefab ? item.m_dropPrefab.name : "";
+        if (item == null || !IsItemAllowed(ore)) return false;
         user.GetInventory().RemoveItem(item, 1);
-        m_queue.Add(item.m_dropPrefab ? item.m_dropPrefab.name : "");
+        m_queue.Add(ore);
         return true;
     }
 
