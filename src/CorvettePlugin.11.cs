@@ -143,12 +143,12 @@ namespace Corvette
         // a copy of the vanilla button template, localized, disconnected from everything and sitting wherever asked
         private static Button Clone(Button template, Transform parent, string name, string token, Vector2 offset)
         {
-            // Instantiating the whole GameObject copies its persistent onClick listeners too, so
-            // those are cleared below.
+            // Instantiating the whole GameObject copies its persistent onClick listeners too, which
+            // RemoveAllListeners leaves in place, so the clone gets a fresh click event below.
             GameObject go = UnityEngine.Object.Instantiate(template.gameObject, parent);
             go.name = name;
             Button button = go.GetComponent<Button>();
-            button.onClick.RemoveAllListeners();
+            button.onClick = new Button.ButtonClickedEvent();
             go.GetComponent<RectTransform>().anchoredPosition += offset;
             // the button face is a stack of labels (a key hint, the name, and sometimes a detail line);
             // keep just the name and drop the key hints

@@ -92,6 +92,7 @@ namespace Corvette
             m_nview.GetZDO().Set(SlotKey, slot);
             m_hookShip = ship;
             m_liftY = float.NegativeInfinity; // на хуке висит, а не летит
+            m_nview.GetZDO().Set(LiftKey, m_liftY);
             Message("$oblefen_hook_attached");
         }
 
@@ -215,9 +216,9 @@ namespace Corvette
             }
             if (!Flying) return;
 
-            m_fuel -= dt;
-            // The tank goes negative before the next tar is taken, so one frame of fuel can be
-            // spent beyond the stock; HaveFuel takes a new piece only when the tank is empty.
+            m_fuel = Mathf.Max(0f, m_fuel - dt);
+            // The tank stops at empty, so flying on without fuel runs up no debt for later tar to
+            // repay; HaveFuel takes a new piece only when the tank is empty.
             bool fuel = m_fuel > 0f || HaveFuel();
             if (up && !lowHp && fuel) m_liftY += rate * dt;
             else if (down) m_liftY -= rate * dt;
@@ -440,8 +441,8 @@ namespace Corvette
             }
             Watchdog.Crumb("dread.fixed");
             float dt = Time.fixedDeltaTime;
-            // While hooked, flight, walking and the lift write are all skipped, so m_liftY keeps
-            // the negative infinity that ToggleHook set and the ZDO keeps its last stored value.
+            // While hooked, flight, walking and the lift write are all skipped, so m_liftY and the
+            // ZDO keep the negative infinity that ToggleHook set.
             if (UpdateHooked())
             {
                 UpdateJetFx();

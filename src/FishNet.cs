@@ -121,7 +121,8 @@ namespace Corvette
             // Fish within grab range, checked every 2 s.
             m_nearTimer -= dt;
             // This quick grab pass runs every 2 s, apart from the slower scan, and only takes fish
-            // within 12 m; the pull list never grows past 8.
+            // within 12 m that no net holds yet, so a fish handed on stays with the net that took
+            // it; the pull list never grows past 8.
             if (m_nearTimer <= 0f)
             {
                 m_nearTimer = 2f;
@@ -133,7 +134,7 @@ namespace Corvette
                         Fish nearby = updater as Fish;
                         if (nearby == null || m_pulling.Count >= 8) continue;
                         Vector3 off = nearby.transform.position - near;
-                        if (off.sqrMagnitude > 12f * 12f || m_pulling.Contains(nearby) || m_trapped.Contains(nearby)) continue;
+                        if (off.sqrMagnitude > 12f * 12f || All.Exists(n => n.m_pulling.Contains(nearby) || n.m_trapped.Contains(nearby))) continue;
                         if (nearby.GetComponent<ZNetView>() == null) continue;
                         m_pulling.Add(nearby);
                     }
@@ -161,7 +162,7 @@ namespace Corvette
                 if (fish == null || Vector3.Distance(fish.transform.position, center) > radius) continue;
                 if (fish.GetComponent<ZNetView>() == null) continue;
                 seen++;
-                if (!m_pulling.Contains(fish) && !m_trapped.Contains(fish) && m_pulling.Count < 8)
+                if (!All.Exists(n => n.m_pulling.Contains(fish) || n.m_trapped.Contains(fish)) && m_pulling.Count < 8)
                     m_pulling.Add(fish);
             }
             if (CorvettePlugin.FishNetDebugLog.Value)

@@ -272,9 +272,12 @@ public static class Gungnir
 		dmg.m_lightning += tot * CorvettePlugin.GungnirLightningBonus.Value / 100f;
 		// The charge multiplier applies after the bonuses, so it scales them too.
 		dmg.Modify(mult);
-		// The charge belongs to this throw.
+		// The charge belongs to this throw: its multiplier goes into the damage, and it ends here.
 		if (Custodes.ChargeMult > 1f && Time.time < Custodes.ChargeUntil)
+		{
+			dmg.Modify(Custodes.ChargeMult);
 			Custodes.ChargeUntil = 0f;
+		}
 
 		// One set is shared by the line pass and the blast, so a creature hit along the line is
 		// not hit again by the blast.
@@ -520,9 +523,14 @@ public static class GungnirControlPatch
 	private static void Prefix(Player __instance, ref bool secondaryAttack, ref bool secondaryAttackHold)
 	{
 		// Only the local player's input is taken over. Other players, and a local player holding
-		// some other weapon, pass through untouched.
+		// some other weapon, pass through untouched; a charge under way is dropped with the spear.
 		if (__instance != Player.m_localPlayer || !Gungnir.Holds(__instance))
+		{
+			Gungnir.State s = __instance.GetComponent<Gungnir.State>();
+			if (s != null)
+				s.Holding = false;
 			return;
+		}
 		Gungnir.Control(__instance, ref secondaryAttack, ref secondaryAttackHold);
 	}
 }

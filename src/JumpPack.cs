@@ -174,11 +174,11 @@ public class JumpPackUser : MonoBehaviour
         if (m_dropping)
         {
             // Releasing crouch, landing or entering water each end the dive and restore the fall
-            // cap.
+            // cap, unless a slam has lifted it; the slam's own end restores it then.
             if (!dropKey || m_player.IsOnGround() || m_player.IsSwimming())
             {
                 m_dropping = false;
-                SetFallCap(true);
+                if (!m_slamming) SetFallCap(true);
             }
         }
 

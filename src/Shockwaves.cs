@@ -188,7 +188,7 @@ namespace Corvette
 
         public class State
         {
-            public float Before;
+            public float Before, Timer;
             public bool Parry, Relic;
             public HitData.DamageTypes Orig;
         }
@@ -211,7 +211,9 @@ namespace Corvette
             if (timer != -1f && timer < 0.4f)
             {
                 // Resetting the timer to 0 lets the game's own check inside BlockAttack treat this
-                // block as a parry.
+                // block as a parry; the postfix puts it back, so the window still closes 0.4 s
+                // after the block was raised.
+                s.Timer = timer;
                 BlockTimer(__instance) = 0f;
                 s.Parry = true;
             }
@@ -223,6 +225,7 @@ namespace Corvette
         /// <summary>A parried ranged hit sends 30 percent of its elemental damage back at the shooter.</summary>
         private static void Postfix(Humanoid __instance, HitData hit, Character attacker, bool __result, State __state)
         {
+            if (__state != null && __state.Parry) BlockTimer(__instance) = __state.Timer;
             if (__state == null || !__result) return;
             // Blocked damage is the drop in total damage across the original block; a hit that
             // grew is clamped to 0.

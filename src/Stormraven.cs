@@ -355,9 +355,10 @@ namespace Corvette
             float dt = Time.fixedDeltaTime;
 
             // FloatLevel adds the clearance, so it is subtracted again to get the bare ground
-            // height; altitude is never negative.
+            // height; over water the surface counts instead, and altitude is never negative.
             float level = FloatLevel(transform.position);
-            float smoothedGround = level - CorvettePlugin.StormravenGroundClearance.Value;
+            WaterVolume waterVolume = null;
+            float smoothedGround = Mathf.Max(level - CorvettePlugin.StormravenGroundClearance.Value, Floating.GetWaterLevel(transform.position, ref waterVolume));
             Altitude = Mathf.Max(0f, transform.position.y - smoothedGround);
 
             Player player = Player.m_localPlayer;

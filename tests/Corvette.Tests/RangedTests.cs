@@ -147,6 +147,53 @@ public class RangedTests : IDisposable
         Assert.Equal(CorvettePlugin.GungnirChargeMult.Value, dealt[2] / dealt[0], 2);
     }
 
+    // A charge dropped by putting the spear away throws nothing when the spear is drawn again.
+    [Fact]
+    public void GungnirChargeDroppedBySwitchingWeaponNeverThrows()
+    {
+        Player p = Ready();
+        ItemDrop.ItemData spear = Hold(p, Gungnir.ItemName);
+        Humanoid target = Creature(new Vector3(0f, 1f, 10f));
+        Controls(p, false, false, true, true);
+        Frame.Step(0.02f);
+        Hold(p, "SwordIron");
+        NoControls(p);   // the button let go with the sword in hand
+        Frame.Run(150, 0.02f);
+        p.EquipItem(spear);
+        NoControls(p);
+        Assert.Equal(0f, Lost(target));
+        Assert.Null(Object.FindObjectOfType<Gungnir.Flight>());
+    }
+
+    // A Custodes charge still running when Gungnir is drawn and thrown goes into that throw, and ends with it.
+    [Fact]
+    public void GungnirThrowTakesARunningCustodesChargeOnce()
+    {
+        Player p = Ready();
+        m_undo.Add(() => Strip(Host.Player));
+        Set(CorvettePlugin.GungnirCooldown, 0f);
+        Set(CorvettePlugin.CustodesAuraDamage, 0f);
+        foreach (string armour in new[] { CorvettePlugin.CustodesHelmetName, CorvettePlugin.CustodesChestName, CorvettePlugin.CustodesLegsName })
+            Hold(p, armour);
+        Frame.Run(30);
+        ItemDrop.ItemData spear = Hold(p, Gungnir.ItemName);
+        Humanoid target = Creature(new Vector3(0f, 1f, 10f));
+        float Dealt()
+        {
+            float before = Lost(target);
+            Throw(p, 0f);
+            return Lost(target) - before - 1f; // less the shock's 1 lightning
+        }
+        float plain = Dealt();
+        p.UnequipItem(spear);
+        Controls(p, true, true);
+        for (int i = 0; i < 125; i++) { Frame.Step(0.02f); Controls(p, false, true); }   // a fully charged fist slam
+        NoControls(p);
+        p.EquipItem(spear);
+        Assert.Equal(CorvettePlugin.CustodesChargeMult.Value, Dealt() / plain, 2);
+        Assert.Equal(plain, Dealt(), 2);
+    }
+
     // Job 31 and issue 12 item 1: the staff shows its translated name and is a click-fire weapon; a click throws
     // the yellow orb, which digs where it lands on the ground, and block throws the red one, which raises it.
     [Fact]

@@ -80,8 +80,10 @@ public class VehicleTests : IDisposable
         return go;
     }
 
-    [Fact]
-    public void StormravenStartsOnTarFromItsHoldClimbsAndLands()
+    [Theory]
+    [InlineData(Ground)]
+    [InlineData(0f)]   // over deep water it lands on the surface
+    public void StormravenStartsOnTarFromItsHoldClimbsAndLands(float floor)
     {
         GameObject go = Stormraven(2);
         Stormraven craft = go.GetComponent<Stormraven>();
@@ -93,7 +95,8 @@ public class VehicleTests : IDisposable
         Assert.Equal(1, Count(Hold(go), "Tar"));
         Input.SetKey(KeyCode.Space, false);
         Input.SetKey(KeyCode.LeftControl, true);
-        go.transform.position = new Vector3(X, Ground + 1f, 0f);
+        WorldGenerator.instance.m_height = floor;
+        go.transform.position = new Vector3(X, Mathf.Max(floor, ZoneSystem.instance.m_waterLevel) + 1f, 0f);
         Frame.Run(1);
         Assert.False(craft.Engine);
         Assert.Equal(L("$oblefen_sr_landed"), Shown);

@@ -105,11 +105,13 @@ public class WorldRuleTests : IDisposable
         Assert.Equal(bait, FishNet.IsMeat(item));
     }
 
-    [Fact]
-    public void FullFishNetHandsItsFishToTheNearestNetWithRoom()
+    [Theory]
+    [InlineData(20f, 200)]
+    [InlineData(4f, 600)]   // slow enough for the full net's next grab to come round before the fish leaves
+    public void FullFishNetHandsItsFishToTheNearestNetWithRoom(float speed, int frames)
     {
         Ready(At(0, 30, 40));
-        Set(CorvettePlugin.FishNetPullSpeed, 20f);
+        Set(CorvettePlugin.FishNetPullSpeed, speed);
         GameObject full = Place(CorvettePlugin.FishNetPrefabName, At(0, 30, 0));
         GameObject other = Place(CorvettePlugin.FishNetPrefabName, At(20, 30, 0));
         Inventory fullBox = full.GetComponent<Container>().GetInventory();
@@ -117,7 +119,7 @@ public class WorldRuleTests : IDisposable
         for (int i = 0; i < 7; i++) fullBox.AddItem(Item("Wood"), 50);
         other.GetComponent<Container>().GetInventory().AddItem(Item("FishingBait"), 5);
         Place("Fish2", At(3, 28, 0));
-        Frame.Run(200);
+        Frame.Run(frames);
         Assert.Equal(0, fullBox.CountItems("$item_fish2"));
         Assert.Equal(5, fullBox.CountItems("$item_fishingbait"));
         Assert.Equal(1, other.GetComponent<Container>().GetInventory().CountItems("$item_fish2"));
