@@ -136,7 +136,9 @@ public class LandGunTests : IDisposable
         Set(CorvettePlugin.MaxShots, 1);
         Set(CorvettePlugin.Cooldown, 0.5f);
         GameObject cannon = Place(CorvettePlugin.CannonPrefabName, Vector3.zero);
-        Place("Greydwarf", new Vector3(0f, 0f, 40f));
+        Character foe = Place("Greydwarf", new Vector3(0f, 0f, 40f)).GetComponent<Character>();
+        foe.SetMaxHealth(10000f);   // still there for the repaired cannon when the first shell strikes
+        foe.SetHealth(10000f);
         HashSet<CorvetteShell> worn = Fired(cannon, 150);
         Assert.Single(worn);
         Assert.Contains("Worn out - repair with the hammer", Hover(cannon));
