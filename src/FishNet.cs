@@ -134,7 +134,7 @@ namespace Corvette
                         Fish nearby = updater as Fish;
                         if (nearby == null || m_pulling.Count >= 8) continue;
                         Vector3 off = nearby.transform.position - near;
-                        if (off.sqrMagnitude > 12f * 12f || All.Exists(n => n.m_pulling.Contains(nearby) || n.m_trapped.Contains(nearby))) continue;
+                        if (off.sqrMagnitude > 12f * 12f || Held(nearby)) continue;
                         if (nearby.GetComponent<ZNetView>() == null) continue;
                         m_pulling.Add(nearby);
                     }
@@ -162,7 +162,7 @@ namespace Corvette
                 if (fish == null || Vector3.Distance(fish.transform.position, center) > radius) continue;
                 if (fish.GetComponent<ZNetView>() == null) continue;
                 seen++;
-                if (!All.Exists(n => n.m_pulling.Contains(fish) || n.m_trapped.Contains(fish)) && m_pulling.Count < 8)
+                if (!Held(fish) && m_pulling.Count < 8)
                     m_pulling.Add(fish);
             }
             if (CorvettePlugin.FishNetDebugLog.Value)
@@ -175,6 +175,9 @@ namespace Corvette
                 Lure(center);
             }
         }
+
+        // Whether any net already pulls the fish or holds it trapped.
+        private static bool Held(Fish fish) => All.Exists(n => n.m_pulling.Contains(fish) || n.m_trapped.Contains(fish));
 
         private Vector3 Center()
         {

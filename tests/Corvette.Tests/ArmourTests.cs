@@ -65,16 +65,6 @@ public class ArmourTests : IDisposable
         return hit;
     }
 
-    // Holds the attack button as the game's input does every frame, then lets go.
-    private static void HoldAttack(Player p, float seconds)
-    {
-        float t0 = Time.time;
-        bool first = true;
-        do { Controls(p, first, true); first = false; Frame.Step(); }
-        while (Time.time - t0 < seconds - 0.001f);
-        NoControls(p);
-    }
-
     [Fact]
     public void AstartesSetGivesHealthStaminaEitrAndPersonalShield()
     {

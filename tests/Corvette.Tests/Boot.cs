@@ -168,6 +168,16 @@ public static class Shared
         NoControls(p);
     }
 
+    // Holds the attack button as the game's input does every frame, then lets go.
+    public static void HoldAttack(Player p, float seconds)
+    {
+        float t0 = Time.time;
+        bool first = true;
+        do { Controls(p, first, true); first = false; Frame.Step(); }
+        while (Time.time - t0 < seconds - 0.001f);
+        NoControls(p);
+    }
+
     public static void Press(KeyCode key)
     {
         Input.SetKey(key, true);

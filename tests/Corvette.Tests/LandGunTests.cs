@@ -136,9 +136,7 @@ public class LandGunTests : IDisposable
         Set(CorvettePlugin.MaxShots, 1);
         Set(CorvettePlugin.Cooldown, 0.5f);
         GameObject cannon = Place(CorvettePlugin.CannonPrefabName, Vector3.zero);
-        Character foe = Place("Greydwarf", new Vector3(0f, 0f, 40f)).GetComponent<Character>();
-        foe.SetMaxHealth(10000f);   // still there for the repaired cannon when the first shell strikes
-        foe.SetHealth(10000f);
+        SpawnSturdy(m_made, "Greydwarf", Origin + new Vector3(0f, 0f, 40f));   // still there for the repaired cannon when the first shell strikes
         HashSet<CorvetteShell> worn = Fired(cannon, 150);
         Assert.Single(worn);
         Assert.Contains("Worn out - repair with the hammer", Hover(cannon));

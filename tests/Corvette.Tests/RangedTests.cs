@@ -186,9 +186,7 @@ public class RangedTests : IDisposable
         }
         float plain = Dealt();
         p.UnequipItem(spear);
-        Controls(p, true, true);
-        for (int i = 0; i < 125; i++) { Frame.Step(0.02f); Controls(p, false, true); }   // a fully charged fist slam
-        NoControls(p);
+        HoldAttack(p, 2.5f);   // a fully charged fist slam
         p.EquipItem(spear);
         Assert.Equal(CorvettePlugin.CustodesChargeMult.Value, Dealt() / plain, 2);
         Assert.Equal(plain, Dealt(), 2);
