@@ -64,10 +64,10 @@ namespace Corvette
             destructible.Damage(hit);
 
             // Trees do not wear the hull; anything else costs a share of its max health.
-            bool bed = destructible is TreeBase || destructible is TreeLog
+            bool tree = destructible is TreeBase || destructible is TreeLog
                 || (destructible as Destructible)?.GetDestructibleType() == DestructibleType.Tree;
             // Hull wear is a share of max health, floored at 1 health.
-            if (!bed && m_wear != null && CorvettePlugin.AirshipRamWear.Value > 0f)
+            if (!tree && m_wear != null && CorvettePlugin.AirshipRamWear.Value > 0f)
             {
                 float stored = m_nview.GetZDO().GetFloat(ZDOVars.s_health, m_wear.m_health);
                 float wear = m_wear.m_health * CorvettePlugin.AirshipRamWear.Value / 100f;

@@ -18,13 +18,12 @@ namespace Corvette
             string key = item.m_shared.m_name.Substring("$item_oblefen_paint_".Length);
             if (__instance.m_customData == null) __instance.m_customData = new Dictionary<string, string>();
             __instance.m_customData[ArmorPaint.DataKey] = key;
-            var zdo = __instance.GetComponent<ZNetView>();
+            var nview = __instance.GetComponent<ZNetView>();
             // Writing the key to the ZDO lets other clients read the chapter without waiting for
             // the sync tick.
-            if (zdo != null && zdo.IsValid()) zdo.GetZDO().Set(ArmorPaint.DataKey, key);
-            Color c;
+            if (nview != null && nview.IsValid()) nview.GetZDO().Set(ArmorPaint.DataKey, key);
             // An unknown key is still stored, but nothing is repainted here.
-            if (ArmorPaint.TryGetColor(key, out c)) ArmorPaint.Apply(__instance, c);
+            if (ArmorPaint.TryGetColor(key, out Color c)) ArmorPaint.Apply(__instance, c);
             ArmorPaintSync.Invalidate(__instance);   // keep observers in sync next tick
             __instance.Message(MessageHud.MessageType.Center, Localization.instance.Localize("$oblefen_paint_applied") + " " + Localization.instance.Localize(item.m_shared.m_name), 0, null);
             __instance.GetInventory().RemoveOneItem(item);
@@ -57,17 +56,17 @@ namespace Corvette
             // most that often.
             m_timer = 2f;
 
-            var zdo = m_player.GetComponent<ZNetView>();
-            if (zdo == null || !zdo.IsValid()) return;
+            var nview = m_player.GetComponent<ZNetView>();
+            if (nview == null || !nview.IsValid()) return;
             string want;
             if (m_player == Player.m_localPlayer)
             {
                 want = m_player.m_customData != null && m_player.m_customData.TryGetValue(ArmorPaint.DataKey, out var v) ? v : "";
                 // Only the owner writes the ZDO, and only when the stored value differs, so no
                 // write is sent while it matches.
-                if (zdo.IsOwner() && zdo.GetZDO().GetString(ArmorPaint.DataKey, "") != want) zdo.GetZDO().Set(ArmorPaint.DataKey, want);
+                if (nview.IsOwner() && nview.GetZDO().GetString(ArmorPaint.DataKey, "") != want) nview.GetZDO().Set(ArmorPaint.DataKey, want);
             }
-            else want = zdo.GetZDO().GetString(ArmorPaint.DataKey, "");
+            else want = nview.GetZDO().GetString(ArmorPaint.DataKey, "");
 
             // Re-apply if the chapter changed OR the target count changed (observer not yet synced).
             int parts = m_player.GetComponentsInChildren<ArmorPaintTarget>(true).Length;

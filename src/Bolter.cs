@@ -160,8 +160,8 @@ namespace Corvette
                             || item.m_shared.m_itemType == ItemDrop.ItemData.ItemType.AmmoNonEquipable);
             // The drop prefab name is a second test, so turret bolt items match even when their
             // ammo type or item type differ.
-            bool tpl = item.m_dropPrefab != null && item.m_dropPrefab.name.StartsWith("TurretBolt");
-            return ammo || tpl;
+            bool turretBolt = item.m_dropPrefab != null && item.m_dropPrefab.name.StartsWith("TurretBolt");
+            return ammo || turretBolt;
         }
 
         public static bool IsAnyAmmo(ItemDrop.ItemData item)
@@ -230,10 +230,10 @@ namespace Corvette
             var ammo = Bolter.FindAmmo(inventory);
             if (ammo == null)
             {
-                if (owner is Player draw)
+                if (owner is Player player)
                 {
                     // One round is pulled from storage, then the inventory is searched again.
-                    JumpPackUser.PullFromStore(draw, Bolter.IsAnyAmmo, 1);
+                    JumpPackUser.PullFromStore(player, Bolter.IsAnyAmmo, 1);
                     ammo = Bolter.FindAmmo(inventory);
                 }
             }

@@ -17,12 +17,12 @@ namespace Corvette
             "Volture", "Asksvin", "FallenValkyrie", "Serpent", "BonemawSerpent", "Ulv", "Bat",
             "Eikthyr", "gd_king", "Bonemass", "Dragon", "GoblinKing", "SeekerQueen", "Fader"
         };
-        private static readonly string[] NameA =
+        private static readonly string[] NamePrefixes =
         {
             "Skar", "Grim", "Hrod", "Ulf", "Vald", "Bran", "Thor", "Eir", "Sig", "Hal",
             "Ragn", "Frey", "Bjorn", "Kol", "Ast", "Yng", "Hild", "Orm", "Sva", "Tyr"
         };
-        private static readonly string[] NameB =
+        private static readonly string[] NameSuffixes =
         {
             "nvald", "mund", "gar", "rik", "heim", "ulf", "dis", "grim", "thar", "vik",
             "fast", "bjorg", "stein", "rune", "mar", "frid", "leif", "vard", "gard", "vir"
@@ -36,7 +36,7 @@ namespace Corvette
         {
             // One prefix and one suffix, 20 * 20 = 400 combinations, behind one of five localized
             // titles.
-            string name = NameA[rng.Next(NameA.Length)] + NameB[rng.Next(NameB.Length)];
+            string name = NamePrefixes[rng.Next(NamePrefixes.Length)] + NameSuffixes[rng.Next(NameSuffixes.Length)];
             return Localization.instance.Localize(Titles[rng.Next(Titles.Length)]) + " " + name;
         }
 
@@ -90,11 +90,11 @@ namespace Corvette
                 }
                 spot.y = ground;
                 float nearest = float.MaxValue;
-                foreach (var baseCampo in bases)
+                foreach (var basePos in bases)
                 {
                     // Distance is taken on the horizontal plane only, so height differences do not
                     // count.
-                    nearest = Mathf.Min(nearest, Vector3.Distance(new Vector3(baseCampo.x, 0f, baseCampo.z), new Vector3(spot.x, 0f, spot.z)));
+                    nearest = Mathf.Min(nearest, Vector3.Distance(new Vector3(basePos.x, 0f, basePos.z), new Vector3(spot.x, 0f, spot.z)));
                 }
                 if (nearest >= CorvettePlugin.BossBaseDistance.Value)
                 {

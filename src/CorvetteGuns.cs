@@ -849,11 +849,11 @@ namespace Corvette
             // Example: cooldown 2 s gives a ready time 2 to 2.8 s after the shot. On the shot that
             // completes a burst, BurstCooldown is added on top.
             cannon.ReadyTime = Time.time + CorvettePlugin.Cooldown.Value + Random.Range(0f, 0.8f);
-            int pellets = CorvettePlugin.BurstSize.Value;
+            int burstSize = CorvettePlugin.BurstSize.Value;
             // A burst size of zero or less turns burst pauses off entirely.
-            if (pellets > 0)
+            if (burstSize > 0)
             {
-                if (++cannon.ShotsInBurst >= pellets)
+                if (++cannon.ShotsInBurst >= burstSize)
                 {
                     cannon.ShotsInBurst = 0;
                     cannon.ReadyTime += CorvettePlugin.BurstCooldown.Value;

@@ -32,11 +32,11 @@ namespace Corvette
             go.transform.localScale = Vector3.one;
 
             // keep only the moose throne itself (Base + fabric); drop floor pieces and decay visuals
-            foreach (Transform transform in Children(go.transform))
+            foreach (Transform child in Children(go.transform))
             {
-                if (transform.name == "Worn" || transform.name == "Broken" || transform.name == "Destruction" || transform.name.StartsWith("floor_"))
+                if (child.name == "Worn" || child.name == "Broken" || child.name == "Destruction" || child.name.StartsWith("floor_"))
                 {
-                    UnityEngine.Object.DestroyImmediate(transform.gameObject);
+                    UnityEngine.Object.DestroyImmediate(child.gameObject);
                 }
             }
 

@@ -146,14 +146,14 @@ namespace Corvette
             List<float[]> swivels = new List<float[]>();
             Vector3 workshopPos = Vector3.zero;
             Vector3 spawnPos = Vector3.zero;
-            List<float[]> prefabs = new List<float[]>();
+            List<float[]> props = new List<float[]>();
             float[] boiler = null;
             Vector3 firebox = Vector3.zero;
             List<Vector3> funnels = new List<Vector3>();
             Vector3 captainSeat = Vector3.zero;
             float water = 0.4f;
             float deck = 1.9f;
-            float helmY = -11.5f;
+            float helmSeatZ = -11.5f;
             Vector3 chest = Vector3.zero, helm = Vector3.zero, ladder = Vector3.zero;
             string[] lines = MeshLib.LoadText(layoutFile).Split('\n');
             foreach (string raw in lines)
@@ -179,7 +179,7 @@ namespace Corvette
                     case "swivel": swivels.Add(v); break;
                     case "workshop": workshopPos = new Vector3(v[0], v[1], v[2]); break;
                     case "spawn": spawnPos = new Vector3(v[0], v[1], v[2]); break;
-                    case "prop": prefabs.Add(v); break;
+                    case "prop": props.Add(v); break;
                     case "boiler": boiler = v; break;
                     case "firebox": firebox = new Vector3(v[0], v[1], v[2]); break;
                     case "funnel": funnels.Add(new Vector3(v[0], v[1], v[2])); break;
@@ -193,7 +193,7 @@ namespace Corvette
                     case "helm":
                         // The helm line carries a fourth value, the z of the captain's attach
                         // seat, passed later to RepositionInteractives.
-                        helm = new Vector3(v[0], v[1], v[2]); helmY = v[3]; break;
+                        helm = new Vector3(v[0], v[1], v[2]); helmSeatZ = v[3]; break;
                     case "ladder": ladder = new Vector3(v[0], v[1], v[2]); break;
                 }
             }
@@ -253,7 +253,7 @@ namespace Corvette
             if (boiler != null) AddBoiler(corvette.transform, colRoot.transform, boiler, firebox, funnels);
 
             // propellers and rotors, oriented along their axis
-            foreach (float[] p in prefabs)
+            foreach (float[] p in props)
             {
                 Vector3 axis = new Vector3(p[4], p[5], p[6]);
                 // An axis pointing mostly up (y above 0.5) makes a rotor; anything else is a
@@ -310,7 +310,7 @@ namespace Corvette
             AddCaptainSeat(root, captainSeat);
 
             // relocated helm, chest and ladders
-            RepositionInteractives(root, chest, helm, ladder, new Vector3(helm.x, helm.y + 0.4f, helmY), deck);
+            RepositionInteractives(root, chest, helm, ladder, new Vector3(helm.x, helm.y + 0.4f, helmSeatZ), deck);
 
             // ship component: sails off, hull float profile
             Ship drakkar = ship.GetComponent<Ship>();
@@ -393,7 +393,7 @@ namespace Corvette
             };
             PieceManager.Instance.AddPiece(new CustomPiece(ship, false, pieceConfig));
             Logger.LogInfo((airship ? "Airship " + key : ModName) + " registered with " + mounts.Count + " cannons, " + swivels.Count + " swivel guns" +
-                (airship ? " and " + prefabs.Count + " propellers" : "") + ".");
+                (airship ? " and " + props.Count + " propellers" : "") + ".");
         }
 
         void AddBoiler(Transform visual, Transform colliders, float[] box, Vector3 firebox, List<Vector3> funnels)
@@ -466,9 +466,9 @@ namespace Corvette
 
         static void StripDrakkar(Transform root)
         {
-            Transform draklike = root.Find("ship/visual");
-            if (draklike)
-                foreach (Transform t in Children(draklike))
+            Transform visual = root.Find("ship/visual");
+            if (visual)
+                foreach (Transform t in Children(visual))
                 {
                     string n = t.name;
                     // Containers that vanilla code references keep their transform but lose their
@@ -479,8 +479,8 @@ namespace Corvette
                 }
             Transform cols = root.Find("ship/colliders");
             if (cols) foreach (Transform t in Children(cols)) DestroyImmediate(t.gameObject);
-            Transform drakkar = root.Find("Hides_Plane.004");
-            if (drakkar) DestroyImmediate(drakkar.gameObject);
+            Transform hidesPlane = root.Find("Hides_Plane.004");
+            if (hidesPlane) DestroyImmediate(hidesPlane.gameObject);
         }
 
         static void RepositionInteractives(Transform root, Vector3 chest, Vector3 helm, Vector3 ladder, Vector3 seat, float deckY)

@@ -82,13 +82,13 @@ public static class DreadArmor
 			if (!attacker.IsStaggering()) attacker.Stagger(dir.normalized);
 
 			// The same hit, scaled by the reflect percent, goes back at the attacker
-			float dev = Mathf.Clamp(CorvettePlugin.DreadReflectPercent.Value, 0f, 500f) / 100f;
-			if (dev <= 0f) return;
+			float reflect = Mathf.Clamp(CorvettePlugin.DreadReflectPercent.Value, 0f, 500f) / 100f;
+			if (reflect <= 0f) return;
 			HitData back = new HitData();
 			// Copies the incoming damage after any earlier changes, then scales the copy on its
 			// own.
 			back.m_damage = hit.m_damage;
-			back.m_damage.Modify(dev);
+			back.m_damage.Modify(reflect);
 			back.m_point = attacker.GetCenterPoint();
 			back.m_dir = dir.normalized;
 			// The reflected hit carries no push or stagger; the stagger above is the only

@@ -336,13 +336,13 @@ namespace Corvette {
       hit.m_damage.m_blunt += 40f * scale;
       hit.m_damage.m_fire += 40f * scale;
       hit.m_pushForce = 40f; hit.m_staggerMultiplier = 2f;
-      Vector3 e = m_mech.Muzzle("MuzzleCannon", out Transform muzzle);
+      Vector3 pos = m_mech.Muzzle("MuzzleCannon", out Transform muzzle);
       // The flash plays on even-numbered rounds, 0, 2, 4 and so on, which halves the effect spawns
       // at high rpm.
-      if ((m_cannonShots++ & 1) == 0) ShootFx(e, m_mech.AimDirection()); // muzzle flash every other round
-      Sfx.Play("sfx_arbalest_fire", e);
+      if ((m_cannonShots++ & 1) == 0) ShootFx(pos, m_mech.AimDirection()); // muzzle flash every other round
+      Sfx.Play("sfx_arbalest_fire", pos);
       // Spread doubles from 1.5 to 3 degrees while flying.
-      Launch(m_boltPrefab, e, Spread(AimFrom(e, 300f), Airborne ? 3f : 1.5f), BolterVelocity.Value, hit, m_fireStaff, false);
+      Launch(m_boltPrefab, pos, Spread(AimFrom(pos, 300f), Airborne ? 3f : 1.5f), BolterVelocity.Value, hit, m_fireStaff, false);
       return true;
     }
 

@@ -267,13 +267,13 @@ namespace Corvette
                     // Handing over is tried at most once every 3 s for the whole net, not per
                     // fish.
                     m_handoverTime = Time.time + 3f;
-                    FishNet full = NearestWithRoom(fish);
-                    if (full != null)
+                    FishNet receiver = NearestWithRoom(fish);
+                    if (receiver != null)
                     {
                         m_trapped.RemoveAt(i);
-                        full.Accept(fish);
+                        receiver.Accept(fish);
                         if (CorvettePlugin.FishNetDebugLog.Value)
-                            CorvettePlugin.Log.LogInfo("Fish net full: handing " + Utils.GetPrefabName(fish.gameObject) + " to the net " + Vector3.Distance(transform.position, full.transform.position).ToString("F0") + " m away.");
+                            CorvettePlugin.Log.LogInfo("Fish net full: handing " + Utils.GetPrefabName(fish.gameObject) + " to the net " + Vector3.Distance(transform.position, receiver.transform.position).ToString("F0") + " m away.");
                     }
                 }
             }

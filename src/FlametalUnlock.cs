@@ -81,9 +81,9 @@ namespace Corvette
             if (tokens == null || tokens.Count == 0 || ObjectDB.instance == null) return;
             // Any known trigger item, picked up or crafted, is enough to unlock.
             var known = KnownMaterial(p);
-            bool wears = false;
-            foreach (var token in tokens) { if (known.Contains(token)) { wears = true; break; } }
-            if (!wears) return;
+            bool knowsTrigger = false;
+            foreach (var token in tokens) { if (known.Contains(token)) { knowsTrigger = true; break; } }
+            if (!knowsTrigger) return;
             var set = KnownRecipes(p);
             bool all = true;
             foreach (var recipe in ObjectDB.instance.m_recipes)

@@ -352,17 +352,17 @@ public class JumpPackUser : MonoBehaviour
             // Mine rocks take a hit on every collider; other props are hit once.
             if (prop is MineRock5 || prop is MineRock || destroyed.Add(go))
             {
-                var hit2 = new HitData();
-                hit2.m_damage.m_blunt = 10000f;
-                hit2.m_damage.m_chop = 10000f;
-                hit2.m_damage.m_pickaxe = 10000f;
-                hit2.m_toolTier = 10;
-                hit2.m_point = col.bounds.ClosestPoint(origin);
-                hit2.m_dir = Vector3.down;
-                hit2.m_hitCollider = col;
-                hit2.m_hitType = HitData.HitType.PlayerHit;
-                hit2.SetAttacker(m_player);
-                prop.Damage(hit2);
+                var propHit = new HitData();
+                propHit.m_damage.m_blunt = 10000f;
+                propHit.m_damage.m_chop = 10000f;
+                propHit.m_damage.m_pickaxe = 10000f;
+                propHit.m_toolTier = 10;
+                propHit.m_point = col.bounds.ClosestPoint(origin);
+                propHit.m_dir = Vector3.down;
+                propHit.m_hitCollider = col;
+                propHit.m_hitType = HitData.HitType.PlayerHit;
+                propHit.SetAttacker(m_player);
+                prop.Damage(propHit);
                 props++;
             }
         }

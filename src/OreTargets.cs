@@ -43,10 +43,10 @@ namespace Corvette
             if (d is Destructible ds) return Check(ds.gameObject.name, () =>
             {
                 if (ds.m_spawnWhenDestroyed == null) return false;
-                MineRock5 a = ds.m_spawnWhenDestroyed.GetComponent<MineRock5>();
-                if (a != null) return HasOre(a.m_dropItems);
-                MineRock b = ds.m_spawnWhenDestroyed.GetComponent<MineRock>();
-                return b != null && HasOre(b.m_dropItems);
+                MineRock5 rock5 = ds.m_spawnWhenDestroyed.GetComponent<MineRock5>();
+                if (rock5 != null) return HasOre(rock5.m_dropItems);
+                MineRock rock = ds.m_spawnWhenDestroyed.GetComponent<MineRock>();
+                return rock != null && HasOre(rock.m_dropItems);
             });
             return false;
         }

@@ -44,7 +44,7 @@ namespace Corvette
             }
             // Building pieces near the player, and everything else the scene
             // has loaded.
-            var player = __instance.transform.position;
+            var playerPos = __instance.transform.position;
             float radius = CorvettePlugin.DenseAreaRadius.Value;
             float r2 = radius * radius;
             var pieces = WearNTear.GetAllInstances();
@@ -53,7 +53,7 @@ namespace Corvette
             {
                 var piece = pieces[i];
                 if (piece == null) continue;
-                var d = piece.transform.position - player;
+                var d = piece.transform.position - playerPos;
                 // Distance is measured flat on x and z, so pieces above or below still count.
                 if (d.x * d.x + d.z * d.z <= r2) nearby++;
             }

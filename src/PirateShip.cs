@@ -171,9 +171,9 @@ namespace Corvette
                 Vector3 toTarget = targetPoint - c.transform.position;
                 // Flight time scales with distance, about 1 s per 9 m, clamped to 0.9–2.2 s; the
                 // vertical boost is ½·g·t plus 1.5 so the arc lands near the target.
-                float upwardMod = Mathf.Clamp(toTarget.magnitude / 9f, 0.9f, 2.2f);
-                Vector3 vel = toTarget / upwardMod;
-                vel.y += 0.5f * 9.81f * upwardMod + 1.5f;
+                float flightTime = Mathf.Clamp(toTarget.magnitude / 9f, 0.9f, 2.2f);
+                Vector3 vel = toTarget / flightTime;
+                vel.y += 0.5f * 9.81f * flightTime + 1.5f;
                 c.ForceJump(vel, true);
                 BaseAI ai = c.GetBaseAI();
                 if (ai != null) ai.Alert();

@@ -189,9 +189,9 @@ namespace Corvette
             bool elite = wave > 0 && (wave % 3 == 2 || last);
             if (elite)
             {
-                var pool2 = Quests.HuntPool(Mathf.Min(3, band + 1));
+                var elitePool = Quests.HuntPool(Mathf.Min(3, band + 1));
                 int n = last ? 2 : 1;
-                for (int i = 0; i < n; i++) SpawnOne(rng, pool2, q.Point, 3);
+                for (int i = 0; i < n; i++) SpawnOne(rng, elitePool, q.Point, 3);
                 player.Message(MessageHud.MessageType.Center,
                     Localization.instance.Localize("$oblefen_hold_wave", (wave + 1).ToString()) + " — " + Localization.instance.Localize("$oblefen_hold_elite"));
             }

@@ -236,14 +236,14 @@ namespace Corvette
                 return false;
             }
             float water = ZoneSystem.instance.m_waterLevel;
-            float minDist = CorvettePlugin.PirateSpawnDistance.Value;
+            float spawnDist = CorvettePlugin.PirateSpawnDistance.Value;
             Vector3 spot = Vector3.zero;
             bool found = false;
             for (int i = 0; i < 6 && !found; i++)
             {
                 // Tries a0, then +0.25, −0.25, +0.5, −0.5, +0.75 rad, alternating sides.
                 float a = a0 + ((i % 2 == 0) ? 1f : -1f) * ((i + 1) / 2) * 0.25f;
-                Vector3 cand = pos + new Vector3(Mathf.Cos(a) * minDist, 0f, Mathf.Sin(a) * minDist);
+                Vector3 cand = pos + new Vector3(Mathf.Cos(a) * spawnDist, 0f, Mathf.Sin(a) * spawnDist);
                 // The spot needs seabed more than 3 m below water level; the ship is placed at
                 // water level.
                 if (ZoneSystem.instance.GetGroundHeight(cand, out float g) && g < water - 3f)
@@ -275,7 +275,7 @@ namespace Corvette
             StartCoroutine(SpawnCrew(pirate, go, crew, brute, level));
             if (!quiet) CorvettePlugin.Log.LogInfo("Sea threats: pirate longship ("
                 + (kind == 1 ? "dvergr" : kind == 0 ? "skeleton" : "fuling") + " crew) at "
-                + minDist.ToString("F0") + " m.");
+                + spawnDist.ToString("F0") + " m.");
             return true;
         }
     }

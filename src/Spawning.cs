@@ -485,10 +485,10 @@ namespace Corvette
                 }
                 else if (Pets.IsCore(item) && Pets.Get(item, "oblefen_core_dead") == "1")
                 {
-                    string need = Pets.TrophyOf(Pets.Get(item, "oblefen_core_prefab"));
+                    string trophyPrefab = Pets.TrophyOf(Pets.Get(item, "oblefen_core_prefab"));
                     lines.Add(Pets.Get(item, "oblefen_core_name") + ": " +
                               Localization.instance.Localize("$oblefen_core_needs") + " " +
-                              (need != null ? Quests.ItemName(need) : "-") + " ×" + (Pets.Get(item, "oblefen_core_need") ?? "3-5"));
+                              (trophyPrefab != null ? Quests.ItemName(trophyPrefab) : "-") + " ×" + (Pets.Get(item, "oblefen_core_need") ?? "3-5"));
                 }
             }
             return string.Join("\n", lines.ToArray());

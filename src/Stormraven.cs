@@ -358,8 +358,8 @@ namespace Corvette
             // height; over water the surface counts instead, and altitude is never negative.
             float level = FloatLevel(transform.position);
             WaterVolume waterVolume = null;
-            float smoothedGround = Mathf.Max(level - CorvettePlugin.StormravenGroundClearance.Value, Floating.GetWaterLevel(transform.position, ref waterVolume));
-            Altitude = Mathf.Max(0f, transform.position.y - smoothedGround);
+            float ground = Mathf.Max(level - CorvettePlugin.StormravenGroundClearance.Value, Floating.GetWaterLevel(transform.position, ref waterVolume));
+            Altitude = Mathf.Max(0f, transform.position.y - ground);
 
             Player player = Player.m_localPlayer;
             bool mine = player != null && player.GetControlledShip() == m_ship && !InputBlocked();
@@ -386,11 +386,11 @@ namespace Corvette
                 float surface = SkidGround();
                 Vector3 pos = transform.position;
                 Vector3 rest = new Vector3(pos.x, surface, pos.z);
-                Quaternion level0 = Quaternion.Euler(0f, transform.eulerAngles.y, 0f);
+                Quaternion levelRot = Quaternion.Euler(0f, transform.eulerAngles.y, 0f);
                 // Eases down onto the highest skid surface and levels pitch and roll, keeping only
                 // the heading.
                 m_body.MovePosition(Vector3.Lerp(pos, rest, Mathf.Clamp01(dt * 4f)));
-                m_body.MoveRotation(Quaternion.Slerp(transform.rotation, level0, Mathf.Clamp01(dt * 4f)));
+                m_body.MoveRotation(Quaternion.Slerp(transform.rotation, levelRot, Mathf.Clamp01(dt * 4f)));
 
                 // Starting the engine needs at least a quarter of health and fuel in reserve or in
                 // the hold; a refused start leaves the hull resting.

@@ -337,9 +337,9 @@ namespace Corvette
             int ac = Count(Bolter.IsAmmo), hb = Count(Bolter.IsHeavyAmmo);
             int hull = m_craft.Wear != null ? Mathf.RoundToInt(m_craft.Wear.GetHealthPercentage() * 100f) : 100;
             string text =
-                Pick(m_current_is_ac(), "1", "$oblefen_sr_autocannon") + " x" + ac + "   "
-                + Pick(m_current_is_rk(), "2", "$oblefen_sr_rockets") + (m_rocketCooldown > 0f ? " " + Mathf.CeilToInt(m_rocketCooldown) + "s" : "") + "   "
-                + Pick(m_current_is_hb(), "3", "$oblefen_sr_heavybolter") + " x" + hb + "   "
+                Pick(AutocannonOn(), "1", "$oblefen_sr_autocannon") + " x" + ac + "   "
+                + Pick(RocketsOn(), "2", "$oblefen_sr_rockets") + (m_rocketCooldown > 0f ? " " + Mathf.CeilToInt(m_rocketCooldown) + "s" : "") + "   "
+                + Pick(HeavyBolterOn(), "3", "$oblefen_sr_heavybolter") + " x" + hb + "   "
                 + Pick(Current == Mode.All, "4", "$oblefen_sr_allguns")
                 + "     <color=#9fd3ff>" + Loc("$oblefen_dread_alt") + " " + Mathf.RoundToInt(m_craft.Altitude) + " m  " + Loc("$oblefen_sr_speed") + " " + Mathf.RoundToInt(m_craft.Speed) + " m/s  " + Loc("$oblefen_dread_fuel") + " " + Mathf.CeilToInt(Mathf.Max(0f, m_craft.FuelSeconds)) + "s</color>     <color=#ffd27a>"
                 + Loc("$oblefen_dread_armor") + " " + hull + "%</color>";
@@ -347,9 +347,9 @@ namespace Corvette
             if (text != m_hud.text) m_hud.text = text;
             if (!m_hud.gameObject.activeSelf) m_hud.gameObject.SetActive(true);
 
-            bool m_current_is_ac() => Current == Mode.Autocannon || Current == Mode.All;
-            bool m_current_is_rk() => Current == Mode.Rockets || Current == Mode.All;
-            bool m_current_is_hb() => Current == Mode.HeavyBolter || Current == Mode.All;
+            bool AutocannonOn() => Current == Mode.Autocannon || Current == Mode.All;
+            bool RocketsOn() => Current == Mode.Rockets || Current == Mode.All;
+            bool HeavyBolterOn() => Current == Mode.HeavyBolter || Current == Mode.All;
         }
 
         private bool BuildHud()
@@ -457,8 +457,8 @@ namespace Corvette
 
             // With the engine on the factor is zero and sail force fades to nothing; off, 3/9 is
             // squared in the next line, giving a ninth.
-            float sixth = (craft.Engine ? 0f : 3f) / 9f;
-            Vector3 target = __instance.transform.forward * (__instance.m_sailForceFactor * sailSize * sixth * sixth);
+            float factor = (craft.Engine ? 0f : 3f) / 9f;
+            Vector3 target = __instance.transform.forward * (__instance.m_sailForceFactor * sailSize * factor * factor);
             ref Vector3 v = ref WindChangeVelocity(__instance);
             // SmoothDamp over 0.5 s eases the change as stock wind changes do; the velocity is
             // kept in the ship's own field across calls.

@@ -86,9 +86,9 @@ namespace Corvette
                 foreach (GameObject g in t.m_pieces)
                     if (g != null && seen.Add(g)) merged.Add(g);
             }
-            GameObject base_hammer = ObjectDB.instance.GetItemPrefab("Hammer");
-            if (base_hammer)
-                Add(base_hammer.GetComponent<ItemDrop>()?.m_itemData.m_shared.m_buildPieces);
+            GameObject baseHammer = ObjectDB.instance.GetItemPrefab("Hammer");
+            if (baseHammer)
+                Add(baseHammer.GetComponent<ItemDrop>()?.m_itemData.m_shared.m_buildPieces);
             foreach (GameObject go in ObjectDB.instance.m_items)
             {
                 ItemDrop drop = go ? go.GetComponent<ItemDrop>() : null;

@@ -251,7 +251,7 @@ namespace Corvette
                 if (c.IsPlayer() || c.IsTamed() || m_body.linearVelocity.magnitude < 2f) return;
                 // Each target is hit at most once per second, since stay collisions fire every
                 // physics step.
-                if (m_recent.TryGetValue(h, out float bucket) && Time.time - bucket < 1f) return;
+                if (m_recent.TryGetValue(h, out float lastHit) && Time.time - lastHit < 1f) return;
                 m_recent[h] = Time.time;
                 HitData hit = new HitData(); hit.m_damage.m_blunt = CorvettePlugin.DreadTrampleDamage.Value; hit.m_pushForce = 80f; hit.m_staggerMultiplier = 3f;
                 hit.m_point = collision.contactCount > 0 ? collision.GetContact(0).point : c.GetCenterPoint();
