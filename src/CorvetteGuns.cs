@@ -904,7 +904,7 @@ namespace Corvette
             shell.Gunner = gunner;
             shell.BaseDamage = volley.m_damage.GetTotalDamage();
             shell.Skill = volley.m_skill;
-            go.GetComponent<IProjectile>()?.Setup(gunner, shotDirection * m_projectileVel, 40f, volley, m_staff, null);
+            go.GetComponent<IProjectile>()?.Setup(gunner, shotDirection * m_projectileVel, HitNoise, volley, m_staff, null);
 
         }
 
@@ -975,7 +975,7 @@ namespace Corvette
                 bolt.Canister = true;
                 // Only the first pellet passes the hit value of 40, which matches HitNoise. The
                 // rest pass 0, so a volley registers once rather than once per pellet.
-                go.GetComponent<IProjectile>()?.Setup(gunner, dir * m_canisterVel, i == 0 ? 40f : 0f, hit, m_canisterStaff, null);
+                go.GetComponent<IProjectile>()?.Setup(gunner, dir * m_canisterVel, i == 0 ? HitNoise : 0f, hit, m_canisterStaff, null);
             }
         }
     }

@@ -17,7 +17,7 @@ namespace Corvette
         /// </summary>
         private void CreateDreadnought()
         {
-            GameObject baseChest = PrefabManager.Instance.GetPrefab("piece_chest_wood");
+            GameObject baseChest = PrefabManager.Instance.GetPrefab(DreadBasePrefab);
             if (baseChest == null)
             {
                 Logger.LogError("Missing vanilla prefab piece_chest_wood; Dreadnought not registered.");
@@ -365,7 +365,7 @@ namespace Corvette
 
         private void CreateFishNet()
         {
-            GameObject baseChest = PrefabManager.Instance.GetPrefab("piece_chest_wood");
+            GameObject baseChest = PrefabManager.Instance.GetPrefab(FishNetBase);
             if (baseChest == null)
             {
                 Logger.LogWarning("Vanilla prefab piece_chest_wood missing; fish net not registered.");

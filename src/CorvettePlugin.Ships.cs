@@ -332,7 +332,7 @@ namespace Corvette
             // Shifts the water level so the layout's waterline lands at 0.9, the height also used
             // for the centre of mass. Example: water 0.4, displacement -0.78 gives 0.9 - 0.4 +
             // 0.78 = 1.28.
-            float corvetteOffset = 0.9f - water - displacement;
+            float corvetteOffset = ShipCenterOfMassY - water - displacement;
             Logger.LogInfo($"Drakkar float params: force={drakkar.m_force} dist={drakkar.m_forceDistance} disable={drakkar.m_disableLevel} offset={drakkar.m_waterLevelOffset} -> corvette offset={corvetteOffset}");
             drakkar.m_waterLevelOffset = corvetteOffset;
             if (drakkar.m_floatCollider)
@@ -365,7 +365,7 @@ namespace Corvette
             if (piece != null) piece.m_canBeRemoved = true;
 
             CorvetteHull corvetteHull = ship.AddComponent<CorvetteHull>();
-            corvetteHull.CenterOfMass = new Vector3(0f, 0.9f, 0f);
+            corvetteHull.CenterOfMass = new Vector3(0f, ShipCenterOfMassY, 0f);
             // CorvetteHull receives the same offset written into the Ship above; change both
             // together.
             corvetteHull.BaseWaterLevelOffset = corvetteOffset;

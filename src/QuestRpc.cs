@@ -137,7 +137,7 @@ namespace Corvette
                 Vector3 pos = p.transform.position;
                 // Distance is measured flat on x/z within a 30 m radius, so height differences are
                 // ignored.
-                bool inside = Vector2.Distance(new Vector2(pos.x, pos.z), new Vector2(q.Point.x, q.Point.z)) <= 30f;
+                bool inside = Vector2.Distance(new Vector2(pos.x, pos.z), new Vector2(q.Point.x, q.Point.z)) <= Quests.HoldRadius;
                 if (!inside)
                 {
                     if (m_inside.Remove(q.Id)) p.Message(MessageHud.MessageType.Center, "$oblefen_hold_left");
@@ -152,7 +152,7 @@ namespace Corvette
                 // A wave spawns at progress 1, 46, 91 and so on, numbered 0, 1, 2. It is the last
                 // wave when fewer than 45 seconds remain. With Amount 180, progress 136 gives wave
                 // 3, and 136 + 45 = 181 > 180 makes it the last.
-                if (q.Progress % 45 == 1) SpawnWave(p, q, q.Progress / 45, q.Progress + 45 > q.Amount);
+                if (q.Progress % Quests.HoldWaveSeconds == 1) SpawnWave(p, q, q.Progress / Quests.HoldWaveSeconds, q.Progress + Quests.HoldWaveSeconds > q.Amount);
 
                 if (q.Progress >= q.Amount)
                 {

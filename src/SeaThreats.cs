@@ -119,7 +119,7 @@ namespace Corvette
                 bool any = false;
                 // Tries the four quarter bearings (0, π/2, π, 3π/2) and stops at the first one
                 // with deep water.
-                for (int i = 0; i < 4 && !any; i++) any = SpawnPirates(pos, i * 3.1415927f * 0.5f, false);
+                for (int i = 0; i < 4 && !any; i++) any = SpawnPirates(pos, i * Mathf.PI * 0.5f, false);
                 m_player.Message(MessageHud.MessageType.Center,
                     any ? Localization.instance.Localize("$oblefen_sea_pirates") : "No deep water nearby");
                 s_firstPirateDone |= any;
@@ -158,7 +158,7 @@ namespace Corvette
             {
                 for (int d = 0; d < 16; d++)
                 {
-                    float dir = d * 3.1415927f * 2f / 16f;
+                    float dir = d * Mathf.PI * 2f / 16f;
                     Vector3 p = pos + new Vector3(Mathf.Cos(dir) * r, 0f, Mathf.Sin(dir) * r);
                     // Ground half a metre above water level counts as land.
                     if (ZoneSystem.instance.GetGroundHeight(p, out float h) && h > water + 0.5f) return r;

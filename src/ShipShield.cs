@@ -33,7 +33,7 @@ namespace Corvette
         /// <summary>
         /// Must match ShipShield.EffectName.
         /// </summary>
-        private static readonly int s_hash = "OBLEFEN_ShipShield".GetStableHashCode();
+        private static readonly int s_hash = ShipShield.EffectName.GetStableHashCode();
 
         private static void Postfix(SE_Shield __instance, HitData hit, bool __runOriginal)
         {

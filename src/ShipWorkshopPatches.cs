@@ -120,7 +120,7 @@ public static class ShipWorkshopPatches
         private static void Postfix(CraftingStation __instance, ref int __result)
         {
             // Max keeps a station that already reports above 10 at its own level.
-            if (ShipWorkshop.Of(__instance) != null) __result = Mathf.Max(__result, 10);
+            if (ShipWorkshop.Of(__instance) != null) __result = Mathf.Max(__result, ShipWorkshop.Level);
         }
     }
 

@@ -266,7 +266,7 @@ namespace Corvette
 
         private System.Collections.IEnumerator Salvo()
         {
-            for (int i = 0; i < 12; i++)
+            for (int i = 0; i < Stormraven.RocketsPerSalvo; i++)
             {
                 // The salvo stops early if the pilot leaves the controls mid-burst, since Update
                 // clears the pilot.
