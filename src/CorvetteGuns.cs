@@ -441,7 +441,7 @@ namespace Corvette
         /// The live hostile candidates near this ship for this frame, cached
         /// per frame. The returned list is shared — consume it, do not mutate.
         /// </summary>
-        private System.Collections.Generic.List<Character> Candidates()
+        private List<Character> Candidates()
         {
             // Several cannons on the same hull call this in one frame. Only the first call
             // filters; the rest reuse the list.
@@ -496,7 +496,7 @@ namespace Corvette
             float bestScore = float.MaxValue;
             int bestTier = int.MaxValue;
             // Best is the lowest (tier, distance) pair.
-            System.Collections.Generic.List<Character> candidates = Candidates();
+            List<Character> candidates = Candidates();
             for (int i = 0; i < candidates.Count; ++i)
             {
                 Character c = candidates[i];

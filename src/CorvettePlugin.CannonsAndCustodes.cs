@@ -18,15 +18,15 @@ namespace Corvette
     {
         private void AddCaptainSeat(Transform root, Vector3 position)
         {
-            GameObject prefab = PrefabManager.Instance.GetPrefab(CorvettePlugin.ThronePrefab);
+            GameObject prefab = PrefabManager.Instance.GetPrefab(ThronePrefab);
             if (prefab == null)
             {
-                Logger.LogWarning("Vanilla prefab " + CorvettePlugin.ThronePrefab + " not found; Corvette has no captain's seat.");
+                Logger.LogWarning("Vanilla prefab " + ThronePrefab + " not found; Corvette has no captain's seat.");
                 return;
             }
 
-            GameObject go = UnityEngine.Object.Instantiate<GameObject>(prefab, root);
-            go.name = CorvettePlugin.CaptainSeatName;
+            GameObject go = UnityEngine.Object.Instantiate(prefab, root);
+            go.name = CaptainSeatName;
             go.transform.localPosition = position;
             go.transform.localRotation = Quaternion.identity;
             go.transform.localScale = Vector3.one;
@@ -200,7 +200,7 @@ namespace Corvette
             eye.transform.SetParent(bodyRotation.transform, false);
             // Eye sits one FieldCannonScale ahead along the barrel. It uses that value even when
             // the cannon is built at another scale, as on the cart.
-            eye.transform.localPosition = new Vector3(0f, 0f, CorvettePlugin.FieldCannonScale);
+            eye.transform.localPosition = new Vector3(0f, 0f, FieldCannonScale);
             return cannon;
         }
 
@@ -351,18 +351,18 @@ namespace Corvette
             // set is built, because the set is matched by this hash.
             Custodes.SetHash = set.NameHash();
 
-            CorvettePlugin.ArmorSetSpec spec = new CorvettePlugin.ArmorSetSpec();
-            spec.Key = "custodes"; spec.HelmetName = CorvettePlugin.CustodesHelmetName;
-            spec.ChestName = CorvettePlugin.CustodesChestName; spec.LegsName = CorvettePlugin.CustodesLegsName;
-            spec.SetName = CorvettePlugin.CustodesSetName; spec.Mesh = "custodes";
-            spec.Tint = CorvettePlugin.CustodesGold;
-            spec.ArmorMult = CorvettePlugin.CustodesArmor.Value;
+            ArmorSetSpec spec = new ArmorSetSpec();
+            spec.Key = "custodes"; spec.HelmetName = CustodesHelmetName;
+            spec.ChestName = CustodesChestName; spec.LegsName = CustodesLegsName;
+            spec.SetName = CustodesSetName; spec.Mesh = "custodes";
+            spec.Tint = CustodesGold;
+            spec.ArmorMult = CustodesArmor.Value;
             spec.Set = set; spec.Paintable = false;
             // Each Custodes piece needs the matching Astartes piece as one ingredient. Its
             // per-level amount of 0 means upgrades never use up another Astartes piece.
-            spec.HelmetReq = new RequirementConfig[] { new RequirementConfig(CorvettePlugin.AstartesHelmetName, 1, 0, true), new RequirementConfig("Gold", 15, 5, true), new RequirementConfig("FlametalNew", 10, 3, true), new RequirementConfig("Eitr", 10, 3, true) };
-            spec.ChestReq = new RequirementConfig[] { new RequirementConfig(CorvettePlugin.AstartesChestName, 1, 0, true), new RequirementConfig("Gold", 25, 8, true), new RequirementConfig("FlametalNew", 15, 5, true), new RequirementConfig("Eitr", 15, 5, true) };
-            spec.LegsReq = new RequirementConfig[] { new RequirementConfig(CorvettePlugin.AstartesLegsName, 1, 0, true), new RequirementConfig("Gold", 20, 6, true), new RequirementConfig("FlametalNew", 12, 4, true), new RequirementConfig("Eitr", 12, 4, true) };
+            spec.HelmetReq = new RequirementConfig[] { new RequirementConfig(AstartesHelmetName, 1, 0, true), new RequirementConfig("Gold", 15, 5, true), new RequirementConfig("FlametalNew", 10, 3, true), new RequirementConfig("Eitr", 10, 3, true) };
+            spec.ChestReq = new RequirementConfig[] { new RequirementConfig(AstartesChestName, 1, 0, true), new RequirementConfig("Gold", 25, 8, true), new RequirementConfig("FlametalNew", 15, 5, true), new RequirementConfig("Eitr", 15, 5, true) };
+            spec.LegsReq = new RequirementConfig[] { new RequirementConfig(AstartesLegsName, 1, 0, true), new RequirementConfig("Gold", 20, 6, true), new RequirementConfig("FlametalNew", 12, 4, true), new RequirementConfig("Eitr", 12, 4, true) };
             CreateArmorSet(spec);
             CreateCustodesSpear();
         }
@@ -426,7 +426,7 @@ namespace Corvette
             shared.m_deflectionForce = atgeirShared.m_deflectionForce;
             Attack attack = shared.m_attack;
             attack.m_attackProjectile = swivelShared.m_attack.m_attackProjectile;
-            attack.m_projectiles = CorvettePlugin.SwivelHandPellets.Value;
+            attack.m_projectiles = SwivelHandPellets.Value;
             attack.m_projectileAccuracy = swivelShared.m_attack.m_projectileAccuracy;
             // The minimum accuracy and velocity are set to 0, and eitr and stamina costs to 0, so
             // the shot costs nothing beyond ammo.
@@ -441,7 +441,7 @@ namespace Corvette
             // Cloned so the reach multiplier does not change the black metal atgeir's own attack.
             // The reach is read once, so a config change only applies on the next start.
             shared.m_secondaryAttack = atgeirShared.m_attack.Clone();
-            shared.m_secondaryAttack.m_attackRange *= CorvettePlugin.CustodesPluginReach();
+            shared.m_secondaryAttack.m_attackRange *= CustodesPluginReach();
 
             Transform attach = item.ItemDrop.transform.Find("attach");
             if (attach != null)

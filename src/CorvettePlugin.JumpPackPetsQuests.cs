@@ -164,9 +164,9 @@ namespace Corvette
             GameObject prefab = PrefabManager.Instance.CreateEmptyPrefab(MooringPrefabName);
             // Same cleanup as the pack's storage prefab: nothing from the empty prefab should add
             // its own look or physics.
-            foreach (Renderer r in prefab.GetComponents<Renderer>()) { UnityEngine.Object.DestroyImmediate(r); }
-            foreach (MeshFilter mf in prefab.GetComponents<MeshFilter>()) { UnityEngine.Object.DestroyImmediate(mf); }
-            foreach (Collider c in prefab.GetComponents<Collider>()) { UnityEngine.Object.DestroyImmediate(c); }
+            foreach (Renderer r in prefab.GetComponents<Renderer>()) { Object.DestroyImmediate(r); }
+            foreach (MeshFilter mf in prefab.GetComponents<MeshFilter>()) { Object.DestroyImmediate(mf); }
+            foreach (Collider c in prefab.GetComponents<Collider>()) { Object.DestroyImmediate(c); }
 
             // Puts the root and the built visual on the "piece" layer, which build placement and
             // hits work with.

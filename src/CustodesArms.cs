@@ -411,7 +411,7 @@ public static class SpearBurstPatch
             // Wrath: the throw becomes one cannon shell.
             if (SpearFx.WrathPending)
             {
-                var shell = Jotunn.Managers.PrefabManager.Instance.GetPrefab("OBLEFEN_CannonShell");
+                var shell = PrefabManager.Instance.GetPrefab("OBLEFEN_CannonShell");
                 if (shell != null)
                 {
                     __instance.m_attackProjectile = shell;

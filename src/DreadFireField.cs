@@ -120,7 +120,7 @@ public class DreadFireField : MonoBehaviour
 			HitData hit = new HitData();
 			hit.m_damage.m_fire = fireDmg;
 			// Fields that fell trees chop them down outright
-			if (FellTrees && DreadFireField.IsTree(ho))
+			if (FellTrees && IsTree(ho))
 			{
 				// An outsized chop at tool tier 10 fells any tree in one tick.
 				hit.m_damage.m_chop = 99999f;

@@ -239,7 +239,7 @@ namespace Corvette {
       if (m_cargo == null) m_cargo = GetComponentInChildren<Container>(true);
       return m_cargo ? m_cargo.GetInventory() : null;
     }
-    private ItemDrop.ItemData FindItem(System.Func<ItemDrop.ItemData, bool> pred, out Inventory owner) {
+    private ItemDrop.ItemData FindItem(Func<ItemDrop.ItemData, bool> pred, out Inventory owner) {
       owner = Cargo();
       if (owner != null) foreach (ItemDrop.ItemData item in owner.GetAllItems())
         if (item.m_stack > 0 && pred(item)) return item;
@@ -280,7 +280,7 @@ namespace Corvette {
       m_flamerFuel -= dt;
       return true;
     }
-    private int Count(System.Func<ItemDrop.ItemData, bool> pred) {
+    private int Count(Func<ItemDrop.ItemData, bool> pred) {
       int n = 0;
       Inventory cargo = Cargo();
       // Count sums every matching stack in both the box and the pilot. It ignores the store that

@@ -44,7 +44,7 @@ namespace Corvette
             {
                 Name = "$item_oblefen_staffearth",
                 Description = "$item_oblefen_staffearth_desc",
-                CraftingStation = Jotunn.Configs.CraftingStations.Workbench,
+                CraftingStation = CraftingStations.Workbench,
                 Requirements = new[]
                 {
                     new RequirementConfig("FineWood", 10, 0, true),

@@ -238,11 +238,11 @@ namespace Corvette {
 
     [HarmonyPatch(typeof(Character), "RPC_Damage")]
     public static class EnchantEffectPatch {
-        private static readonly HarmonyLib.AccessTools.FieldRef<Humanoid, ItemDrop.ItemData> Chest = HarmonyLib.AccessTools.FieldRefAccess<Humanoid, ItemDrop.ItemData>("m_chestItem");
-        private static readonly HarmonyLib.AccessTools.FieldRef<Humanoid, ItemDrop.ItemData> Legs = HarmonyLib.AccessTools.FieldRefAccess<Humanoid, ItemDrop.ItemData>("m_legItem");
-        private static readonly HarmonyLib.AccessTools.FieldRef<Humanoid, ItemDrop.ItemData> Helmet = HarmonyLib.AccessTools.FieldRefAccess<Humanoid, ItemDrop.ItemData>("m_helmetItem");
-        private static readonly HarmonyLib.AccessTools.FieldRef<Humanoid, ItemDrop.ItemData> Shoulder = HarmonyLib.AccessTools.FieldRefAccess<Humanoid, ItemDrop.ItemData>("m_shoulderItem");
-        private static readonly HarmonyLib.AccessTools.FieldRef<Humanoid, ItemDrop.ItemData> LeftItem = HarmonyLib.AccessTools.FieldRefAccess<Humanoid, ItemDrop.ItemData>("m_leftItem");
+        private static readonly AccessTools.FieldRef<Humanoid, ItemDrop.ItemData> Chest = AccessTools.FieldRefAccess<Humanoid, ItemDrop.ItemData>("m_chestItem");
+        private static readonly AccessTools.FieldRef<Humanoid, ItemDrop.ItemData> Legs = AccessTools.FieldRefAccess<Humanoid, ItemDrop.ItemData>("m_legItem");
+        private static readonly AccessTools.FieldRef<Humanoid, ItemDrop.ItemData> Helmet = AccessTools.FieldRefAccess<Humanoid, ItemDrop.ItemData>("m_helmetItem");
+        private static readonly AccessTools.FieldRef<Humanoid, ItemDrop.ItemData> Shoulder = AccessTools.FieldRefAccess<Humanoid, ItemDrop.ItemData>("m_shoulderItem");
+        private static readonly AccessTools.FieldRef<Humanoid, ItemDrop.ItemData> LeftItem = AccessTools.FieldRefAccess<Humanoid, ItemDrop.ItemData>("m_leftItem");
 
         // Wearing an enchanted piece grants its effect: proc onto the attacker.
         private static void Prefix(Character __instance, HitData hit) {

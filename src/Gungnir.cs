@@ -213,7 +213,7 @@ public static class Gungnir
 			hold = false;
 			return;
 		}
-		if (press | hold)
+		if (press || hold)
 		{
 			press = false;
 			hold = false;

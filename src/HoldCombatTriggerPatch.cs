@@ -12,13 +12,13 @@ public static class HoldCombatTriggerPatch
     /// </summary>
     private static void Postfix(Attack __instance)
     {
-        Player player = Character.Invoke(__instance) as Player;
+        Player player = Character(__instance) as Player;
         if (player == null || player != Player.m_localPlayer)
         {
             return;
         }
 
-        HoldCombat.OnAttackTrigger(player, Weapon.Invoke(__instance));
+        HoldCombat.OnAttackTrigger(player, Weapon(__instance));
     }
 
     /// <summary>

@@ -296,7 +296,7 @@ public class JumpPackUser : MonoBehaviour
         foreach (string n in new[] {"vfx_sledge_iron_hit", "sfx_sledge_iron_hit"})
         {
             var p = global::Jotunn.Managers.PrefabManager.Instance.GetPrefab(n);
-            if (p != null) UnityEngine.Object.Instantiate(p, origin, Quaternion.identity);
+            if (p != null) Object.Instantiate(p, origin, Quaternion.identity);
         }
 
         // Creatures: knockback plus a configured percentage of the weapon's damage.
@@ -328,13 +328,13 @@ public class JumpPackUser : MonoBehaviour
         // One access check covers the whole dig area because it uses the same reach radius.
         if (op != null && op.GetComponent<TerrainOp>() != null && PrivateArea.CheckAccess(origin, reach, false, false))
         {
-            UnityEngine.Object.Instantiate(op, origin, Quaternion.identity);
+            Object.Instantiate(op, origin, Quaternion.identity);
             for (int i = 0; i < 4; i++)
             {
                 float a = i * Mathf.PI * 0.5f;
                 // The four digs sit at 90° steps, 1.5 m inside the reach radius. If reach is below
                 // 1.5, the factor turns negative and the digs land on the opposite side.
-                UnityEngine.Object.Instantiate(op, origin + new Vector3(Mathf.Cos(a), 0, Mathf.Sin(a)) * (reach - 1.5f), Quaternion.identity);
+                Object.Instantiate(op, origin + new Vector3(Mathf.Cos(a), 0, Mathf.Sin(a)) * (reach - 1.5f), Quaternion.identity);
             }
         }
 

@@ -90,8 +90,8 @@ namespace Corvette
     public static class Fear
     {
         private class State { public float Until; public Vector3 From; }
-        private static readonly System.Collections.Generic.Dictionary<Character, State> s_feared =
-            new System.Collections.Generic.Dictionary<Character, State>();
+        private static readonly Dictionary<Character, State> s_feared =
+            new Dictionary<Character, State>();
 
         private static System.Func<BaseAI, float, Vector3, bool> MakeFlee()
         {

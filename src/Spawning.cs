@@ -415,7 +415,7 @@ namespace Corvette
             }
             // With HatchHours set to 2, the egg hatches 7200 game seconds after the stamp.
             if (now - double.Parse(start, System.Globalization.CultureInfo.InvariantCulture)
-                < (double)CorvettePlugin.HatchHours.Value * 3600d) return;
+                < CorvettePlugin.HatchHours.Value * 3600d) return;
 
             bool world = Pets.Get(egg, "oblefen_egg_world") == "1";
             // A world boss pet can be hatched once per world; a second egg is pushed out of the
@@ -475,7 +475,7 @@ namespace Corvette
                 if (Pets.IsEgg(item))
                 {
                     string start = Pets.Get(item, "oblefen_hatch_start");
-                    double total = (double)CorvettePlugin.HatchHours.Value * 3600d;
+                    double total = CorvettePlugin.HatchHours.Value * 3600d;
                     // An egg not yet stamped shows the full time, and the display never goes below
                     // zero.
                     double left = string.IsNullOrEmpty(start) ? total

@@ -36,11 +36,10 @@ namespace Corvette
             if (shots < cost)
             {
                 // Dry: try to pull an eitr from storage first.
-                var inv0 = who.GetInventory();
+                var inv = who.GetInventory();
                 // Storage is searched only when the inventory holds no eitr at all.
-                if (inv0 != null && !inv0.HaveItem("$item_eitr"))
+                if (inv != null && !inv.HaveItem("$item_eitr"))
                     JumpPackUser.PullFromStore(who as Player, i => i.m_shared.m_name == "$item_eitr", 1);
-                var inv = inv0;
                 if (inv == null || !inv.HaveItem("$item_eitr"))
                 {
                     // The no-eitr message repeats at most once a second across all swivels.

@@ -10,7 +10,7 @@ namespace Corvette
     {
         static TerrainJobs s_instance;
 
-        public static void Run(System.Collections.IEnumerator job)
+        public static void Run(IEnumerator job)
         {
             // Unity's overloaded null check also catches a host object that was destroyed, so a
             // fresh one is created then.

@@ -16,7 +16,7 @@ namespace Corvette
         string m_applied;
 
         // Painted renderers, collected on the first Apply
-        UnityEngine.Renderer[] m_targets;
+        Renderer[] m_targets;
 
         void Awake()
         {
@@ -60,15 +60,15 @@ namespace Corvette
             // Collect from the entire body, at any depth, by renderer name
             if (m_targets == null)
             {
-                List<UnityEngine.Renderer> found = new List<UnityEngine.Renderer>();
-                foreach (UnityEngine.Renderer r in GetComponentsInChildren<UnityEngine.Renderer>(true))
+                List<Renderer> found = new List<Renderer>();
+                foreach (Renderer r in GetComponentsInChildren<Renderer>(true))
                     if (r is MeshRenderer && System.Array.IndexOf(Keys, r.gameObject.name) >= 0) found.Add(r);
                 m_targets = found.ToArray();
             }
             bool known = ArmorPaint.TryGetColor(key, out Color c);
             // One MaterialPropertyBlock per pass, reused for every renderer
             MaterialPropertyBlock block = new MaterialPropertyBlock();
-            foreach (UnityEngine.Renderer r in m_targets)
+            foreach (Renderer r in m_targets)
             {
                 if (r == null) continue;
                 // Clearing the block also drops any other property overrides on that renderer.

@@ -204,7 +204,7 @@ namespace Corvette
             ref bool secondaryAttackHold, ref bool block, ref bool blockHold, ref bool jump, ref bool crouch)
         {
             // Only the local player's input is redirected, and only while piloting a Dreadnought.
-            if (!(__instance == Player.m_localPlayer) || !Dreadnought.IsPiloting(__instance, out Dreadnought d)) return;
+            if (__instance != Player.m_localPlayer || !Dreadnought.IsPiloting(__instance, out Dreadnought d)) return;
 
             DreadnoughtWeapons weapons = d.GetComponent<DreadnoughtWeapons>();
             if (weapons != null) weapons.Input(attack, attackHold, secondaryAttack, block, blockHold);
@@ -221,7 +221,7 @@ namespace Corvette
         /// Returning false skips the hotbar use while the local player pilots.
         /// </summary>
         private static bool Prefix(Player __instance) =>
-            !(__instance == Player.m_localPlayer) || !Dreadnought.IsPiloting(__instance, out _);
+            __instance != Player.m_localPlayer || !Dreadnought.IsPiloting(__instance, out _);
     }
 
     public class DreadRam : MonoBehaviour
