@@ -99,8 +99,8 @@ namespace Corvette
                 m_nextPirate = Time.time + CorvettePlugin.PirateIntervalMinutes.Value * 60f;
                 if (!s_firstPirateDone || Random.value < CorvettePlugin.PirateChance.Value)
                 {
-                    // 6.2831855 is 2π, a random bearing in radians.
-                    if (SpawnPirates(pos, Random.Range(0f, 6.2831855f), false))
+                    // 2π: a random bearing in radians.
+                    if (SpawnPirates(pos, Random.Range(0f, Mathf.PI * 2f), false))
                     {
                         s_firstPirateDone = true;
                         m_player.Message(MessageHud.MessageType.Center, Localization.instance.Localize("$oblefen_sea_pirates"));
@@ -134,7 +134,7 @@ namespace Corvette
         {
             int ships = CorvettePlugin.InvasionShips.Value;
             int made = 0;
-            float a0 = Random.Range(0f, 6.2831855f);
+            float a0 = Random.Range(0f, Mathf.PI * 2f);
             // Marks the first pirate as done before any ship spawns, so a later regular roll uses
             // PirateChance.
             s_firstPirateDone = true;
@@ -143,7 +143,7 @@ namespace Corvette
             {
                 // Ships are spread evenly around the player: with 4 ships they sit 90° apart from
                 // a random start.
-                if (SpawnPirates(pos, a0 + i * 6.2831855f / ships, true)) made++;
+                if (SpawnPirates(pos, a0 + i * Mathf.PI * 2f / ships, true)) made++;
                 // Spawns are staggered by 0.6 s per ship.
                 yield return new WaitForSeconds(0.6f);
             }
@@ -192,7 +192,7 @@ namespace Corvette
         private void SpawnDragons(Vector3 pos)
         {
             int n = CorvettePlugin.DragonCount.Value;
-            float a0 = Random.Range(0f, 6.2831855f);
+            float a0 = Random.Range(0f, Mathf.PI * 2f);
             for (int i = 0; i < n; i++)
             {
                 // Drakes fan out 0.5 rad apart on a 45 m circle, each 3 m higher than the last,
